@@ -1,0 +1,122 @@
+using System;
+
+namespace MideTra.Models
+{
+    /// <summary>
+    /// Header of a stored delivery note. Nearly every value is nullable, so a missing column reads
+    /// as null rather than zero, and totals must be null-checked before any arithmetic.
+    /// </summary>
+    public class IrsaliyeMasterModel
+    {
+        public int ID { get; set; }
+        public string EvrakSeri { get; set; }
+        /// <summary>
+        /// A long here, matching EvrakSira in the save request.
+        /// </summary>
+        public long? EvrakSira { get; set; }
+        public string MusteriKodu { get; set; }
+        public string Unvan { get; set; }
+        public string Tipi { get; set; }
+        public string FisNo { get; set; }
+        public DateTime? Tarih { get; set; }
+        public DateTime? OdemeTarihi { get; set; }
+        public double? MalFazlasiKDV { get; set; }
+        public double? MusteriIskontoToplami { get; set; }
+        public double? UrunIskontosuToplami { get; set; }
+        public double? AraToplam { get; set; }
+        public double? KDVTutari { get; set; }
+        public double? GenelToplam { get; set; }
+        public double? IskontosuzAraToplam { get; set; }
+        public double? IskontosuzKDVTutari { get; set; }
+        public double? IskontosuzGenelToplam { get; set; }
+        public string Aciklama { get; set; }
+        public string DovizTipi { get; set; }
+        public double? DovizKuru { get; set; }
+        public double? DovizTutari { get; set; }
+        /// <summary>
+        /// Aktarildi and Iptal are three-state flags, where null means not set and is distinct from
+        /// false.
+        /// </summary>
+        public bool? Aktarildi { get; set; }
+        public bool? Iptal { get; set; }
+        public double? KDV1 { get; set; }
+        public double? KDV1Toplami { get; set; }
+        public double? KDV2 { get; set; }
+        public double? KDV2Toplami { get; set; }
+        public double? KDV3 { get; set; }
+        public double? KDV3Toplami { get; set; }
+        public double? KDV4 { get; set; }
+        public double? KDV4Toplami { get; set; }
+        public double? KDV5 { get; set; }
+        public double? KDV5Toplami { get; set; }
+        public string EvrakTipi { get; set; }
+        public string PlasiyerKodu { get; set; }
+        /// <summary>
+        /// DepoKodu is a string here but an int in IrsaliyeKaydetRequest, so moving a value between
+        /// the two models needs a conversion.
+        /// </summary>
+        public string DepoKodu { get; set; }
+        public string NormalIade { get; set; }
+        public string OdemeTipi { get; set; }
+        public string OzelKod { get; set; }
+        public string SevkMusteriKodu { get; set; }
+        public double? Iskonto1 { get; set; }
+        public double? Iskonto1Toplami { get; set; }
+        public double? Iskonto2 { get; set; }
+        public double? Iskonto2Toplami { get; set; }
+        public double? Iskonto3 { get; set; }
+        public double? Iskonto3Toplami { get; set; }
+        /// <summary>
+        /// AdresNo corresponds to AdresSiraNo in the save request.
+        /// </summary>
+        public int? AdresNo { get; set; }
+        public double? SHAraToplam { get; set; }
+        public double? SHKDVTutari { get; set; }
+        public double? SHGenelToplam { get; set; }
+        public double? EvrakIskontoToplami { get; set; }
+        public int? Zaman { get; set; }
+        public int? KalemAdedi { get; set; }
+        public DateTime? TeslimTarihi { get; set; }
+        /// <summary>
+        /// KDVDahilMi and FaturalastiMi are ints rather than bools, so any value other than 0 or 1
+        /// arrives unchanged.
+        /// </summary>
+        public int? KDVDahilMi { get; set; }
+        public string SubeKodu { get; set; }
+        public int? FaturalastiMi { get; set; }
+        public string BaglananEvrakTipi { get; set; }
+        public string DovizKodu { get; set; }
+        public string KosulKodu { get; set; }
+        public double? Enlem { get; set; }
+        public double? Boylam { get; set; }
+        public string GuvenlikKodu { get; set; }
+        public int? SmsStatus { get; set; }
+        public double? TevkifatOrani { get; set; }
+        public double? TevkifatTutari { get; set; }
+        public int? EpostaGonderildiMi { get; set; }
+        public string EpostaAciklama { get; set; }
+        public string ProjeKodu { get; set; }
+        public string YetkiKodu { get; set; }
+        public int? YazdirmaSayisi { get; set; }
+        public string TakipNo { get; set; }
+        public string GoogleAdres { get; set; }
+        public string HedefDepoKodu { get; set; }
+        public string BelgeNotu { get; set; }
+        public string KayitEden { get; set; }
+        public DateTime? KayitZamani { get; set; }
+        public string Guncelleyen { get; set; }
+        public DateTime? GuncellemeZamani { get; set; }
+        public double? OTVToplami { get; set; }
+        public string EfaturaGuid { get; set; }
+        public int? EfaturaGonderildiMi { get; set; }
+        public string GibSeri { get; set; }
+        /// <summary>
+        /// GibSiraNo and IrsaliyeNo are doubles although EvrakSira is a long, so comparing them
+        /// across models needs a cast.
+        /// </summary>
+        public double? GibSiraNo { get; set; }
+        public string MasterGuid { get; set; }
+        public string IrsaliyeSeri { get; set; }
+        public double? IrsaliyeNo { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace MideTra.Pages;
+
+using System.Text.Json;
+
+using Microsoft.Maui.Controls;
+
+using MideTra.Models;
+using MideTra.Services;
+using Newtonsoft.Json;
+using static Microsoft.Maui.Controls.Element;
+using PdfSharpCore.Pdf.Filters;
+using System.Collections.Immutable;
+using PdfSharpCore.Pdf.IO;
+using MideTra.Services.HelperModels;
+using PdfSharpCore.Pdf;
+
+
+public partial class SiparisSevkPage : TabbedPage
+{
+
+
+
+}

@@ -1,0 +1,9 @@
+using MideTra.Models;
+using MideTra.Pages;
+
+namespace MideTra.Pages
+{
+    public partial class TeklifPage : TabbedPage
+    {
+    }
+}

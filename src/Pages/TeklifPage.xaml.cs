@@ -1,0 +1,6 @@
+using Microsoft.Maui.Controls;
+
+namespace MideTra.Pages;
+public partial class TeklifPage : TabbedPage
+{
+}
