@@ -1,4 +1,3 @@
-using MideTra.Pages.Rapor.EvrakListesi;
 using MideTra.Models;
 using System.Text.Json.Serialization;
 

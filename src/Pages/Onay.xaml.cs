@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls;
 using System.Net.Http.Json;
 using Microsoft.Maui.Storage;
-using CommunityToolkit.Maui;
 using System.Text.Json;
 
 
@@ -17,16 +16,6 @@ namespace MideTra.Pages
     }
 
 
-
-    /// <summary>
-    /// Holds only company and user name from the last sign-in; the password is never kept here.
-    /// </summary>
-    public class LastLoginInfo
-    {
-
-        public string SirketAdi { get; set; }
-        public string KullaniciAdi { get; set; }
-    }
 
     public class LoginRequest
     {

@@ -10,7 +10,6 @@ using System.Net.Http;
 using MideTra.Models;
 using System.Text.Json;
 using System.Text;
-using static MideTra.Pages.Login;
 using static Java.Util.Jar.Attributes;
 using System.Net.WebSockets;
 using static MideTra.Pages.ApiSettingsPage;

@@ -1,0 +1,2 @@
+// Stand-in for the ERP back end: program entry.
+ApiServer.ApiHost.Create(args).Run();
