@@ -1,0 +1,95 @@
+// Stand-in for the ERP back end: stock endpoints.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace ApiServer;
+
+public static class StokApi
+{
+    public static void Map(WebApplication app)
+    {
+        foreach (var yol in new[] { "SearchStok", "SearchStokByKategori", "SearchStokByKategori1", "SearchStokByKategori2" })
+            app.MapGet("api/Stok/" + yol, (HttpRequest r, Store s) => s.Run(r, (v, k) => Ara(v, k, r)));
+        app.MapGet("api/Stok/GetKategoriler", (HttpRequest r, Store s) => s.Run(r, (v, k) => Kategoriler(v, 1, null)));
+        app.MapGet("api/Stok/GetAltKategoriler1", (HttpRequest r, Store s) => s.Run(r, (v, k) => Kategoriler(v, 2, r.Q("anaKategoriKodu", "anaKategori"))));
+        app.MapGet("api/Stok/GetAltKategoriler2", (HttpRequest r, Store s) => s.Run(r, (v, k) => Kategoriler(v, 3, r.Q("altKategoriKodu1", "altKategori1"))));
+        app.MapGet("api/Stok/GetStokByBarkod", (HttpRequest r, Store s) => s.Run(r, (v, k) => Barkod(v, r.Q("barkod", "barkodu"))));
+        app.MapGet("api/Stok/GetStokBirimleri", (HttpRequest r, Store s) => s.Run(r, (v, k) => v.Birimler(r.Q("stokKodu"))));
+        app.MapGet("api/Stok/GetAnaBirimler", (HttpRequest r, Store s) => s.Run(r, (v, k) => v.AnaBirimler));
+        app.MapGet("api/Stok/GetPrice", (HttpRequest r, Store s) => s.Run(r, (v, k) => ApiHost.Sayi(v.Fiyat(r.Q("stokKodu"), r.Q("birimKodu"),
+            r.Q("dovizTipi", "dovizKodu"), r.Q("musteriKodu"), r.Q("alisSatisTipi", "tipi").ToUpperInvariant() is "1" or "SATIS"))));
+        app.MapGet("api/Stok/GetDepodakiMiktar", (HttpRequest r, Store s) => s.Run(r, (v, k) =>
+            ApiHost.Sayi(v.DepodakiMiktar(r.Q("stokKodu"), r.Q("depoKodu", "depoNo"), ApiHost.Tarih(r.Q("tarih"), DateTime.MaxValue)))));
+    }
+
+    static object Kategoriler(SirketVerisi v, int seviye, string ust) =>
+        v.Kategoriler.Where(c => c.SEVIYE == seviye && (ust == null || c.USTKATEGORIKODU == ust)).Select(c => new { c.KATEGORIKODU, c.KATEGORIADI }).ToList();
+
+    static string KategoriSuzgeci(SirketVerisi v, string kod) => v.Kategoriler.Any(c => c.KATEGORIKODU == kod) ? kod : "";
+
+    static bool Benzer(string metin, string[] parcalar)
+    {
+        int i = 0;
+        foreach (var p in parcalar)
+        {
+            var j = Store.Tr.CompareInfo.IndexOf(metin ?? "", p, i, System.Globalization.CompareOptions.IgnoreCase);
+            if (j < 0) return false;
+            i = j + p.Length;
+        }
+        return true;
+    }
+
+    static object Ara(SirketVerisi v, Kullanici k, HttpRequest r)
+    {
+        var parcalar = r.Q("searchTerm", "aranan").Split('%', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var ana = KategoriSuzgeci(v, r.Q("anaKategori", "anaKategoriKodu"));
+        var alt1 = KategoriSuzgeci(v, r.Q("altKategori1", "altKategoriKodu1"));
+        var alt2 = KategoriSuzgeci(v, r.Q("altKategori2", "altKategoriKodu2"));
+        var liste = v.Stoklar.Where(x => (ana == "" || x.ANAKATEGORIKODU == ana) && (alt1 == "" || x.ALTKATEGORIKODU1 == alt1) && (alt2 == "" || x.ALTKATEGORIKODU2 == alt2))
+            .Where(x => new[] { x.STOKKODU, x.STOKADI, x.OZELKOD10 }.Concat(v.Birimler(x.STOKKODU).Select(u => u.BARKOD)).Any(t => Benzer(t, parcalar)))
+            .OrderBy(x => x.STOKKODU, StringComparer.Ordinal).AsEnumerable();
+        if (int.TryParse(r.Q("page"), out var sayfa) && sayfa > 0)
+        {
+            var boy = int.TryParse(r.Q("pageSize"), out var b) && b > 0 ? b : 20;
+            liste = liste.Skip((sayfa - 1) * boy).Take(boy);
+        }
+        var depo = r.Q("depoKodu") is var d && d != "" ? d : k?.PlasiyerCikisDepo ?? "";
+        return liste.Select(x =>
+        {
+            var o = Dugum(x);
+            o["FIYAT"] = Math.Round(v.Fiyat(x.STOKKODU, x.STOKSEVIYESIBIRIMI, "TL", "", true), 4);
+            o["DEPODAKIMIKTAR"] = depo != "" ? v.DepodakiMiktar(x.STOKKODU, depo, DateTime.Now) : v.Depolar.Sum(p => v.DepodakiMiktar(x.STOKKODU, p.DEPOKODU, DateTime.Now));
+            o["BIRIMKODU"] = x.STOKSEVIYESIBIRIMI;
+            o["PAY"] = 1;
+            o["PAYDA"] = 1;
+            return o;
+        }).ToList();
+    }
+
+    static object Barkod(SirketVerisi v, string barkod)
+    {
+        List<(Stok x, StokBirim u)> Bul(Func<string, bool> eslesir) => v.StokBirimleri.Where(u => u.BARKOD != "" && eslesir(u.BARKOD)).Select(u => (v.StokBul(u.STOKKODU), u))
+            .Concat(v.Stoklar.Where(x => x.OZELKOD10 != "" && eslesir(x.OZELKOD10)).Select(x => (x, v.Birimler(x.STOKKODU).FirstOrDefault())))
+            .Where(t => t.Item1 != null && t.Item2 != null).DistinctBy(t => (t.Item1.STOKKODU, t.Item2.BIRIMKODU)).ToList();
+        var bulunan = Bul(b => b == barkod);
+        if (bulunan.Count == 0 && barkod.Length == 13 && barkod[0] == '2')
+            bulunan = Bul(b => b == barkod[..7] || (b.Length == 13 && b.StartsWith(barkod[..7])));
+        return bulunan.Select(t =>
+        {
+            var o = Dugum(t.x);
+            var i = v.Iskontolar.FirstOrDefault(i => i.ISKONTOKODU == t.x.ISKONTOKODU && t.x.ISKONTOKODU != "" && i.MUSTERIKODU == "" && i.OZELKODU == "") ?? new Iskonto();
+            o["BIRIMKODU"] = t.u.BIRIMKODU;
+            o["BIRIMADI"] = t.u.BIRIMADI;
+            o["PAY"] = (int)t.u.PAY;
+            o["PAYDA"] = (int)t.u.PAYDA;
+            o["ISKONTO1"] = i.ISKONTO1;
+            o["ISKONTO2"] = i.ISKONTO2;
+            o["ISKONTO3"] = i.ISKONTO3;
+            o["ISKONTO4"] = i.ISKONTO4;
+            o["ORANTUTAR"] = i.ORANTUTAR;
+            return o;
+        }).ToList();
+    }
+
+    static JsonObject Dugum(Stok x) => JsonSerializer.SerializeToNode(x, ApiHost.Json).AsObject();
+}
