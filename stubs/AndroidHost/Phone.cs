@@ -30,6 +30,8 @@ public sealed class Phone
     public Task Ended => _ended.Task;
     public static int HttpInFlight => _httpInFlight;
     public Screen Screen { get; }
+    /// <summary>Answers a native (Android stand-in) dialog when no MAUI dialog is open; set by Program.</summary>
+    public Func<string, bool> AnswerNativeDialog { get; set; }
     public int PendingDialogs { get { lock (_dialogs) return _dialogs.Count; } }
 
     Phone(string dataDir) { DataDir = dataDir; Screen = new Screen(this); }
@@ -40,6 +42,8 @@ public sealed class Phone
     {
         dataDir = Directory.CreateDirectory(dataDir ?? "hostdata").FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataDir);   // LocalApplicationData → the app's norvelia.db3
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture =
+            new System.Globalization.CultureInfo("tr-TR");                  // the phone's language
         var p = Current = new Phone(dataDir);
         p.SetGps(gps ?? "41.0082,28.9784");
         InstallOnce();
@@ -63,7 +67,8 @@ public sealed class Phone
                     p.Ask($"choose: {a.Title} [{string.Join(" / ", new[] { a.Cancel, a.Destruction }.Concat(a.Buttons).Where(s => s != null))}]",
                           s => a.Buttons.Append(a.Cancel).Append(a.Destruction).FirstOrDefault(b => string.Equals(b, s, StringComparison.OrdinalIgnoreCase)) ?? s, a.Cancel)),
                 ["Microsoft.Maui.Controls.DisplayPrompt"] = (Func<Page, PromptArguments, Task<string>>)((_, a) =>
-                    p.Ask($"prompt: {a.Title} | {a.Message} [{a.InitialValue}]", s => s, null)),
+                    p.Ask($"prompt: {a.Title} | {a.Message} \"{a.InitialValue}\" [{a.Accept} / {a.Cancel}]",
+                          s => string.Equals(s, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : s, null)),
             }));
             p.App.Handler = new StubHandler(ctx);
             p.App.DescendantAdded += (_, e) => { if (e.Element is Page pg) pg.IsPlatformEnabled = true; };
@@ -134,16 +139,17 @@ public sealed class Phone
     }
 
     /// <summary>Standard input ended: every open and later dialog is cancelled.</summary>
-    public void EndInput() { _inputEnded = true; Ui.Dispatch(() => { while (Answer(null)) { } }); }
+    public string EndInput() { _inputEnded = true; Ui.Dispatch(() => { while (Answer(null)) { } }); return null; }
 
-    public void End() => _ended.TrySetResult();
+    public string End() { if (_ended.TrySetResult()) Print("-- the app's process ended"); return null; }
 
-    public void SetGps(string latLon)
+    public string SetGps(string latLon)
     {
         var parts = latLon.Split(',', StringSplitOptions.TrimEntries);
         Gps = new Location(double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture),
                            double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)) { Timestamp = DateTimeOffset.Now };
         _gps?.Moved();
+        return null;
     }
 
     public void Print(string line) { lock (_out) _out.AppendLine(line); }
@@ -178,33 +184,42 @@ public sealed class Phone
         while (!Ended.IsCompleted)
         {
             var read = Task.Run(input.ReadLine);
-            if (await Task.WhenAny(read, Ended) != read) break;
+            if (await Task.WhenAny(read, Ended) != read) { output.Write(TakeOutput()); break; }
             var line = await read;
-            if (line == null) EndInput(); else if (Console.IsInputRedirected) output.WriteLine("> " + line);
-            output.Write(await DoAsync(line ?? ""));
+            if (line != null && Console.IsInputRedirected) output.WriteLine("> " + line);
+            output.Write(await DoAsync(line));
             output.Flush();
             if (line == null) break;
         }
     }
 
-    /// <summary>Runs one command line as typed on standard input; returns what the phone printed meanwhile.</summary>
+    (string, string) Snapshot()
+    {
+        try { return (Screen.Where(), Screen.Show()); } catch (Exception e) { return (Screen.Where(), e.Message); }
+    }
+
+    /// <summary>Runs one command line as typed on standard input (null: the input ended); returns what the phone printed meanwhile.</summary>
     public async Task<string> DoAsync(string commandLine)
     {
         var line = (commandLine ?? "").Trim();
         var (verb, rest) = line.IndexOf(' ') is var i and > 0 ? (line[..i], line[(i + 1)..].Trim()) : (line, "");
-        var before = await Ui.RunAsync(Screen.Where);
-        if (verb == "quit") End();
-        else if (verb == "answer") { if (!await Ui.RunAsync(() => Answer(rest))) Print("no dialog is open"); }
-        else if (verb == "gps") SetGps(rest);
-        else if (verb == "file") { PickedFile = Path.GetFullPath(rest); Print("file: " + PickedFile); }
-        else if (verb != "")
+        var before = await Ui.RunAsync(Snapshot);
+        try
         {
-            try { var r = await Ui.RunAsync(() => Screen.Do(verb, rest)); if (!string.IsNullOrEmpty(r)) Print(r.TrimEnd()); }
-            catch (Exception e) { Print("! " + Short(e)); }
+            var r = commandLine == null ? EndInput()
+                : verb == "quit" ? End()
+                : verb == "answer" ? await Ui.RunAsync(() => Answer(rest) || AnswerNativeDialog?.Invoke(rest) == true ? null : "no dialog is open")
+                : verb == "gps" ? SetGps(rest)
+                : verb == "file" ? "file: " + (PickedFile = Path.GetFullPath(rest))
+                : verb == "" ? null : await Ui.RunAsync(() => Screen.Do(verb, rest));
+            if (!string.IsNullOrEmpty(r)) Print(r.TrimEnd());
         }
+        catch (Exception e) { Print("! " + (e is HostError ? e.Message : Short(e))); }
         await WaitIdleAsync();
-        var after = await Ui.RunAsync(Screen.Where);
-        if (after != before) Print("-> " + after);
+        var after = await Ui.RunAsync(Snapshot);
+        if (after.Item1 != before.Item1) Print("-> " + after.Item1);
+        else if (verb != "show")
+            foreach (var l in after.Item2.Split('\n').Except(before.Item2.Split('\n')).Take(12)) Print("+ " + l);
         return TakeOutput();
     }
 }

@@ -52,7 +52,7 @@ public sealed class Screen(Phone phone)
         if (e is VisualElement { IsVisible: false }) yield break;
         yield return e;
         if (e is ItemsView or ListView) yield break;
-        foreach (var c in ((IVisualTreeElement)e).GetVisualTreeChildren().OfType<Element>())
+        foreach (var c in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>())
             foreach (var d in Visible(c)) yield return d;
     }
 
@@ -62,7 +62,7 @@ public sealed class Screen(Phone phone)
         var chain = Chain();
         return chain.SelectMany(p => p.ToolbarItems).Cast<Element>()
             .Concat(chain.OfType<TabbedPage>().SelectMany(t => t.Children))
-            .Concat(chain.Count > 0 ? Visible(chain[^1]) : []);
+            .Concat(chain.Count > 0 ? Visible(chain[^1]).Skip(1) : []);
     }
 
     static TapGestureRecognizer Tapper(Element e) => (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
@@ -84,10 +84,10 @@ public sealed class Screen(Phone phone)
         for (int k = words.Length; k > 0; k--)
         {
             var key = string.Join(' ', words[..k]);
-            if (all.FirstOrDefault(e => Is(NameOf(e), key)) ?? all.FirstOrDefault(e => Is(label?.Invoke(e) ?? Text(e), key)) is { } hit)
+            if ((all.FirstOrDefault(e => Is(NameOf(e), key)) ?? all.FirstOrDefault(e => Is(label?.Invoke(e) ?? Text(e), key))) is { } hit)
                 return (hit, string.Join(' ', words[k..]));
         }
-        throw new InvalidOperationException($"no {typeof(T).Name} named '{args}' on screen");
+        throw new HostError($"no {typeof(T).Name} named '{args}' on screen");
     }
 
     public string Do(string verb, string rest)
@@ -113,7 +113,7 @@ public sealed class Screen(Phone phone)
                 return null;
             case "pick":
                 var (picker, item) = Take<Picker>(rest, p => p.Title);
-                var idx = picker.Items.Select((s, n) => (s, n)).FirstOrDefault(x => Is(x.s, item), ("", -1)).Item2;
+                var idx = picker.Items.ToList().FindIndex(x => Is(x, item));
                 if (idx < 0) return $"pick: no item '{item}' in {{{string.Join(" | ", picker.Items)}}}";
                 picker.SelectedIndex = idx;
                 return null;
@@ -141,7 +141,7 @@ public sealed class Screen(Phone phone)
             case "rowtap": return Row(rest, true);
             case "scan":
                 var cam = OnScreen().FirstOrDefault(e => e.GetType().GetMethod("SimulateDetection") != null)
-                    ?? throw new InvalidOperationException("no barcode camera on screen");
+                    ?? throw new HostError("no barcode camera on screen");
                 var m = cam.GetType().GetMethod("SimulateDetection");
                 var r2 = m.Invoke(cam, m.GetParameters().Select((p, n) => n == 0 ? rest : p.DefaultValue).ToArray());
                 return r2 is false ? "scan: the camera is not detecting" : null;
@@ -154,16 +154,16 @@ public sealed class Screen(Phone phone)
         var all = OnScreen().ToList();
         bool Match(Element e) => Is(NameOf(e), key) || Is(Text(e), key);
         var hit = all.FirstOrDefault(e => e is Button or ImageButton or MenuItem && Match(e))
-            ?? all.FirstOrDefault(e => e is Page && Match(e))
+            ?? all.FirstOrDefault(e => e is Page { Parent: TabbedPage } && Match(e))
             ?? all.FirstOrDefault(e => Tapper(e) != null && (Match(e) || Visible(e).Any(c => Is(Text(c), key))))
-            ?? throw new InvalidOperationException($"nothing to tap named '{key}' on screen");
+            ?? throw new HostError($"nothing to tap named '{key}' on screen");
         if (hit is VisualElement { IsEnabled: false } || hit is MenuItem { IsEnabled: false }) return "tap: " + key + " is disabled";
         switch (hit)
         {
             case Button b: b.SendClicked(); break;
             case ImageButton ib: ib.SendClicked(); break;
             case MenuItem mi: ((IMenuItemController)mi).Activate(); break;
-            case Page p: ((TabbedPage)p.Parent).CurrentPage = p; break;
+            case Page { Parent: TabbedPage tp } p: tp.CurrentPage = p; break;
             default: Tapped((View)hit); break;
         }
         return null;
@@ -202,7 +202,7 @@ public sealed class Screen(Phone phone)
     {
         null => item?.ToString(),
         TextCell tc => string.Join(" | ", new[] { tc.Text, tc.Detail }.Where(s => !string.IsNullOrEmpty(s))),
-        var v => string.Join(" | ", Visible(v).Select(Line).Where(s => s != null).Select(s => s.Replace("\n", " "))),
+        var v => string.Join(" | ", Visible(v).Select(Line).Where(s => s != null && !s.StartsWith("tappable")).Select(s => s.Replace("\n", " "))),
     };
 
     string Row(string rest, bool button)
@@ -211,14 +211,13 @@ public sealed class Screen(Phone phone)
         if (list is not (ItemsView or ListView)) return "row: not a list";
         var words = more.Split(' ', 2);
         var items = Items(list);
-        int n = int.Parse(words[0]);
-        if (n < 1 || n > items.Count) return $"row: the list has {items.Count} rows";
+        if (!int.TryParse(words[0], out var n) || n < 1 || n > items.Count) return $"row: the list has {items.Count} rows";
         var item = items[n - 1];
         if (button)
         {
             var key = words.Length > 1 ? words[1] : "";
             var b = Visible(RowView(list, item)).OfType<Button>().FirstOrDefault(x => Is(x.Text, key) || Is(x.StyleId, key))
-                ?? throw new InvalidOperationException($"no button '{key}' in row {n}");
+                ?? throw new HostError($"no button '{key}' in row {n}");
             b.SendClicked();
             return null;
         }
@@ -244,8 +243,8 @@ public sealed class Screen(Phone phone)
         DatePicker d => $"date {NameOf(d)}: {d.Date:yyyy-MM-dd}{Off(d)}",
         TimePicker t => $"time {NameOf(t)}: {t.Time:hh\\:mm}{Off(t)}",
         ToolbarItem ti => $"toolbar: {ti.Text}",
-        Page tab => $"tab: {tab.Title}{(((TabbedPage)tab.Parent).CurrentPage == tab ? " (current)" : "")}",
-        View v when v.GetType().GetMethod("SimulateDetection") != null => "camera: " + NameOf(v),
+        Page { Parent: TabbedPage tp } tab => $"tab: {tab.Title}{(tp.CurrentPage == tab ? " (current)" : "")}",
+        View v when v.GetType().GetMethod("SimulateDetection") != null => "camera: " + (NameOf(v) ?? v.GetType().Name),
         View v when v is not Label && Tapper(v) != null => "tappable: " + (NameOf(v) ?? Visible(v).Select(Text).FirstOrDefault(t => t != null)),
         _ => null,
     };
@@ -269,3 +268,6 @@ public sealed class Screen(Phone phone)
         return sb.ToString();
     }
 }
+
+/// <summary>A command that does not fit the screen (no such control): printed as its message alone.</summary>
+public sealed class HostError(string message) : Exception(message);
