@@ -1,4 +1,3 @@
-using MideTra.Utils;
 using MideTra.Models;
 using System.Data;
 using System.Text;
@@ -361,9 +360,9 @@ public partial class DepoTransferPage : TabbedPage
             BirimKodu = StokAnaBirimi.Text,
             EvrakSeri = EvrakSeriEntry.Text,
             EvrakSira = long.Parse(EvrakSiraEntry.Text),
-            EvrakTarihi = EvrakTarihiPicker.Date,
-            Teslimtarihi = TeslimTarihiPicker.Date,
-            OdemeTarihi = EvrakTarihiPicker.Date,
+            EvrakTarihi = EvrakTarihiPicker.Date.Value,
+            Teslimtarihi = TeslimTarihiPicker.Date.Value,
+            OdemeTarihi = EvrakTarihiPicker.Date.Value,
             MusteriKodu = _musteriKodu,
             DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
             DovizKuru = 1,
@@ -481,9 +480,9 @@ public partial class DepoTransferPage : TabbedPage
             BirimKodu = kampanyaBilgisi.BirimKoduKoduHediye,
             EvrakSeri = EvrakSeriEntry.Text,
             EvrakSira = long.Parse(EvrakSiraEntry.Text),
-            EvrakTarihi = EvrakTarihiPicker.Date,
-            Teslimtarihi = TeslimTarihiPicker.Date,
-            OdemeTarihi = EvrakTarihiPicker.Date,
+            EvrakTarihi = EvrakTarihiPicker.Date.Value,
+            Teslimtarihi = TeslimTarihiPicker.Date.Value,
+            OdemeTarihi = EvrakTarihiPicker.Date.Value,
             MusteriKodu = _musteriKodu,
             DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
             DovizKuru = 1,

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
 using MideTra.Models;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using System.Text.Json;
@@ -212,15 +211,6 @@ namespace MideTra.Pages
 
 
 
-        }
-        /// <summary>
-        /// async void: an exception thrown outside the load methods' own catch would not be seen by
-        /// the caller. Lines come before totals, as after a save.
-        /// </summary>
-        protected override async void OnAppearing()
-        {
-            await LoadSatirlarAsync();
-            await LoadToplamlarAsync();
         }
 
         /// <summary>

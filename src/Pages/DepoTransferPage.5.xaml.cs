@@ -76,7 +76,7 @@ public partial class DepoTransferPage : TabbedPage
         model.EvrakSeri = EvrakSeriEntry.Text;
         // The number entry must hold a whole number here, or parsing throws before navigation.
         model.EvrakSira = long.Parse(EvrakSiraEntry.Text);
-        model.EvrakTarihi = EvrakTarihiPicker.Date;
+        model.EvrakTarihi = EvrakTarihiPicker.Date.Value;
 
         // The printer page receives the totals and lines as they stand now, so it prints what the
         // user currently sees.
@@ -86,7 +86,7 @@ public partial class DepoTransferPage : TabbedPage
           sirketAdi: _sirketAdi,
           evrakSeri: EvrakSeriEntry.Text,
           evrakSira: long.Parse(EvrakSiraEntry.Text),
-          alisSatisTipi: _alisSatisTipi,
+          alisSatisTpi: _alisSatisTipi,
           evrakTipi: _evrakTipi,
           normalIade: _normalIade,
            musteriDetay: _musteriDetay, // Müşteri detaylarını buradan geçiyoruz
@@ -95,7 +95,7 @@ public partial class DepoTransferPage : TabbedPage
           iskontoToplami: IskontoToplami,
           kdvToplami: KDVToplami,
           genelToplam: GenelToplam,
-          bugunTarihi: BugunTarihi,
+          evrakTarihi: BugunTarihi,
           eklenenSatirlar: EklenenSatirlar
       );
         await Navigation.PushAsync(selectionPage);

@@ -567,7 +567,7 @@ public partial class DepoTransferPage : global::Microsoft.Maui.Controls.TabbedPa
 		stackLayout8.Children.Add(label7);
 		entry2.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderColorProperty, new global::Microsoft.Maui.Graphics.Color(0.45882353f, 0.45882353f, 0.45882353f, 1f));
 		entry2.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderProperty, "Fiyat");
-		entry2.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Controls.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
+		entry2.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
 		entry2.SetValue(global::Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 100.0);
 		stackLayout8.Children.Add(entry2);
 		label8.SetValue(global::Microsoft.Maui.Controls.Label.TextProperty, "KDV:");
@@ -575,7 +575,7 @@ public partial class DepoTransferPage : global::Microsoft.Maui.Controls.TabbedPa
 		stackLayout8.Children.Add(label8);
 		entry3.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderColorProperty, new global::Microsoft.Maui.Graphics.Color(0.45882353f, 0.45882353f, 0.45882353f, 1f));
 		entry3.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderProperty, "KDV");
-		entry3.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Controls.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
+		entry3.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
 		entry3.SetValue(global::Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 100.0);
 		stackLayout8.Children.Add(entry3);
 		stackLayout11.Children.Add(stackLayout8);
@@ -586,7 +586,7 @@ public partial class DepoTransferPage : global::Microsoft.Maui.Controls.TabbedPa
 		stackLayout7.Children.Add(label13);
 		entry5.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderColorProperty, new global::Microsoft.Maui.Graphics.Color(0.45882353f, 0.45882353f, 0.45882353f, 1f));
 		entry5.SetValue(global::Microsoft.Maui.Controls.Entry.PlaceholderProperty, "Miktar");
-		entry5.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Controls.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
+		entry5.SetValue(global::Microsoft.Maui.Controls.Entry.KeyboardProperty, (global::Microsoft.Maui.Keyboard)new global::Microsoft.Maui.Converters.KeyboardTypeConverter().ConvertFromInvariantString("Numeric"));
 		entry5.SetValue(global::Microsoft.Maui.Controls.VisualElement.WidthRequestProperty, 100.0);
 		stackLayout7.Children.Add(entry5);
 		label12.SetValue(global::Microsoft.Maui.Controls.Label.TextProperty, "Birim:");

@@ -1,16 +1,6 @@
-using CommunityToolkit.Maui.Storage;
-using CommunityToolkit.Maui.Views;
 using Microcharts;
 using Microsoft.Maui.Graphics.Text;
 using MideTra;
-using MideTra.Classes;
-using MideTra.Data_Objects;
-using MideTra.DataObjects;
-using MideTra.DataObjects.Base;
-using MideTra.Functions;
-using MideTra.Pages.KasaIslemleri;
-using MideTra.Pages.Popups;
-using static MideTra.Functions.Log;
 using System.Threading.Tasks;
 using System;
 namespace MideTra.Pages;
@@ -27,7 +17,7 @@ public partial class DepoTransferPage : TabbedPage
         await EvrakUstBilgiKiilitlemeIslemleri();
     }
 
-    private async Task SetValues()
+    private async Task EvrakUstBilgiKiilitlemeIslemleri()
     {
         // Header fields stay editable only while the document has no lines; once any line exists,
         // series, sequence, dates and currency are locked.

@@ -1,9 +1,4 @@
 using MideTra.Models;
-using MideTra.Pages.Camera;
-using MideTra.SwipeGestureListView;
-using MideTra.Views;
-using MideTra.Views.Common;
-using MideTra.Views.Settings;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using System.Net.Http.Json;

@@ -42,8 +42,8 @@ public partial class GrafikIrsaliyePage : TabbedPage
         // Tarih Seçimi sekmesine dön
         CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
-        DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-        DateTime bitisTarihi = BitisTarihiPicker.Date;
+        DateTime baslangicTarihi = BaslangicTarihiPicker.Date ?? DateTime.Today;
+        DateTime bitisTarihi = BitisTarihiPicker.Date ?? DateTime.Today;
 
         try
         {

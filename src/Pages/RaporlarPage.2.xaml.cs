@@ -9,7 +9,6 @@ using MideTra.Models;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using MideTra.Components;
 
 namespace MideTra.Pages
 {
@@ -312,12 +311,7 @@ namespace MideTra.Pages
                                     // Each foreach iteration gets its own evrak variable, so every
                                     // row's handler opens the quotation shown in that row, not the
                                     // last one in the list.
-                                    App.Current.MainPage.Navigation.PushModalAsync(new TeklifDetayModal(
-                                        evrak.MusteriKodu,
-                                        evrak.EvrakSeri,
-                                        evrak.EvrakSira,
-                                        evrak.EvrakTipi
-                                    ));
+                                    OnTeklifTitleClick(evrak, evrakList);
                                 };
 
 

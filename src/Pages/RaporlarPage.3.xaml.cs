@@ -138,6 +138,7 @@ namespace MideTra.Pages
                             var tapGestureRecognizer = new TapGestureRecognizer();
                             tapGestureRecognizer.Tapped += (sender, e) =>
                             {
+                                OnFaturaTitleClick(evrak, evrakList);
                             };
 
                             foreach (var cell in elements)

@@ -320,6 +320,7 @@ public partial class RaporlarPage : ContentPage
                             var tapGesture = new TapGestureRecognizer();
                             tapGesture.Tapped += async (sender, args) =>
                             {
+                                OnSiparisTitleClick(evrak, evrakList);
                             };
 
                             // Satırdaki her hücreye tıklanabilirlik ekle

@@ -140,7 +140,7 @@ namespace MideTra.Pages
                             var evrakGestureRecognizer = new TapGestureRecognizer();
                             evrakGestureRecognizer.Tapped += async (s, e) =>
                             {
-                                await Navigation.PushAsync(new AracTeklifDetayPage(evrak));
+                                OnDepoTransferTitleClick(evrak, evrakList);
                             };
                             // The recognizer is attached to the labels, not the frames, so a tap
                             // on a frame's padding or empty space does not navigate.
@@ -317,7 +317,7 @@ namespace MideTra.Pages
                             TapGestureRecognizer evrakGestureRecognizer = new TapGestureRecognizer();
                             evrakGestureRecognizer.Tapped += async (s, e) =>
                             {
-                                await Navigation.PushAsync(new TeklifDetayPage(evrak));
+                                OnDepoTransferTitleClick(evrak, evrakList);
                             };
 
                             foreach (var label in labels)

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using MideTra.Data;
 using MideTra.Models;
 using Colors = Microsoft.Maui.Graphics.Colors;
 
@@ -165,6 +164,11 @@ namespace MideTra.Pages
             var satisTahsilatPage = new GrafikSatisTahsilatPage(_lisansNumarasi, _gpsTakipKodu, _kullaniciAdi, _sirketAdi);
             await Navigation.PushAsync(satisTahsilatPage);
         }
+
+        private DatePicker BaslangicTarihiPicker, BitisTarihiPicker;
+        private Picker RaporTipiPicker;
+        private Button RaporlaButton;
+        private Grid RaporGrid;
 
         private void InitializeComponent()
         {

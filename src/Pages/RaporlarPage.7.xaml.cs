@@ -1,11 +1,9 @@
 using MideTra.Helpers;
 using MideTra.Models;
-using MideTra.Pages.AmbarPages;
 using Newtonsoft.Json;
 using System.Net.Http.Json;
 using Microsoft.Maui.Controls;
 using System.Collections.Generic;
-using MideTra.Database;
 
 namespace MideTra.Pages;
 

@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Net.Http.Headers;
 using Microsoft.Maui.Controls;
-using MideTra.Views;
 using Microsoft.Maui.Graphics.Platform;
 using Color = Microsoft.Maui.Graphics.Color;
 using Microsoft.AspNetCore.Http.Features;
@@ -19,7 +18,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Devices;
 using Microcharts; // Microcharts kütüphanesi
 using SkiaSharp;
-using MideTra.Pages.CRM;
 using MideTra.Platforms.Android;
 #if ANDROID
 using Application = Microsoft.Maui.Controls.Application;
@@ -138,12 +136,9 @@ public partial class RaporlarPage : ContentPage
                             var tapGesture = new TapGestureRecognizer();
                             tapGesture.Tapped += async (s, e) =>
                             {
-                                CreateReportFile("alýs_iade");
-
                                 try
                                 {
-                                    LoadFunctions loadFunctions = new LoadFunctions();
-                                    loadFunctions.SendData("SATIS_ALINAN_RAPOR", JsonConvert.SerializeObject(evrak));
+                                    OnFaturaTitleClick(evrak, evrakList);
                                 }
                                 catch (Exception ex)
                                 {
@@ -293,12 +288,9 @@ public partial class RaporlarPage : ContentPage
                             var tapGesture = new TapGestureRecognizer();
                             tapGesture.Tapped += async (s, e) =>
                             {
-                                CreateReportFile("satýţ_iade");
-
                                 try
                                 {
-                                    LoadFunctions loadFunctions = new LoadFunctions();
-                                    loadFunctions.SendData("SATIS_IADE_RAPOR", JsonConvert.SerializeObject(evrak));
+                                    OnFaturaTitleClick(evrak, evrakList);
 
                                 }
                                 catch (Exception ex)

@@ -1,15 +1,10 @@
-using CommunityToolkit.Maui.Layouts;
 using ExpCS = System.Linq.Expressions;
-using MideTra.Enums;
 using MideTra.Models;
 using MideTra.Services;
-using MideTra.Services.App;
-using MideTra.Utils;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 using System.Web;
 using ZXing;
-using MideTra.Models.RaporlarResponse;
 
 namespace MideTra.Pages;
 
@@ -35,8 +30,8 @@ public partial class RaporlarPage : ContentPage
     /// </summary>
     private async void OnRaporlaButtonClicked(object sender, EventArgs e)
     {
-        var baslangicTarihi = BaslangicTarihiPicker.Date;
-        var bitisTarihi = BitisTarihiPicker.Date;
+        var baslangicTarihi = BaslangicTarihiPicker.Date ?? DateTime.Today;
+        var bitisTarihi = BitisTarihiPicker.Date ?? DateTime.Today;
         var raporTipi = RaporTipiPicker.SelectedItem?.ToString();
 
         // SelectedItem is null until the user picks a type. The check stops here, before any
