@@ -1,8 +1,6 @@
-using CommunityToolkit.Maui;
 using Microcharts.Maui;
 using Microsoft.Extensions.Logging;
 using MideTra.Services;
-using MideTra.ViewModels;
 using SkiaSharp.Views.Maui.Controls.Hosting;
 using ZXing.Net.Maui.Controls;
 using ZXing.Net.Maui;
@@ -37,19 +35,6 @@ public static class MauiProgram
             .UseBarcodeReader()
             .Services
             .AddMaps()
-            // API Ayarları için görünüm modeli
-            .AddTransient<ApiSettingsPageViewModel>()
-            .AddSingleton<ServiceConnection>()
-            // Giriş sayfası için görünüm modeli
-            .AddTransient<LoginPageViewModel>()
-            // Ana sayfa için görünüm modeli
-            .AddTransient<MainCompanyPageViewModel>()
-            // Barkod Okuyucu için görünüm modeli
-            .AddTransient<BarcodeScannerViewModel>()
-            // Geçmiş hareketler için görünüm modeli
-            .AddTransient<TransactionHistoryViewModel>()
-            .AddTransient<NewTransactionPageViewModel>()
-            .AddTransient<PrinterSettingsPageViewModel>()
          
             ;
 

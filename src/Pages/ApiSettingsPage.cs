@@ -1,4 +1,3 @@
-using MideTra.Db;
 using MideTra.Models;
 using Color = Microsoft.Maui.Graphics.Color;
 

@@ -1,0 +1,18 @@
+using Android.App;
+using Android.Runtime;
+
+namespace MideTra;
+
+/// <summary>
+/// The class Android creates first; it builds the MAUI app, whose App then shows the first page.
+/// </summary>
+[Application]
+public class MainApplication : MauiApplication
+{
+    public MainApplication(IntPtr handle, JniHandleOwnership ownership)
+        : base(handle, ownership)
+    {
+    }
+
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}
