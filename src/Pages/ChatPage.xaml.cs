@@ -1,8 +1,5 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Controls;
 using MideTra.Models;
-using MideTra.Pages.Settings;
 using System.Collections.ObjectModel;
 using System.Net.Http.Json;
 

@@ -48,8 +48,8 @@ public partial class GrafikAlisIadePage : TabbedPage
         // The page switches to the report tab before loading starts, so the old chart and table
         // stay visible until the new data arrives.
         CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
-        DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-        DateTime bitisTarihi = BitisTarihiPicker.Date;
+        DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+        DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
         try
         {
             var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();

@@ -33,8 +33,8 @@ public partial class GrafikMasrafPage : TabbedPage
         // on screen until the new one replaces it.
         this.CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
-        DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-        DateTime bitisTarihi = BitisTarihiPicker.Date;
+        DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+        DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
         try
         {
             var ayarlar = await App.Database.Table<Settings>().FirstOrDefaultAsync();

@@ -41,8 +41,8 @@ namespace MideTra.Pages
             // tab.
             CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
-            DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-            DateTime bitisTarihi = BitisTarihiPicker.Date;
+            DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+            DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
             try
             {

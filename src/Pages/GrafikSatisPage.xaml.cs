@@ -49,8 +49,8 @@ public partial class GrafikSatisPage : TabbedPage
         // Rapor sayfasına geçiş
         CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor") as Page;
 
-        DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-        DateTime bitisTarihi = BitisTarihiPicker.Date;
+        DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+        DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
         try
         {

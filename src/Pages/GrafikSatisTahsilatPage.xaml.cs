@@ -42,8 +42,8 @@ namespace MideTra.Pages
             // the report tab rather than over the date pickers.
             CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
-            var baslangicTarihi = BaslangicTarihiPicker.Date;
-            var bitisTarihi = BitisTarihiPicker.Date;
+            var baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+            var bitisTarihi = BitisTarihiPicker.Date.Value;
 
             try
             {

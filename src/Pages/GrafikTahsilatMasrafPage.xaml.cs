@@ -68,8 +68,8 @@ namespace MideTra.Pages
             // "Rapor" exactly, or FirstOrDefault returns null.
             CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
-            DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-            DateTime bitisTarihi = BitisTarihiPicker.Date;
+            DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+            DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
             try
             {

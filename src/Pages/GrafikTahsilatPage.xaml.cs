@@ -41,8 +41,8 @@ public partial class GrafikTahsilatPage : TabbedPage
         var raporTabi = Children.FirstOrDefault(page => page.Title == "Rapor");
         CurrentPage = raporTabi;
 
-        DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-        DateTime bitisTarihi = BitisTarihiPicker.Date;
+        DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+        DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
         try
         {

@@ -42,8 +42,8 @@ namespace MideTra.Pages
             // The tab is found by its title, so this string must match the Title in the XAML.
             this.CurrentPage = this.Children.FirstOrDefault(page => page.Title == "Rapor");
             
-            DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-            DateTime bitisTarihi = BitisTarihiPicker.Date;
+            DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+            DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
             try
             {

@@ -6,7 +6,6 @@ using Java.Lang;
 using MideTra.Models;
 using Android.Bluetooth;
 using Microsoft.Maui.Storage;
-using MideTra.Pages.SatisIslemleri;
 
 namespace MideTra.Pages;
 

@@ -78,8 +78,8 @@ namespace MideTra.Pages
             _isSimulationRunning = true;
             _isSimulationPaused = false;
 
-            var startDateTime = StartDatePicker.Date + StartTimePicker.Time;
-            var endDateTime = EndDatePicker.Date + EndTimePicker.Time;
+            var startDateTime = StartDatePicker.Date.Value + StartTimePicker.Time.Value;
+            var endDateTime = EndDatePicker.Date.Value + EndTimePicker.Time.Value;
 
             if (startDateTime >= endDateTime)
             {

@@ -1,5 +1,4 @@
 using MideTra.Models;
-using MideTra.Pages.Sales;
 using System.Text;
 using System.Text.Json;
 using System.Net.Http.Json;
