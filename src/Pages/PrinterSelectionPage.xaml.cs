@@ -103,7 +103,7 @@ namespace MideTra.Pages
                 return;
             }
 
-            var satirlar = LoadTahsilatSatirlari();
+            var satirlar = await LoadTahsilatSatirlari();
             string receiptContent = GenerateReceiptContent(satirlar, templateType);
 
             // The printer is remembered before printing, so it is saved even when the connection
@@ -152,13 +152,25 @@ namespace MideTra.Pages
             return receiptContent.ToString();
         }
 
-        private List<TahsilatMasrafModel> LoadTahsilatSatirlari()
+        // The saved lines of this document, read as TahsilatMasrafPage lists them.
+        private async Task<List<TahsilatMasrafModel>> LoadTahsilatSatirlari()
         {
-            return new List<TahsilatMasrafModel>
+            try
             {
-                new TahsilatMasrafModel { Aciklama = "Satış", Alacak = 1000.0, KullaniciAdi = "Demo" },
-                new TahsilatMasrafModel { Aciklama = "Hizmet", Alacak = 500.0, KullaniciAdi = "Demo" }
-            };
+                using (var client = new HttpClient())
+                {
+                    var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Tahsilat/GetTahsilatMasrafBySeriSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={_evrakSeri}&evrakSiraNo={_evrakSira}&musteriKodu={_musteriKodu}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        return await response.Content.ReadFromJsonAsync<List<TahsilatMasrafModel>>() ?? new List<TahsilatMasrafModel>();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "Liste yüklenemedi: " + ex.Message, "Tamam");
+            }
+            return new List<TahsilatMasrafModel>();
         }
 
         private async Task<bool> SetEvrakYazdirildi(string kullaniciAdi, string lisansNumarasi, string sirketAdi, string evrakSeri, string evrakSira, string evrakTipi, string normalIade)
