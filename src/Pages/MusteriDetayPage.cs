@@ -124,11 +124,11 @@ namespace MideTra.Pages
                     CalismaDovizTipiAdiLabel.Text = d.CalismaDovizTipiAdi;
                     AktifLabel.Text = evetHayir(d.Aktif);
                     SatisDursunLabel.Text = evetHayir(d.SatisDursun);
-                    Banka1Label.Text = $"{d.BankaAdi1} {d.BankaSube1}";
+                    Banka1Label.Text = $"{d.BankaAdi1} {d.BankaSube1}".Trim();
                     Banka1IBANLabel.Text = d.BankaHesap1;
-                    Banka2Label.Text = $"{d.BankaAdi2} {d.BankaSube2}";
+                    Banka2Label.Text = $"{d.BankaAdi2} {d.BankaSube2}".Trim();
                     Banka12BANLabel.Text = d.BankaHesap2;
-                    Banka3Label.Text = $"{d.BankaAdi3} {d.BankaSube3}";
+                    Banka3Label.Text = $"{d.BankaAdi3} {d.BankaSube3}".Trim();
                     Banka3IBANLabel.Text = d.BankaHesap3;
 
                     response = await client.GetAsync($"api/Musteri/GetMusteriBakiye?{kimlik}");

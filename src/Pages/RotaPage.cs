@@ -137,10 +137,10 @@ public class RotaPage : ContentPage
 
     private object RotaSatiri()
     {
-        Label Etiket(string yol, string bicim = null, bool kalin = false) 
+        Label Etiket(string yol, string bicim = null, bool kalin = false)
         {
             var label = new Label { FontSize = 14, FontAttributes = kalin ? FontAttributes.Bold : FontAttributes.None };
-            label.SetBinding(Label.TextProperty, new Binding(yol, stringFormat: bicim));
+            label.SetBinding(Label.TextProperty, new Binding(yol, stringFormat: bicim) { TargetNullValue = "" });
             return label;
         }
 
