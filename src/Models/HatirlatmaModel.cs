@@ -9,6 +9,7 @@ namespace MideTra.Models
     {
         public int ID { get; set; }
         public string MUSTERIKODU { get; set; }
+        public string UNVAN { get; set; }
         public DateTime? TARIH { get; set; }
         public string ACIKLAMA { get; set; }
         public int? AKTIF { get; set; }
