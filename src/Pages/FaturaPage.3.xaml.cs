@@ -6,10 +6,7 @@ using System.Net.Http.Json;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using SkiaSharp;
-using MideTra.Service;
-using static MideTra.Service.ApiService;
 using Microsoft.Maui.Devices.Sensors;
-using MideTra.Pages.Evrak;
 
 namespace MideTra.Pages;
 
@@ -362,9 +359,9 @@ public partial class FaturaPage : TabbedPage
             BirimKodu = StokAnaBirimi.Text, // var olan haliyle gönder
             EvrakSeri = EvrakSeriEntry.Text,
             EvrakSira = long.Parse(EvrakSiraEntry.Text),
-            EvrakTarihi = EvrakTarihiPicker.Date,
-            Teslimtarihi = TeslimTarihiPicker.Date,
-            OdemeTarihi = OdemeTarihiPicker.Date,
+            EvrakTarihi = EvrakTarihiPicker.Date ?? DateTime.Today,
+            Teslimtarihi = TeslimTarihiPicker.Date ?? DateTime.Today,
+            OdemeTarihi = OdemeTarihiPicker.Date ?? DateTime.Today,
             MusteriKodu = _musteriKodu,
             DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
             DovizKuru = 1,
@@ -526,9 +523,9 @@ public partial class FaturaPage : TabbedPage
             BirimKodu = kampanyaBilgisi.BirimKoduKoduHediye,
             EvrakSeri = EvrakSeriEntry.Text,
             EvrakSira = long.Parse(EvrakSiraEntry.Text),
-            EvrakTarihi = EvrakTarihiPicker.Date,
-            Teslimtarihi = TeslimTarihiPicker.Date,
-            OdemeTarihi = OdemeTarihiPicker.Date,
+            EvrakTarihi = EvrakTarihiPicker.Date ?? DateTime.Today,
+            Teslimtarihi = TeslimTarihiPicker.Date ?? DateTime.Today,
+            OdemeTarihi = OdemeTarihiPicker.Date ?? DateTime.Today,
             MusteriKodu = _musteriKodu,
             DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
             DovizKuru = 1,

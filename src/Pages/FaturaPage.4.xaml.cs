@@ -7,12 +7,9 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
-using MideTra.Components;
 using MideTra.Models;
 using MideTra.Pages.Fatura;
-using MideTra.Pages.Musteri;
 using MideTra.Pages.Stok;
-using MideTra.Pages.Stok.Fiyat_Manuel_Fatura;
 using Newtonsoft.Json;
 
 namespace MideTra.Pages

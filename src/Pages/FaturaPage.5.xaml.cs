@@ -75,7 +75,6 @@ public partial class FaturaPage : TabbedPage
             await DisplayAlert("Hata", "Bir hata oluştu: " + ex.Message, "Tamam");
         }
     }
-    bool isBarkodOkuyucuKullaniyor;
     private async void OnBarkodSearch(object sender, EventArgs e)
     {
         // A camera scan and a typed search can both reach this handler. The flag drops a second
@@ -542,7 +541,6 @@ public partial class FaturaPage : TabbedPage
         // value while the user is still typing.
         await EvrakYukle();
     }
-    int secilenDepoNo;
     private void DepoPicker_SelectedIndexChanged(object sender, EventArgs e)
     {
         if (DepoPicker.SelectedItem is DepoModel selectedDepo)

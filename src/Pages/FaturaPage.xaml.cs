@@ -14,7 +14,6 @@ using MideTra.Models;
 using ZXing;
 using ZXing.Net.Maui;
 using ZXing.QrCode.Internal;
-using CommunityToolkit.Maui.Core.Extensions;
 
 namespace MideTra.Pages
 {
@@ -562,7 +561,7 @@ namespace MideTra.Pages
                 // after all loads, so any date a load set on the picker is also shifted. It
                 // changes only the picker, not OdemeTarihi.
                 TimeSpan fark = TimeSpan.FromDays(_musteriDetay.OrtalamaVade);
-                OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Add(fark);
+                OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Value.Add(fark);
                 // When only one currency is offered, it is selected automatically so the user does
                 // not have to pick it.
                 if (DovizTipiPicker.Items.Count == 1)

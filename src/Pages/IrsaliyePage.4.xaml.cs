@@ -477,7 +477,7 @@ namespace MideTra.Pages
             {
                 EvrakSeri = EvrakSeriEntry.Text,
                 EvrakSira = long.Parse(EvrakSiraEntry.Text),
-                EvrakTarihi = EvrakTarihiPicker.Date // Datepicker'dan seçilen tarih
+                EvrakTarihi = EvrakTarihiPicker.Date ?? DateTime.Today // Datepicker'dan seçilen tarih
             };
 
             // The printer page takes the totals and lines as they are at this moment. It does not

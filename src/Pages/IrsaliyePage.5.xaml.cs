@@ -8,8 +8,6 @@ using PdfSharpCore.Drawing;
 using MideTra.Models;
 using Microsoft.Maui.Graphics;
 using Microcharts;
-using CommunityToolkit.Maui.Core;
-using MediaPickerOptions = Microsoft.Maui.Storage.MediaPickerOptions;
 
 namespace MideTra.Pages;
 

@@ -4,13 +4,10 @@ using Microsoft.Maui.Platform;
 using Microsoft.Maui.Handlers;
 using Newtonsoft.Json;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using MideTra.Pages.Irsaliye;
-using MideTra.Pages.PdfYazdirma;
 using Microsoft.Maui.Media;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
-using CommunityToolkit.Maui.Views;
 using ZXing.Net.Maui.Controls;
 using ZXing.Net.Maui;
 

@@ -2,15 +2,12 @@ using System.Collections.ObjectModel;
 using System.Text.Json;
 using Microsoft.Maui.Controls;
 using MideTra.Models;
-using CustomUI;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Drawing;
 using Microsoft.Maui.Devices.Sensors;
 using ZXing.Net.Maui;
 using ZXing.Net.Maui.Controls;
 using System.Net.Http;
-using CommunityToolkit.Maui.Views;
-using MideTra.Pages.StokBilgi;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Linq;
@@ -21,7 +18,6 @@ using Microsoft.Maui.Media;
 using System.Reflection.Metadata;
 using Command = Microsoft.Maui.Controls.Command;
 using Microsoft.Maui.Layouts;
-using CommunityToolkit.Maui.Extensions;
 
 namespace MideTra.Pages;
 
@@ -514,7 +510,7 @@ public partial class IrsaliyePage : TabbedPage
             // and a term of 0 leaves it on today. This runs only for a new document, so running it
             // a second time would push the date out again.
             TimeSpan zaman = TimeSpan.FromDays(_musteriDetay.OrtalamaVade);
-            OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Add(zaman);
+            OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Value.Add(zaman);
             // When only one currency is offered it is selected automatically, so the user does not
             // have to pick the only choice.
             if (DovizTipiPicker.Items.Count == 1)

@@ -1,5 +1,4 @@
 using MideTra.Models;
-using MideTra.Service;
 using Microsoft.Maui.Controls;
 using ZXing.Net.Maui;
 

@@ -1,0 +1,167 @@
+using System.Text.Json;
+using Microsoft.Maui.Storage;
+using MideTra.Models;
+
+namespace MideTra.Pages;
+
+/// <summary>
+/// Header lock, campaign list and the Toplamlar tab's buttons of the invoice page, written after
+/// IrsaliyePage.4/.6 and SiparisPage.3, against api/Fatura/....
+/// </summary>
+public partial class FaturaPage : TabbedPage
+{
+    /// <summary>
+    /// The header stays editable only while the invoice has no lines; the status labels show the
+    /// cancelled, transferred and printed state.
+    /// </summary>
+    private async Task EvrakUstBilgiKiilitlemeIslemleri()
+    {
+        bool satirYok = EklenenSatirlar.Count == 0;
+        EvrakSeriEntry.IsEnabled = EvrakSiraEntry.IsEnabled = EvrakTarihiPicker.IsEnabled = TeslimTarihiPicker.IsEnabled = satirYok;
+        DovizTipiPicker.IsEnabled = OdemeTarihiPicker.IsEnabled = OzelKodPicker.IsEnabled = satirYok;
+        if (!satirYok)
+        {
+            DepoPicker.IsEnabled = false;
+            OdemeTipiPicker.IsEnabled = false;
+        }
+        IptalLabel.Text = "İptal Durumu: " + (Iptal ? "Evet" : "Hayır");
+        AktarildiLabel.Text = "Aktarıldı Durumu: " + (Aktarildi ? "Evet" : "Hayır");
+        YazdirildiLabel.Text = $"Yazdırma Durumu: {(YazdirmaSayisi == 0 ? "Hayır" : "Evet")} :{YazdirmaSayisi} Kez";
+    }
+
+    /// <summary>
+    /// Active campaigns for the customer, each marked "Uygula" or "Kaldır" by whether this invoice
+    /// already carries its lines. An incoming invoice shows none.
+    /// </summary>
+    private async Task LoadKampanyalar()
+    {
+        if (_girisCikisTipi == "GIRIS")
+        {
+            KampanyalarFrame.IsVisible = false;
+            return;
+        }
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var yetki = $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+            var response = await client.GetAsync($"{_apiUrl}/api/Kampanya/GetAktifKampanyalar?{yetki}&musteriKodu={_musteriDetay.MusteriKodu}&sektorKodu={_musteriDetay.SektorKodu}");
+            if (!response.IsSuccessStatusCode)
+            {
+                await DisplayAlert("Bilgi", "Müşteriye Uygun Kampanya bulunamadı.", "Tamam");
+                return;
+            }
+            var secenekler = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+            var kampanyaListesi = JsonSerializer.Deserialize<List<KampanyaModel>>(await response.Content.ReadAsStringAsync(), secenekler);
+            Kampanyalar.Clear();
+            foreach (var kampanya in kampanyaListesi.Where(k => k != null))
+            {
+                var kontrol = await client.GetAsync($"{_apiUrl}/api/Kampanya/KontrolKampanyaDurumuFatura?{yetki}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={kampanya.KampanyaKodu}");
+                if (kontrol.IsSuccessStatusCode)
+                {
+                    var sonuc = JsonSerializer.Deserialize<Dictionary<string, string>>(await kontrol.Content.ReadAsStringAsync(), secenekler);
+                    if (sonuc != null && sonuc.TryGetValue("Durum", out string durum))
+                    {
+                        kampanya.Durum = durum;
+                    }
+                }
+                else
+                {
+                    kampanya.Durum = "Uygula";
+                }
+                Kampanyalar.Add(kampanya);
+            }
+            KampanyaCollectionView.ItemsSource = Kampanyalar;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", $"Kampanyalar yüklenirken bir hata oluştu: {ex.Message}", "Tamam");
+        }
+    }
+
+    /// <summary>Lines are already on the server; saving marks the invoice as kept and printable.</summary>
+    private async void OnKaydetButtonClicked(object sender, EventArgs e)
+    {
+        if (EklenenSatirlar.Count == 0)
+        {
+            await DisplayAlert("Uyarı", "Henüz ürün eklenmediği için Kaydedilemez!", "Tamam");
+            return;
+        }
+        Kaydedildimi = true;
+        await DisplayAlert("Bilgi", "Evrak başarıyla kaydedildi.", "Tamam");
+    }
+
+    /// <summary>
+    /// Deletes the invoice without asking; refused without the SatisIptal right or once printed.
+    /// Failures are shown, not rethrown.
+    /// </summary>
+    private async Task DeleteEvrak(string evrakSeri, long evrakSira, string alisSatisTipi, string evrakTipi, string normalIade)
+    {
+        if (!Preferences.Default.Get("SatisIptal", false))
+        {
+            await DisplayAlert("Hata", "Fatura İptal Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
+            return;
+        }
+        if (YazdirmaSayisi > 0)
+        {
+            await DisplayAlert("Hata", "Yazdırılmış Evrak Silinemez. Yöneticiniz ile görüşünüz.", "Tamam");
+            return;
+        }
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var response = await client.DeleteAsync($"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}");
+            if (response.IsSuccessStatusCode)
+            {
+                await DisplayAlert("Başarılı", "Fatura başarıyla silindi.", "Tamam");
+                await LoadSatirlarAsync();
+                await LoadToplamlarAsync();
+                await EvrakUstBilgiKiilitlemeIslemleri();
+            }
+            else
+            {
+                await DisplayAlert("Hata", "Fatura silinemedi: " + await response.Content.ReadAsStringAsync(), "Tamam");
+            }
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", "Bir hata oluştu: " + ex.Message, "Tamam");
+        }
+    }
+
+    private async void OnEvrakSilButtonClicked(object sender, EventArgs e)
+    {
+        if (await DisplayAlert("Uyarı", "Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır"))
+        {
+            await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+        }
+    }
+
+    private async void OnYazdirButtonClicked(object sender, EventArgs e)
+    {
+        if (!Kaydedildimi)
+        {
+            await DisplayAlert("Uyarı", "Kaydedilmeden evrak yazdırılamaz?", "Tamam");
+            return;
+        }
+        if (EklenenSatirlar.Count == 0)
+        {
+            await DisplayAlert("Uyarı", "Henüz ürün eklenmediği için Yazdırılamaz!", "Tamam");
+            return;
+        }
+        await Navigation.PushAsync(new PrinterSelectionPageFatura(_kullaniciAdi, _lisansNumarasi, _sirketAdi, EvrakSeriEntry.Text,
+            long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade, _musteriDetay, IskontosuzAraToplam, AraToplam,
+            IskontoToplami, KDVToplami, GenelToplam, EvrakTarihiPicker.Date ?? BugunTarihi, EklenenSatirlar));
+    }
+
+    /// <summary>Opens a collection ("A", TAHSILAT) for this customer; needs the Tahsilat right.</summary>
+    private async void OnTahsilatAlButtonClicked(object sender, EventArgs e)
+    {
+        if (!Preferences.Default.Get("Tahsilat", false))
+        {
+            await DisplayAlert("Hata", "Tahsilat Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
+            return;
+        }
+        await Navigation.PushAsync(new TahsilatMasrafPage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, MusteriKoduLabel.Text, UnvanLabel.Text,
+            AdresLabel.Text, IlIlceLabel.Text, "A", "TAHSILAT"));
+    }
+}
