@@ -634,7 +634,9 @@ public partial class IrsaliyePage : TabbedPage
             kdvToplamLabel.SetBinding(Label.TextProperty, "KDVTutari");
             genelToplamLabel.SetBinding(Label.TextProperty, "GenelToplam");
             deleteButton.SetBinding(Button.CommandParameterProperty, ".");
-            deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.SatirSilCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(CollectionView))));
+            deleteButton.Clicked += OnSilClicked;
+            editButton.SetBinding(Button.CommandParameterProperty, ".");
+            editButton.Clicked += OnDetayClicked;
 
 
 
