@@ -92,19 +92,19 @@ public partial class FaturaPage : TabbedPage
 
     /// <summary>
     /// Deletes the invoice without asking; refused without the SatisIptal right or once printed.
-    /// Failures are shown, not rethrown.
+    /// Failures are shown, not rethrown; true when the server deleted it.
     /// </summary>
-    private async Task DeleteEvrak(string evrakSeri, long evrakSira, string alisSatisTipi, string evrakTipi, string normalIade)
+    private async Task<bool> DeleteEvrak(string evrakSeri, long evrakSira, string alisSatisTipi, string evrakTipi, string normalIade)
     {
         if (!Preferences.Default.Get("SatisIptal", false))
         {
             await DisplayAlert("Hata", "Fatura İptal Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
-            return;
+            return false;
         }
         if (YazdirmaSayisi > 0)
         {
             await DisplayAlert("Hata", "Yazdırılmış Evrak Silinemez. Yöneticiniz ile görüşünüz.", "Tamam");
-            return;
+            return false;
         }
         try
         {
@@ -112,27 +112,48 @@ public partial class FaturaPage : TabbedPage
             var response = await client.DeleteAsync($"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}");
             if (response.IsSuccessStatusCode)
             {
-                await DisplayAlert("Başarılı", "Fatura başarıyla silindi.", "Tamam");
-                await LoadSatirlarAsync();
-                await LoadToplamlarAsync();
-                await EvrakUstBilgiKiilitlemeIslemleri();
+                return true;
             }
-            else
-            {
-                await DisplayAlert("Hata", "Fatura silinemedi: " + await response.Content.ReadAsStringAsync(), "Tamam");
-            }
+            await DisplayAlert("Hata", "Fatura silinemedi: " + await response.Content.ReadAsStringAsync(), "Tamam");
         }
         catch (Exception ex)
         {
             await DisplayAlert("Hata", "Bir hata oluştu: " + ex.Message, "Tamam");
         }
+        return false;
+    }
+
+    /// <summary>
+    /// Leaving asks first; an invoice that was never saved ("Kaydet") is deleted on the way out,
+    /// as on the delivery-note and quick-sale pages.
+    /// </summary>
+    protected override bool OnBackButtonPressed()
+    {
+        Dispatcher.Dispatch(async () =>
+        {
+            string soru = Kaydedildimi ? "Evrak kaydedildi. Çıkmak istediğinize emin misiniz?"
+                : "Evrak kaydedilmedi. Kaydedilmediği için silinecektir. Çıkmak istediğinize emin misiniz?";
+            if (await DisplayAlert("Uyarı", soru, "Evet", "Hayır"))
+            {
+                if (!Kaydedildimi && EklenenSatirlar.Count > 0)
+                {
+                    await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                }
+                await Navigation.PopAsync();
+            }
+        });
+        return true;
     }
 
     private async void OnEvrakSilButtonClicked(object sender, EventArgs e)
     {
-        if (await DisplayAlert("Uyarı", "Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır"))
+        if (await DisplayAlert("Uyarı", "Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır")
+            && await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade))
         {
-            await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+            await DisplayAlert("Başarılı", "Fatura başarıyla silindi.", "Tamam");
+            await LoadSatirlarAsync();
+            await LoadToplamlarAsync();
+            await EvrakUstBilgiKiilitlemeIslemleri();
         }
     }
 
