@@ -8,8 +8,6 @@ using PdfSharpCore.Drawing;
 using MideTra.Models;
 using Microsoft.Maui.Graphics;
 using Microcharts;
-using CommunityToolkit.Maui.Core;
-using MediaPickerOptions = Microsoft.Maui.Storage.MediaPickerOptions;
 
 namespace MideTra.Pages;
 
@@ -636,7 +634,9 @@ public partial class IrsaliyePage : TabbedPage
             kdvToplamLabel.SetBinding(Label.TextProperty, "KDVTutari");
             genelToplamLabel.SetBinding(Label.TextProperty, "GenelToplam");
             deleteButton.SetBinding(Button.CommandParameterProperty, ".");
-            deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.SatirSilCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(CollectionView))));
+            deleteButton.Clicked += OnSilClicked;
+            editButton.SetBinding(Button.CommandParameterProperty, ".");
+            editButton.Clicked += OnDetayClicked;
 
 
 
