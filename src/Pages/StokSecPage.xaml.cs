@@ -378,10 +378,8 @@ namespace MideTra.Pages
             // must change the third-level picker instead.
             if (!string.IsNullOrEmpty(searchTerm))
             {
-                // The category codes here come from SelectedItem.ToString(), not from KategoriKodu
-                // as in OnAltKategori2Changed; an unselected picker passes null, which picks the
-                // less filtered endpoint.
-                await SearchStokByKategori(searchTerm, KategoriSpinner.SelectedItem?.ToString(), AltKategori1Spinner.SelectedItem?.ToString(), AltKategori2Spinner.SelectedItem?.ToString());
+                // An unselected picker passes null, which picks the less filtered endpoint.
+                await SearchStokByKategori(searchTerm, (KategoriSpinner.SelectedItem as KategoriModel)?.KategoriKodu, (AltKategori1Spinner.SelectedItem as AltKategoriModel1)?.KategoriKodu, (AltKategori2Spinner.SelectedItem as AltKategoriModel2)?.KategoriKodu);
             }
         }
     }

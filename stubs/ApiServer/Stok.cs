@@ -25,7 +25,6 @@ public static class StokApi
     static object Kategoriler(SirketVerisi v, int seviye, string ust) =>
         v.Kategoriler.Where(c => c.SEVIYE == seviye && (ust == null || c.USTKATEGORIKODU == ust)).Select(c => new { c.KATEGORIKODU, c.KATEGORIADI }).ToList();
 
-    static string KategoriSuzgeci(SirketVerisi v, string kod) => v.Kategoriler.Any(c => c.KATEGORIKODU == kod) ? kod : "";
 
     static bool Benzer(string metin, string[] parcalar)
     {
@@ -42,9 +41,9 @@ public static class StokApi
     static object Ara(SirketVerisi v, Kullanici k, HttpRequest r)
     {
         var parcalar = r.Q("searchTerm", "aranan").Split('%', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-        var ana = KategoriSuzgeci(v, r.Q("anaKategori", "anaKategoriKodu"));
-        var alt1 = KategoriSuzgeci(v, r.Q("altKategori1", "altKategoriKodu1"));
-        var alt2 = KategoriSuzgeci(v, r.Q("altKategori2", "altKategoriKodu2"));
+        var ana = r.Q("anaKategori", "anaKategoriKodu");
+        var alt1 = r.Q("altKategori1", "altKategoriKodu1");
+        var alt2 = r.Q("altKategori2", "altKategoriKodu2");
         var liste = v.Stoklar.Where(x => (ana == "" || x.ANAKATEGORIKODU == ana) && (alt1 == "" || x.ALTKATEGORIKODU1 == alt1) && (alt2 == "" || x.ALTKATEGORIKODU2 == alt2))
             .Where(x => new[] { x.STOKKODU, x.STOKADI, x.OZELKOD10 }.Concat(v.Birimler(x.STOKKODU).Select(u => u.BARKOD)).Any(t => Benzer(t, parcalar)))
             .OrderBy(x => x.STOKKODU, StringComparer.Ordinal).AsEnumerable();
