@@ -139,7 +139,7 @@ namespace MideTra.Pages
         {
             // A user whose Yonetici preference equals 1 is refused here before any dialog or
             // request.
-            int yonetici = Preferences.Get<int>("Yonetici", 0);
+            int yonetici = Preferences.Get("Yonetici", 0);
             if (int.Parse(yonetici.ToString()) == 1)
             {
                 await DisplayAlert("Hata", "Sayim İptal Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
@@ -233,7 +233,7 @@ namespace MideTra.Pages
         /// </summary>
         private async Task DeleteEvrak(string evrakSeri, long evrakSira)
         {
-            int yoneticiCount = int.Parse(Preferences.Get<int>("Yonetici", 0).ToString());
+            int yoneticiCount = int.Parse(Preferences.Get("Yonetici", 0).ToString());
             if (yoneticiCount == 0)
             {
                 await Application.Current.MainPage.DisplayAlert("Hata", "Yonetici Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
@@ -275,7 +275,7 @@ namespace MideTra.Pages
         /// </summary>
         private async Task DeleteEvrakOnayAlarak(string evrakSeri, long evrakSira, string alisSatisTipi, string evrakTipi, string normalIade)
         {
-            bool sayimIptal = bool.Parse(Preferences.Get<bool>("SayimIptal", false).ToString());
+            bool sayimIptal = bool.Parse(Preferences.Get("SayimIptal", false).ToString());
             if (!sayimIptal)
             {
                 await DisplayAlert("Hata", "Sayim İptal Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");

@@ -2,13 +2,11 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Media;
 using MideTra.Models;
-using MideTra.Pages.Musteri;
 using MideTra.Services;
 using System.Net.Http.Json;
 using System.Text.Json;
 using ZXing.Net.Maui;
 using static System.Net.Mime.MediaTypeNames;
-using Camera = Microsoft.Maui.Media.Camera;
 using Preferences = Microsoft.Maui.Storage.Preferences;
 namespace MideTra.Pages
 {
@@ -251,9 +249,9 @@ namespace MideTra.Pages
 
                 EvrakSeri = EvrakSeriEntry.Text,
                 EvrakSira = long.Parse(EvrakSiraEntry.Text),
-                EvrakTarihi = EvrakTarihiPicker.Date,
-                Teslimtarihi = TeslimTarihiPicker.Date,
-                OdemeTarihi = OdemeTarihiPicker.Date,
+                EvrakTarihi = EvrakTarihiPicker.Date.Value,
+                Teslimtarihi = TeslimTarihiPicker.Date.Value,
+                OdemeTarihi = OdemeTarihiPicker.Date.Value,
                 MusteriKodu = _musteriKodu,
                 DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
                 DovizKuru = 1,
@@ -463,9 +461,9 @@ namespace MideTra.Pages
 
                 EvrakSeri = EvrakSeriEntry.Text,
                 EvrakSira = long.Parse(EvrakSiraEntry.Text),
-                EvrakTarihi = EvrakTarihiPicker.Date,
-                Teslimtarihi = TeslimTarihiPicker.Date,
-                OdemeTarihi = OdemeTarihiPicker.Date,
+                EvrakTarihi = EvrakTarihiPicker.Date.Value,
+                Teslimtarihi = TeslimTarihiPicker.Date.Value,
+                OdemeTarihi = OdemeTarihiPicker.Date.Value,
                 MusteriKodu = _musteriKodu,
                 DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
                 DovizKuru = 1,

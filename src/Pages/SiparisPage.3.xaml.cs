@@ -468,7 +468,7 @@ namespace MideTra.Pages
             {
                 EvrakSeri = EvrakSeriEntry.Text,
                 EvrakSira = long.Parse(EvrakSiraEntry.Text),
-                EvrakTarihi = EvrakTarihiPicker.Date
+                EvrakTarihi = EvrakTarihiPicker.Date.Value
             };
 
             var printerSelectionPage = new PrinterSelectionPageSiparis(_kullaniciAdi, _lisansNumarasi, _sirketAdi, EvrakSeriEntry.Text,
@@ -555,7 +555,7 @@ namespace MideTra.Pages
             try
             {
                 // Yeni belge tarihine göre vade tarihi güncelle
-                var vadeTarihi = e.NewDate.AddDays(_seciliVadeGun);
+                var vadeTarihi = e.NewDate.Value.AddDays(_seciliVadeGun);
 
                 OdemeTarihi = vadeTarihi;
                 if (OdemeTarihiPicker != null)

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using MideTra.Models;
-using MideTra.Repositories;
 using System;
 using System.Linq;
 using System.Net.Http.Json;
@@ -92,20 +91,20 @@ public partial class SiparisPage : TabbedPage
             // Hands the picker the current header values; unset pickers fall back to "TL", "ACIK"
             // and "0". KDV mode is 1 only for sales documents.
             var page = new StokSecMiktarliSiparisPage(
-                LisansNumarasi: this._lisansNumarasi,
-                KullaniciAdi: this._kullaniciAdi,
-                SirketAdi: this._sirketAdi,
-                MusteriKodu: this._musteriKodu,
-                DovizTipi: this.DovizTipiPicker?.SelectedItem?.ToString() ?? "TL",
-                DepoNo: this.secilenDepoNo,
-                KDVDurum: this._alisSatisTipi == "SATIS" ? 1 : 0,
-                MusteriDetay: musteriDetay,
-                EvrakSeri: EvrakSeriEntry?.Text ?? string.Empty,
-                EvrakSira: EvrakSiraEntry?.Text ?? string.Empty,
-                AlisSatisTipi: this._alisSatisTipi,
-                EvrakTipi: this._evrakTipi,
-                OdemeTipi: OdemeTipiPicker?.SelectedItem?.ToString() ?? "ACIK",
-                OzelKodu: OzelKodPicker?.SelectedItem?.ToString() ?? "0"
+                lisansNumarasi: this._lisansNumarasi,
+                kullaniciAdi: this._kullaniciAdi,
+                sirketAdi: this._sirketAdi,
+                musteriKodu: this._musteriKodu,
+                dovizTipi: this.DovizTipiPicker?.SelectedItem?.ToString() ?? "TL",
+                depoNo: this.secilenDepoNo,
+                tipi: this._alisSatisTipi == "SATIS" ? 1 : 0,
+                musteriDetay: musteriDetay,
+                evrakSeri: EvrakSeriEntry?.Text ?? string.Empty,
+                evrakSira: EvrakSiraEntry?.Text ?? string.Empty,
+                alisSatisTipi: this._alisSatisTipi,
+                evrakTipi: this._evrakTipi,
+                odemeTipi: OdemeTipiPicker?.SelectedItem?.ToString() ?? "ACIK",
+                ozelKod: OzelKodPicker?.SelectedItem?.ToString() ?? "0"
             );
 
             // Satır ekleme callback'i

@@ -96,7 +96,7 @@ namespace MideTra.Pages
                 };
                 // Border colour comes from SiraNo through the converter looked up when the row is
                 // built. If no converter is found under that key, the binding runs without one.
-                satirFrame.SetBinding(Frame.BorderColorProperty, new Binding("SiraNo", converter: FindConverter("AltRowColor")));
+                satirFrame.SetBinding(Microsoft.Maui.Controls.Frame.BorderColorProperty, new Binding("SiraNo", converter: FindConverter("AltRowColor")));
 
                 return satirFrame;
             });

@@ -213,11 +213,6 @@ namespace MideTra.Pages
         }
 
 
-        protected override async void OnAppearing()
-        {
-            base.OnAppearing();
-        }
-
         
 
         /// <summary>
@@ -375,7 +370,7 @@ namespace MideTra.Pages
                     _musteriKodu,
                     dovizTipi: dovizTipi,
                     depoNo: secilenDepoNo,
-                    fiyatTipi: fiyatTipi,
+                    tipi: fiyatTipi,
                     musteriDetay: _musteriDetay,
                     evrakSeri: EvrakSeriEntry?.Text ?? "",
                     evrakSira: EvrakSiraEntry?.Text ?? "",
@@ -462,7 +457,7 @@ namespace MideTra.Pages
                 _musteriKodu,
                 dovizTipi: dovizTipi,
                 depoNo: secilenDepoNo,
-                fiyatTipi: fiyatTipi,
+                tipi: fiyatTipi,
                 alisSatisTipi: _alisSatisTipi,
                 evrakTipi: _evrakTipi,
                 odemeTipi: odemeTipi,
@@ -534,7 +529,7 @@ namespace MideTra.Pages
                 _musteriKodu,
                 dovizTipi: dovizTipi,
                 depoNo: secilenDepoNo,
-                fiyatTipi: fiyatTipi,
+                tipi: fiyatTipi,
                 alisSatisTipi: _alisSatisTipi,
                 evrakTipi: _evrakTipi,
                 odemeTipi: odemeTipi,

@@ -1,4 +1,6 @@
 using MideTra.Models;
+using MideTra.Converters;
+using MauiColor = Microsoft.Maui.Graphics.Color;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -281,64 +283,6 @@ public partial class SiparisPage : TabbedPage
         }
     }
     /// <summary>
-    /// Callback handed to the quick-add page; it builds a row from the chosen stock, unit,
-    /// quantities, four discounts and note, then recalculates.
-    /// </summary>
-    private async void HizliEkleSatir(StokModel stok, double miktar, double mfMiktar, BirimModel birim, double isk1, double isk2, double isk3, double isk4, string aciklama)
-    {
-        try
-        {
-            // UI threadine geçerek KaydedilenSatirlar'a ekleme yapıyoruz
-            await MainThread.InvokeOnMainThreadAsync(async () =>
-            {
-                KaydedilenSatirlar.Add(new StokSatirModel
-                {
-                    SiraNo = KaydedilenSatirlar.Count + 1,
-                    StokKodu = stok.StokKodu,
-                    StokAdi = stok.StokAdi,
-                    Aciklama = aciklama,
-                    Fiyat = stok.Fiyat,
-                    KdvOrani = stok.KdvOrani,
-                    Iskonto1 = isk1,
-                    Iskonto2 = isk2,
-                    Iskonto3 = isk3,
-                    Iskonto4 = isk4,
-                    BirimKodu = birim.BirimKodu,
-                    Miktar = miktar,
-                    MfMiktar = mfMiktar,
-                    ToplamTutar = 0,
-                    ToplamIskontoTutari = 0,
-                    TutarKdvHaric = 0,
-                    ToplamKdv = 0,
-                    AraToplam = 0,
-                    IskontosuzAraToplam = 0,
-                    IskontoToplami = 0,
-                    KdvToplami = 0,
-                    GenelToplam = 0
-                });
-
-                // The index passed is the position of the new line across both collections,
-                // counting loaded rows before quick-added ones; with 2 loaded rows and 3
-                // quick-added ones it is 4. Changing the order of the two collections or dropping
-                // the minus one shifts it to the wrong row.
-                CalHesaplaBirimKodu(EyuklenenSatirlar.Count + KaydedilenSatirlar.Count - 1);
-                // Runs after the per-row calculation so the document totals include the row that
-                // was just computed; the row itself is added with all amounts at zero and only
-                // gets values from these two calls.
-                HesaplaGenelToplamlari();
-                // Selecting the newest row is safe here because a row was added just above, so
-                // Last never meets an empty collection.
-                ListViewSatirlar.SelectedItem = KaydedilenSatirlar.Last();
-                // Clearing the search field readies it for the next scan after each addition.
-                Barkod.Text = "";
-            });
-        }
-        catch (Exception ex)
-        {
-            await DisplayAlert("Hata", "Hızlı ekleme sırasında satır kaydedilemedi: " + ex.Message, "Tamam");
-        }
-    }
-    /// <summary>
     /// Opens the quick-add page for the stock currently shown and passes HizliEkleSatir as the
     /// callback that writes the chosen line back here.
     /// </summary>
@@ -353,9 +297,7 @@ public partial class SiparisPage : TabbedPage
         }
 
         var sGonderilenStokKodu = StokKoduLabel.Text;
-        var dbYolu = Constants.DatabasePath;
-        var hizliEklePage = new HizliEklePage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, dbYolu, _apiUrl, StokKoduLabel.Text, _turkiyeFlag, _abdFlag, HizliEkleSatir);
-        await Navigation.PushAsync(hizliEklePage);
+        await HizliEkle();
     }
     /// <summary>
     /// Parameterless constructor with default header values; session values, the customer and the
@@ -606,6 +548,433 @@ public partial class SiparisPage : TabbedPage
     Button ButtonYazdir;
     Button ButtonTahsilatAl;
     Button ButtonEvrakSil;
+
+    private void InitializeComponent()
+    {
+        Resources = new ResourceDictionary
+        {
+            { "AltRowColor", new AlternatingRowColorConverter() }
+        };
+        Title = "Siparis";
+
+        var acikGri = MauiColor.FromArgb("#F7F7F7");
+        var placeholderRengi = MauiColor.FromArgb("#757575");
+
+        Label Baslik(string text) => new Label { Text = text, VerticalOptions = LayoutOptions.Center };
+
+        Entry SayiGirisi(string placeholder, double genislik) => new Entry
+        {
+            Placeholder = placeholder,
+            PlaceholderColor = placeholderRengi,
+            Keyboard = Keyboard.Numeric,
+            WidthRequest = genislik
+        };
+
+        // Evrak sekmesi
+        IptalLabel = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start };
+        AktarildiLabel = new Label { FontSize = 18, HorizontalOptions = LayoutOptions.Start };
+        YazdirildiLabel = new Label { FontSize = 18, HorizontalOptions = LayoutOptions.Start };
+
+        MusteriKoduLabel = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start };
+        UnvanLabel = new Label { FontSize = 18, HorizontalOptions = LayoutOptions.Start };
+        AdresLabel = new Label { FontSize = 18, HorizontalOptions = LayoutOptions.Start };
+        IlIlceLabel = new Label { FontSize = 18, HorizontalOptions = LayoutOptions.Start };
+        BakiyeLabel = new Label { FontSize = 18, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start, Text = "Bakiye: " };
+
+        EvrakSeriEntry = new Entry { Placeholder = "Evrak Seri", PlaceholderColor = placeholderRengi, WidthRequest = 100 };
+        EvrakSeriEntry.TextChanged += EvrakSeriEntry_TextChanged;
+
+        EvrakSiraEntry = new Entry { Placeholder = "Evrak Sıra", PlaceholderColor = placeholderRengi, WidthRequest = 100 };
+        EvrakSiraEntry.TextChanged += EvrakSiraEntry_TextChanged;
+
+        EvrakTarihiPicker = new DatePicker { Format = "dd/MM/yyyy" };
+        EvrakTarihiPicker.SetBinding(DatePicker.DateProperty, new Binding("EvrakTarihi", BindingMode.TwoWay));
+        EvrakTarihiPicker.DateSelected += EvrakTarihiPicker_DateSelected;
+
+        TeslimTarihiPicker = new DatePicker { Format = "dd/MM/yyyy" };
+        TeslimTarihiPicker.SetBinding(DatePicker.DateProperty, new Binding("TeslimTarihi", BindingMode.TwoWay));
+
+        DepoPicker = new Picker { Title = "Depo Seçiniz", ItemDisplayBinding = new Binding("DepoAdi") };
+        DepoPicker.SetBinding(Picker.ItemsSourceProperty, "DepoListesi");
+        DepoPicker.SelectedIndexChanged += DepoPicker_SelectedIndexChanged;
+
+        DovizTipiPicker = new Picker { WidthRequest = 100 };
+        DovizTipiPicker.SetBinding(Picker.ItemsSourceProperty, "DovizTipleri");
+        DovizTipiPicker.SetBinding(Picker.SelectedItemProperty, "SeciliDovizTipi");
+
+        OdemeTipiPicker = new Picker { WidthRequest = 100 };
+        OdemeTipiPicker.SelectedIndexChanged += OdemeTipiPicker_SelectedIndexChanged;
+
+        OdemeTarihiPicker = new DatePicker { Format = "dd/MM/yyyy" };
+        OdemeTarihiPicker.SetBinding(DatePicker.DateProperty, new Binding("OdemeTarihi", BindingMode.TwoWay));
+
+        VadeGunPicker = new Picker { WidthRequest = 100 };
+        VadeGunPicker.SelectedIndexChanged += VadeGunPicker_SelectedIndexChanged;
+        foreach (var vade in new[] { "0", "15", "30", "45", "60", "90", "120" })
+        {
+            VadeGunPicker.Items.Add(vade);
+        }
+
+        OzelKodPicker = new Picker();
+        OzelKodPicker.SetBinding(Picker.ItemsSourceProperty, "OzelKodlar");
+        OzelKodPicker.SetBinding(Picker.SelectedItemProperty, "SeciliOzelKod");
+
+        var evrakSayfasi = new ContentPage
+        {
+            Title = "Evrak",
+            Content = new ScrollView
+            {
+                Content = new StackLayout
+                {
+                    Padding = 10,
+                    Spacing = 5,
+                    Children =
+                    {
+                        new Frame
+                        {
+                            BackgroundColor = acikGri,
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.BlueViolet,
+                            Content = new StackLayout { Children = { IptalLabel, AktarildiLabel, YazdirildiLabel } }
+                        },
+                        new Frame
+                        {
+                            BackgroundColor = acikGri,
+                            Padding = 3,
+                            CornerRadius = 10,
+                            BorderColor = Colors.BlueViolet,
+                            Content = new StackLayout { Children = { MusteriKoduLabel, UnvanLabel, AdresLabel, IlIlceLabel, BakiyeLabel } }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.DodgerBlue,
+                            Content = new HorizontalStackLayout
+                            {
+                                Spacing = 10,
+                                Children = { Baslik("Evrak Seri:"), EvrakSeriEntry, Baslik("Evrak Sıra:"), EvrakSiraEntry }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.DodgerBlue,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Evrak Tarihi:"), EvrakTarihiPicker }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.DodgerBlue,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Teslim Tarihi:"), TeslimTarihiPicker }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.Green,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Depo :"), DepoPicker }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 3,
+                            CornerRadius = 10,
+                            BorderColor = Colors.Green,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Döviz Tipi:"), DovizTipiPicker, Baslik("Ödeme Tipi:"), OdemeTipiPicker }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.Green,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Ödeme Tarihi:"), OdemeTarihiPicker, Baslik("Vade:"), VadeGunPicker }
+                            }
+                        },
+                        new Frame
+                        {
+                            Padding = 1,
+                            CornerRadius = 10,
+                            BorderColor = Colors.DodgerBlue,
+                            Content = new StackLayout
+                            {
+                                Orientation = StackOrientation.Horizontal,
+                                Spacing = 10,
+                                Children = { Baslik("Özel Kodu:"), OzelKodPicker }
+                            }
+                        }
+                    }
+                }
+            }
+        };
+
+        // Satirlar sekmesi
+        ButtonStokSec = new Button { Text = "Stok Seç" };
+        ButtonStokSec.Clicked += OnStokSecClicked;
+        Grid.SetColumn(ButtonStokSec, 0);
+
+        var hizliEkleButton = new Button { Text = "HIZLI EKLE", BackgroundColor = MauiColor.FromArgb("#10B981"), TextColor = Colors.White };
+        hizliEkleButton.Clicked += OnHizliEklePageAcClicked;
+        Grid.SetColumn(hizliEkleButton, 1);
+
+        var butonGrid = new Grid
+        {
+            ColumnSpacing = 8,
+            ColumnDefinitions = new ColumnDefinitionCollection
+            {
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Star)
+            },
+            Children = { ButtonStokSec, hizliEkleButton }
+        };
+
+        StokAramaBar = new SearchBar { Placeholder = "Barkod okut", PlaceholderColor = placeholderRengi, WidthRequest = 300 };
+        StokAramaBar.SearchButtonPressed += OnBarkodSearch;
+
+        ImageKameraAc = new ImageButton { Source = "camera_icon.png", WidthRequest = 50, HeightRequest = 50 };
+        ImageKameraAc.Clicked += OnBarkodCameraClicked;
+
+        StokImage = new Image { Source = "noproductmavi.png", WidthRequest = 50, HeightRequest = 50 };
+        StokKoduLabel = new Label { Text = "Stok Kodu:", VerticalOptions = LayoutOptions.Center };
+        StokAdiLabel = new Label { Text = "Stok adı:" };
+        StokAciklamaLabel = new Label { Text = "Açıklama:" };
+
+        FiyatLabel = SayiGirisi("Fiyat", 100);
+        KdvEntry = SayiGirisi("KDV", 100);
+        Iskonto1 = SayiGirisi("İsk 1", 70);
+        Iskonto2 = SayiGirisi("İsk 2", 70);
+        Iskonto3 = SayiGirisi("İsk 3", 70);
+        Iskonto4 = SayiGirisi("İsk 4", 70);
+        MiktarEntry = SayiGirisi("Miktar", 100);
+
+        BirimKoduPicker = new Picker { WidthRequest = 100 };
+        BirimKoduPicker.SetBinding(Picker.ItemsSourceProperty, "BirimListesi");
+        BirimKoduPicker.SetBinding(Picker.SelectedItemProperty, "SeciliBirim");
+
+        StokAnaBirimi = new Label { Text = "", VerticalOptions = LayoutOptions.Center, WidthRequest = 40 };
+
+        MFMiktarEntry = SayiGirisi("Mal Fazlası Miktar", 150);
+        MFMiktarEntry.Text = "0";
+
+        AciklamaEntry = new Entry { Placeholder = "Açıklama", PlaceholderColor = placeholderRengi };
+
+        ButtonSatirEkle = new Button { Text = "Satır Ekle" };
+        ButtonSatirEkle.SetBinding(Button.CommandProperty, "EkleSatirCommand");
+
+        var baslikGrid = new Grid { Padding = 1, ColumnSpacing = 1 };
+        double[] sutunGenislikleri = { 100, 200, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 150, 200 };
+        string[] sutunBasliklari = { "Stok Kodu", "Stok adı", "Miktar", "Birim Kodu", "Fiyat", "KDV Oranı", "Iskonto 1", "Iskonto 2",
+                                     "Iskonto 3", "Iskonto 4", "Açıklama", "Kampanya", "Ara Toplam", "KDV Toplamı", "Genel Toplam", "İşlemler" };
+        for (int i = 0; i < sutunBasliklari.Length; i++)
+        {
+            baslikGrid.ColumnDefinitions.Add(new ColumnDefinition(new GridLength(sutunGenislikleri[i])));
+
+            var sutunBasligi = new Label { Text = sutunBasliklari[i], FontAttributes = FontAttributes.Bold };
+            Grid.SetColumn(sutunBasligi, i);
+            baslikGrid.Children.Add(sutunBasligi);
+        }
+
+        var satirlarCollectionView = new CollectionView { Margin = new Thickness(0, 20) };
+        satirlarCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "EyuklenenSatirlar");
+        satirlarCollectionView.ItemTemplate = CreateSiparisSatirTemplate();
+
+        KampanyaCollectionView = new CollectionView { SelectionMode = SelectionMode.Single };
+
+        KampanyalarFrame = new Frame
+        {
+            BackgroundColor = acikGri,
+            Padding = 10,
+            CornerRadius = 10,
+            BorderColor = Colors.BlueViolet,
+            Content = new StackLayout
+            {
+                Children =
+                {
+                    new Label { Text = "Aktif Kampanyalar", FontSize = 20, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start },
+                    KampanyaCollectionView
+                }
+            }
+        };
+
+        var satirlarSayfasi = new ContentPage
+        {
+            Title = "Satirlar",
+            Content = new ScrollView
+            {
+                Content = new StackLayout
+                {
+                    Padding = 5,
+                    Spacing = 10,
+                    Children =
+                    {
+                        new Frame
+                        {
+                            Padding = 5,
+                            CornerRadius = 10,
+                            BorderColor = Colors.Orange,
+                            Content = new StackLayout
+                            {
+                                Spacing = 10,
+                                Children =
+                                {
+                                    butonGrid,
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { StokAramaBar, ImageKameraAc }
+                                    },
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { StokImage, StokKoduLabel }
+                                    },
+                                    StokAdiLabel,
+                                    StokAciklamaLabel,
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { Baslik("Fiyat:"), FiyatLabel, Baslik("KDV:"), KdvEntry }
+                                    },
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { Iskonto1, Iskonto2, Iskonto3, Iskonto4 }
+                                    },
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { Baslik("Miktar:"), MiktarEntry, Baslik("Birim:"), BirimKoduPicker, StokAnaBirimi }
+                                    },
+                                    new StackLayout
+                                    {
+                                        Orientation = StackOrientation.Horizontal,
+                                        Spacing = 10,
+                                        Children = { Baslik("MF Miktar:"), MFMiktarEntry }
+                                    },
+                                    AciklamaEntry,
+                                    ButtonSatirEkle
+                                }
+                            }
+                        },
+                        new StackLayout
+                        {
+                            Children =
+                            {
+                                new ScrollView
+                                {
+                                    Orientation = ScrollOrientation.Both,
+                                    Content = new StackLayout { Children = { baslikGrid, satirlarCollectionView } }
+                                },
+                                KampanyalarFrame
+                            }
+                        }
+                    }
+                }
+            }
+        };
+
+        // Toplamlar sekmesi
+        var toplamlarGrid = new Grid
+        {
+            Padding = 10,
+            ColumnSpacing = 10,
+            RowSpacing = 5,
+            ColumnDefinitions = new ColumnDefinitionCollection
+            {
+                new ColumnDefinition(GridLength.Auto),
+                new ColumnDefinition(GridLength.Star)
+            },
+            RowDefinitions = new RowDefinitionCollection
+            {
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto)
+            }
+        };
+
+        void ToplamSatiriEkle(int satir, string baslik, string yol, MauiColor renk)
+        {
+            var baslikLabel = new Label { Text = baslik, FontAttributes = FontAttributes.Bold, TextColor = renk };
+            Grid.SetRow(baslikLabel, satir);
+            Grid.SetColumn(baslikLabel, 0);
+            toplamlarGrid.Children.Add(baslikLabel);
+
+            var degerLabel = new Label { FontAttributes = FontAttributes.Bold, TextColor = renk, HorizontalTextAlignment = TextAlignment.End };
+            degerLabel.SetBinding(Label.TextProperty, new Binding(yol, stringFormat: "{0:N2}"));
+            Grid.SetRow(degerLabel, satir);
+            Grid.SetColumn(degerLabel, 1);
+            toplamlarGrid.Children.Add(degerLabel);
+        }
+
+        ToplamSatiriEkle(0, "Ara Toplam:", "IskontosuzAraToplam", Colors.Blue);
+        ToplamSatiriEkle(1, "Iskonto Toplam?:", "IskontoToplami", Colors.DodgerBlue);
+        ToplamSatiriEkle(2, "Ara Toplam (Iskontolu):", "AraToplam", Colors.Blue);
+        ToplamSatiriEkle(3, "KDV Toplam?:", "KDVToplami", Colors.Orange);
+        ToplamSatiriEkle(4, "Genel Toplam:", "GenelToplam", Colors.Green);
+
+        ButtonKaydet = new Button { Text = "Kaydet" };
+        ButtonKaydet.Clicked += OnKaydetButtonClicked;
+
+        ButtonYazdir = new Button { Text = "Yazdır" };
+        ButtonYazdir.Clicked += OnYazdirButtonClicked;
+
+        ButtonTahsilatAl = new Button { Text = "Tahsilat Al" };
+        ButtonTahsilatAl.Clicked += OnTahsilatAlButtonClicked;
+
+        ButtonEvrakSil = new Button { Text = "Evrak Sil" };
+        ButtonEvrakSil.Clicked += OnEvrakSilButtonClicked;
+
+        var toplamlarSayfasi = new ContentPage
+        {
+            Title = "Toplamlar",
+            Content = new ScrollView
+            {
+                Content = new StackLayout
+                {
+                    Padding = 10,
+                    Spacing = 10,
+                    Children = { toplamlarGrid, ButtonKaydet, ButtonYazdir, ButtonTahsilatAl, ButtonEvrakSil }
+                }
+            }
+        };
+
+        Children.Add(evrakSayfasi);
+        Children.Add(satirlarSayfasi);
+        Children.Add(toplamlarSayfasi);
+    }
 
     /// <summary>
     /// Shows the details of the campaign bound to the pressed button; a sender that is not a

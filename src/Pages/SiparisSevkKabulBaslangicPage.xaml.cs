@@ -36,8 +36,8 @@ namespace MideTra.Pages
 
         private async void OnRaporlaButtonClicked(object sender, EventArgs e)
         {
-            DateTime baslangicTarihi = BaslangicTarihiPicker.Date;
-            DateTime bitisTarihi = BitisTarihiPicker.Date;
+            DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
+            DateTime bitisTarihi = BitisTarihiPicker.Date.Value;
 
             // SelectedItem is null until the user picks a type, which is what the check below
             // relies on.

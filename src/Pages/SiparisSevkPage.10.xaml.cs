@@ -11,7 +11,6 @@ using static Microsoft.Maui.Controls.Element;
 using PdfSharpCore.Pdf.Filters;
 using System.Collections.Immutable;
 using PdfSharpCore.Pdf.IO;
-using MideTra.Services.HelperModels;
 using PdfSharpCore.Pdf;
 
 

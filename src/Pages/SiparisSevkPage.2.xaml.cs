@@ -8,8 +8,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Graphics;
@@ -30,7 +28,7 @@ public partial class SiparisSevkPage : TabbedPage
     /// counterpart so the server value wins, and the series must be loaded before the sequence
     /// number because the number request sends EvrakSeriEntry.Text.
     /// </summary>
-    private async Task EvrakUstBilgiKiilitlemeIslemleri()
+    private async Task EvrakUstBilgiMusteriBilgileriniYenile()
     {
         // With no customer selected nothing is loaded, and the fields keep their previous
         // contents.

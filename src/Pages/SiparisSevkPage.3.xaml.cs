@@ -1,6 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Views;
 using MideTra.Helpers;
 using MideTra.Models;
 using MideTra.Services;
@@ -314,9 +311,9 @@ public partial class SiparisSevkPage : TabbedPage
                 BirimKodu = StokAnaBirimi.Text,  // Stok birim kodu buradan alınıyor.
                 EvrakSeri = EvrakSeriEntry.Text,  // Evrak seri numarası buradan alınıyor.
                 EvrakSira = long.Parse(EvrakSiraEntry.Text),  // Evrak sıra numarası buradan alınıyor.
-                EvrakTarihi = EvrakTarihiPicker.Date,  // Evrak tarihi buradan alınıyor.
-                Teslimtarihi = TeslimTarihiPicker.Date,  // Teslim tarihi buradan alınıyor.
-                OdemeTarihi = OdemeTarihiPicker.Date,  // Ödeme tarihi buradan alınıyor.
+                EvrakTarihi = EvrakTarihiPicker.Date.Value,  // Evrak tarihi buradan alınıyor.
+                Teslimtarihi = TeslimTarihiPicker.Date.Value,  // Teslim tarihi buradan alınıyor.
+                OdemeTarihi = OdemeTarihiPicker.Date.Value,  // Ödeme tarihi buradan alınıyor.
                 MusteriKodu = _musteriKodu,  // Müşteri kodu buradan alınıyor.
                 DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),  // Doviz tipi buradan alınıyor.
                 DovizKuru = 1,  // Sabit doviz kuru olarak 1 atanıyor.
@@ -567,14 +564,5 @@ public partial class SiparisSevkPage : TabbedPage
         {
             StokAramaBar.Focus();
         }
-    }
-
-    /// <summary>
-    /// Only the base behaviour runs here; nothing is loaded when the page appears.
-    /// </summary>
-    protected override async void OnAppearing()
-    {
-        base.OnAppearing();
-
     }
 }

@@ -1,5 +1,4 @@
 using Microcharts;
-using MideTra.Databases;
 using MideTra.Models;
 using Newtonsoft.Json;
 using System.Diagnostics.Metrics;

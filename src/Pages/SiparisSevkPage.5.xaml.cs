@@ -1,6 +1,5 @@
 using MideTra.Models;
 using System.Collections.ObjectModel;
-using static MideTra.Models.StokResponseModel;
 using static System.Net.WebRequestMethods;
 using Microsoft.Maui.Storage;
 using System.Net.Http;
@@ -466,7 +465,7 @@ public partial class SiparisSevkPage : TabbedPage
         {
             EvrakSeri = EvrakSeriEntry.Text,
             EvrakSira = Int64.Parse(EvrakSiraEntry.Text),
-            EvrakTarihi = EvrakTarihiPicker.Date,
+            EvrakTarihi = EvrakTarihiPicker.Date.Value,
         };
         // The printer page receives the totals and the line collection as they stand on this page
         // at this moment.

@@ -8,12 +8,8 @@ using Microcharts;
 using SkiaSharp;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Graphics;
-using MideTra.Components.Pages.Stok;
 using static Microsoft.Maui.ApplicationModel.Permissions;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.ApplicationModel;
-using MideTra.Components.Pages.CustomComponents;
-using MideTra.Pages.SiparisSevk.Component;
 using SkiaSharp.Views.Maui;
 
 namespace MideTra.Pages;

@@ -1,10 +1,4 @@
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using MideTra.Classes;
-using MideTra.Classes.FormatVeri;
-using MideTra.Classes.SiparisSevkKabul;
-using MideTra.Classes.Yaziciislemleri;
-using MideTra.DataAccess;
-using MideTra.Interfaces;
 using SQLite;
 using System;
 using System.Net.Http.Json;

@@ -15,14 +15,12 @@ using MideTra.Models;
 using System.Linq;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Drawing;
-using MideTra.DependencyService;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
 using SkiaSharp.Views.Maui;
 using SkiaSharp;
 using Microsoft.Maui.Graphics.Platform;
-using MideTra.Models.BarkodOkuyucuModel;
 
 namespace MideTra.Pages;
 public partial class SiparisSevkPage : TabbedPage
@@ -458,7 +456,7 @@ public partial class SiparisSevkPage : TabbedPage
             /////// Yeni Sevk Kabul
             TimeSpan vadeTimeSpan = TimeSpan.FromDays(_musteriDetay.OrtalamaVade);
 
-            OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Add(vadeTimeSpan);
+            OdemeTarihiPicker.Date = OdemeTarihiPicker.Date.Value.Add(vadeTimeSpan);
 
             // When only one currency is available, it is chosen automatically so the user does not
             // have to pick it.
