@@ -805,6 +805,7 @@ public partial class SiparisPage : TabbedPage
         satirlarCollectionView.ItemTemplate = CreateSiparisSatirTemplate();
 
         KampanyaCollectionView = new CollectionView { SelectionMode = SelectionMode.Single };
+        KampanyaCollectionView.ItemTemplate = CreateKampanyaTemplate();
 
         KampanyalarFrame = new Frame
         {
