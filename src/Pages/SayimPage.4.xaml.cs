@@ -353,6 +353,7 @@ namespace MideTra.Pages
 
                 return grid; 
             });
+            collectionView.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
             // The header grid and the CollectionView are stacked separately. Only the header uses
             // fixed widths, while the row template uses star widths, so the columns line up only
