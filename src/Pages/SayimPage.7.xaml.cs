@@ -3,10 +3,10 @@ namespace MideTra.Pages;
 public partial class SayimPage : TabbedPage
 {
     /// <summary>
-    /// Header lock of the count, after SiparisSevkPage's: series, number, date and warehouse stay
-    /// editable only while the count has no lines (the warehouse is
-    /// only locked here; LoadDepolarAsync decides when it is free). A count whose lines are transferred is shown
-    /// (and refused new lines) as transferred.
+    /// Header lock of the count, after SiparisSevkPage's: series, number and date stay editable
+    /// only while the count has no lines; the warehouse is only locked here (LoadDepolarAsync
+    /// decides when it is free). A count whose lines are transferred shows as transferred, and
+    /// EkleSatir refuses new lines on it.
     /// </summary>
     private async Task EvrakUstBilgiKiilitlemeIslemleri()
     {

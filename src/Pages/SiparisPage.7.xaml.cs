@@ -1,10 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Text.Json;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Devices.Sensors;
-using Microsoft.Maui.Storage;
 using MideTra.Models;
 
 namespace MideTra.Pages;

@@ -2,7 +2,6 @@ using MideTra.Models;
 using MideTra.Pages;
 using System.Globalization;
 using System.Text;
-using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
 
 namespace MideTra.Pages

@@ -4,9 +4,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Devices.Sensors;
-using Microsoft.Maui.Storage;
 using MideTra.Models;
 using Newtonsoft.Json;
 
