@@ -19,7 +19,7 @@ public sealed class AppFixture : IAsyncLifetime
         Server = ApiHost.Create(["--urls", "http://127.0.0.1:0"]);
         await Server.StartAsync();
         Url = Server.Urls.First();
-        Phone = await Program.StartAsync(DataDir);
+        Phone = await AndroidHost.Program.StartAsync(DataDir);
     }
 
     public Task<string> Do(string command) => Phone.DoAsync(command);
@@ -27,7 +27,7 @@ public sealed class AppFixture : IAsyncLifetime
     /// <summary>Starts the app again as Android would (the saved settings stay); returns the first screen.</summary>
     public async Task<string> Restart()
     {
-        Phone = await Program.StartAsync(DataDir);
+        Phone = await AndroidHost.Program.StartAsync(DataDir);
         return await Do("show");
     }
 
