@@ -11,6 +11,7 @@ public class StockTests(AppFixture app)
     {
         await app.Login("ahmet", "1234");
         await app.Phone.RunAsync(() => app.Phone.Window.Page.Navigation.PushAsync(page()));
+        await app.Phone.WaitIdleAsync();
     }
 
     [Fact]
@@ -28,7 +29,8 @@ public class StockTests(AppFixture app)
         Assert.Contains("list StokListView: 1 rows", screen);
         Assert.Contains("Kırmızı Mercimek", screen);
 
-        await app.Do("row StokListView 1");
+        Assert.Contains("Kırmızı Mercimek", await app.Do("row StokListView 1"));
+        await app.Do("answer Evet");
         Assert.Equal("2003", secilen?.StokKodu);
     }
 
