@@ -14,5 +14,10 @@ public class MainApplication : MauiApplication
     {
     }
 
-    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+    protected override MauiApp CreateMauiApp()
+    {
+        // The Android speech-to-text service that App looks up.
+        DependencyService.Register<ISpeechToText, SpeechToTextImplementation>();
+        return MauiProgram.CreateMauiApp();
+    }
 }
