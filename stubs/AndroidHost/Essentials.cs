@@ -2,6 +2,8 @@
 // file picker) and the UI thread that plain net10.0 lacks.
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text.Json;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Dispatching;
@@ -137,8 +139,31 @@ sealed class HostLauncher(Phone phone) : ILauncher
 
 sealed class HostFilePicker(Phone phone) : IFilePicker
 {
-    public Task<FileResult> PickAsync(PickOptions options = null) => Task.FromResult(phone.PickedFile == null ? null : new FileResult(phone.PickedFile));
+    public Task<FileResult> PickAsync(PickOptions options = null) => Task.FromResult(phone.PickedFile == null ? null : HostFile.Of(phone.PickedFile));
     public async Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null) => await PickAsync(options) is { } f ? new[] { f } : Array.Empty<FileResult>();
+}
+
+/// <summary>net10.0's FileResult cannot open its file (Essentials leaves that to each platform): the picked file is a
+/// FileResult subclass, emitted at run time, whose PlatformOpenReadAsync opens the file on disk.</summary>
+public static class HostFile
+{
+    static Type _type;
+    public static FileResult Of(string path) => (FileResult)Activator.CreateInstance(_type ??= Build(), path);
+    public static Task<Stream> Open(FileBase f) => Task.FromResult<Stream>(File.OpenRead(f.FullPath));
+
+    static Type Build()
+    {
+        var ab = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("HostFiles"), AssemblyBuilderAccess.Run);
+        ab.SetCustomAttribute(new CustomAttributeBuilder(typeof(System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute).GetConstructor([typeof(string)]), [typeof(FileBase).Assembly.GetName().Name]));
+        var tb = ab.DefineDynamicModule("HostFiles").DefineType("HostFileResult", TypeAttributes.Public | TypeAttributes.Sealed, typeof(FileResult));
+        var il = tb.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Ldarg_1); il.Emit(OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)])); il.Emit(OpCodes.Ret);
+        var open = typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+        var m = tb.DefineMethod(open.Name, MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Task<Stream>), Type.EmptyTypes);
+        il = m.GetILGenerator(); il.Emit(OpCodes.Ldarg_0); il.Emit(OpCodes.Call, typeof(HostFile).GetMethod(nameof(Open))); il.Emit(OpCodes.Ret);
+        tb.DefineMethodOverride(m, open);
+        return tb.CreateType();
+    }
 }
 
 sealed class NamedSizes : IFontNamedSizeService
