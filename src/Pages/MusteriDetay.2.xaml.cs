@@ -703,6 +703,8 @@ namespace MideTra.Pages
                 await DisplayAlert("Hata", "Yeni Stok Kartı Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
 
             }
+            else
+                await Navigation.PushAsync(new Stok.YeniStokPage(_kullaniciAdi, _lisansNumarasi, _sirketAdi));
         }
         /// <summary>
         /// Toggles the detail panel. Details load only when the panel opens and have not been

@@ -258,6 +258,7 @@ namespace MideTra.Pages
                     (SatisIadeFaturasiButton = IslemButonu("Satış İade Faturası", "\uF062", OnSatisIadeFaturasiClicked)),
                     (AlisIadeIrsaliyesiButton = IslemButonu("Alış İade İrsaliyesi", "\uF063", OnAlisIadeIrsaliyesiClicked)),
                     (SatisIadeIrsaliyesiButton = IslemButonu("Satış İade İrsaliyesi", "\uF062", OnSatisIadeIrsaliyesiClicked)),
+                    IslemButonu("Yeni Stok Kartı", "\uF067", OnYeniStokKartiClicked),
                     IslemButonu("Ziyaret Kaydı Gir", "\uF062", OnZiyaretKaydiGirClicked)
                 }
             };

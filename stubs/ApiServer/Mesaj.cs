@@ -1,4 +1,5 @@
-// Stand-in for the ERP back end: chat messages between the company's users, reminders, and where the salespeople are.
+// Stand-in for the ERP back end: chat messages between the company's users, reminders, where the salespeople are and
+// the route replay.
 namespace ApiServer;
 
 public static class MesajApi
@@ -58,6 +59,14 @@ public static class MesajApi
                 PlasiyerKodu = z.PLASIYERKODU, PlasiyerAdi = v.KullaniciBul(z.PLASIYERKODU)?.PlasiyerAdi ?? z.PLASIYERKODU, Enlem = z.ENLEM, Boylam = z.BOYLAM,
                 MusteriKodu = z.MUSTERIKODU, Unvan = v.MusteriBul(z.MUSTERIKODU)?.UNVAN ?? ""
             }).ToList()));
+        app.MapGet("api/Ziyaret/GetZiyaretBetweenDates", (HttpRequest r, Store s) => s.Run(r, (v, k) =>
+        {
+            DateTime bas = ApiHost.Tarih(r.Q("baslangicTarihi"), DateTime.MinValue), bit = ApiHost.Tarih(r.Q("bitisTarihi"), DateTime.MaxValue);
+            return v.Ziyaretler.Where(z => z.PLASIYERKODU == k?.KullaniciAdi && z.ENLEM != null && z.BOYLAM != null)
+                .Select(z => (z, t: z.BASLANGICSAATI ?? z.TARIH)).Where(x => x.t >= bas && x.t <= bit).OrderBy(x => x.t)
+                .Select(x => new { Enlem = x.z.ENLEM, Boylam = x.z.BOYLAM, Tarih = x.t, MusteriKodu = x.z.MUSTERIKODU, Unvan = v.MusteriBul(x.z.MUSTERIKODU)?.UNVAN ?? "", Aciklama = x.z.ACIKLAMA, EvrakTipi = x.z.EVRAKTIPI })
+                .ToList();
+        }));
     }
 
     static object Json(SirketVerisi v, Mesaj m, string ben) => new

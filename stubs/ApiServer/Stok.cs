@@ -15,12 +15,33 @@ public static class StokApi
         app.MapGet("api/Stok/GetAltKategoriler2", (HttpRequest r, Store s) => s.Run(r, (v, k) => Kategoriler(v, 3, r.Q("altKategoriKodu1", "altKategori1"))));
         app.MapGet("api/Stok/GetStokByBarkod", (HttpRequest r, Store s) => s.Run(r, (v, k) => Barkod(v, r.Q("barkod", "barkodu"))));
         app.MapGet("api/Stok/GetStokBirimleri", (HttpRequest r, Store s) => s.Run(r, (v, k) => v.Birimler(r.Q("stokKodu"))));
+        app.MapPost("api/Stok/KaydetStok", (JsonObject g, HttpRequest r, Store s) => s.Run(r, (v, k) => Kaydet(s, v, k, g, r)));
         app.MapGet("api/Stok/GetAnaBirimler", (HttpRequest r, Store s) => s.Run(r, (v, k) => v.AnaBirimler));
         app.MapGet("api/Stok/GetPrice", (HttpRequest r, Store s) => s.Run(r, (v, k) => ApiHost.Sayi(v.Fiyat(r.Q("stokKodu"), r.Q("birimKodu"),
             r.Q("dovizTipi", "dovizKodu"), r.Q("musteriKodu"), r.Q("alisSatisTipi", "tipi").ToUpperInvariant() is "1" or "SATIS"))));
         app.MapGet("api/Stok/GetDepodakiMiktar", (HttpRequest r, Store s) => s.Run(r, (v, k) =>
             ApiHost.Sayi(v.DepodakiMiktar(r.Q("stokKodu"), r.Q("depoKodu", "depoNo"), ApiHost.Tarih(r.Q("tarih"), DateTime.MaxValue)))));
     }
+
+    // A new stock card: the next numeric code, its main unit (the picker sends the unit's name) with the barcode, and the
+    // sale price in the given currency.
+    static IResult Kaydet(Store s, SirketVerisi v, Kullanici k, JsonObject g, HttpRequest r)
+    {
+        string Al(string ad) => g.FirstOrDefault(p => string.Equals(p.Key, ad, StringComparison.OrdinalIgnoreCase)).Value?.ToString() ?? "";
+        var barkod = r.Q("barkodu") is var b && b != "" ? b : Al("OZELKOD10");
+        if (Al("STOKADI").Trim() == "") return Results.Text("Stok adı boş olamaz.", statusCode: 400);
+        if (barkod != "" && (v.StokBirimleri.Any(u => u.BARKOD == barkod) || v.Stoklar.Any(x => x.OZELKOD10 == barkod)))
+            return Results.Text("Bu barkod başka bir stokta kayıtlı.", statusCode: 400);
+        var birim = v.AnaBirimler.FirstOrDefault(a => a.BIRIMADI == Al("STOKSEVIYESIBIRIMI") || a.BIRIMKODU == Al("STOKSEVIYESIBIRIMI"))?.BIRIMKODU ?? "ADET";
+        var kod = (v.Stoklar.Select(x => int.TryParse(x.STOKKODU, out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString();
+        v.Stoklar.Add(new Stok { STOKKODU = kod, STOKADI = Al("STOKADI"), SATISKDV = (int)Sayi(Al("SATISKDV")),
+            ACIKLAMA = Al("ACIKLAMA"), STOKSEVIYESIBIRIMI = birim, OZELKOD10 = barkod, KAYITEDEN = k?.KullaniciAdi ?? "", KAYITZAMANI = DateTime.Now });
+        v.StokBirimleri.Add(new StokBirim { STOKKODU = kod, BIRIMKODU = birim, BIRIMADI = v.AnaBirimler.First(a => a.BIRIMKODU == birim).BIRIMADI, BARKOD = barkod });
+        v.Fiyatlar.Add(new StokFiyat { STOKKODU = kod, BIRIMKODU = birim, DOVIZKODU = r.Q("dovizKodu") is var d && d != "" ? d : "TL", FIYAT = Sayi(Al("FIYAT")) });
+        return Results.Json(new { Message = "Stok kaydedildi.", KeyFieldValue = kod });
+    }
+
+    static double Sayi(string s) => double.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
 
     static object Kategoriler(SirketVerisi v, int seviye, string ust) =>
         v.Kategoriler.Where(c => c.SEVIYE == seviye && (ust == null || c.USTKATEGORIKODU == ust)).Select(c => new { c.KATEGORIKODU, c.KATEGORIADI }).ToList();
