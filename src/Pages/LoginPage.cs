@@ -468,6 +468,7 @@ public class LoginPage : ContentPage
     {
         string apkUrl = "https://www.vendor.example/downloads/Android/TelderenMui/com.norvelia.alestamaui.apk"; // APK dosyasının linki
         string fileName = "com.norvelia.alestamaui.apk"; // APK dosya adı
+        apkUrl = Preferences.Default.Get("ApkUrl", apkUrl); // the download address, when a setting gives one
 
         // Bilgilendirme mesajı
         _versiyonGuncelleButton.Text = "Yeni versiyon indiriliyor, lütfen bekleyin...";

@@ -38,6 +38,7 @@ public static class Program
     public static async Task Main()
     {
         var phone = await StartAsync(Environment.GetEnvironmentVariable("HOST_DATA") ?? "hostdata", Environment.GetEnvironmentVariable("HOST_GPS"));
+        if (Environment.GetEnvironmentVariable("HOST_APK_URL") is { Length: > 0 } apk) Preferences.Default.Set("ApkUrl", apk);   // where "Versiyon Güncelle" downloads from
         await phone.RunConsoleAsync(Console.In, Console.Out);
     }
 }
