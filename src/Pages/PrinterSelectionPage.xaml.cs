@@ -248,6 +248,10 @@ namespace MideTra.Pages
                 {
                     await DisplayAlert("Uyarı", "Yazdırma işlemi Başarılı, ancak yazdırma durumu API'ye bildirilemedi.", "Tamam");
                 }
+
+                // The login's TahsilatImza asks for the customer's signature on the printed receipt.
+                if (Preferences.Default.Get("TahsilatImza", false))
+                    await Navigation.PushAsync(new SignaturePage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, _evrakSeri, long.Parse(_evrakSira), Preferences.Default.Get("PlasiyerKodu", ""), _evrakTipi, _normalIade, _musteriKodu));
             }
             catch (Exception ex)
             {

@@ -130,12 +130,13 @@ namespace MideTra.Pages
         // İmzanın çizileceği alanı boyama işlemi
         void SignatureCanvas_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
         {
-            // This is the handler wired in the XAML. It draws only the live stroke path. The
-            // surface is cleared to white on every repaint, so the whole path is redrawn each
-            // time.
+            // This is the handler wired in the XAML. It draws the stored signature, if any, and
+            // the live stroke path. The surface is cleared to white on every repaint, so the
+            // whole path is redrawn each time.
             SKCanvas canvas = e.Surface.Canvas;
             canvas.Clear(SKColors.White);
 
+            if (_signatureBitmap != null) canvas.DrawBitmap(_signatureBitmap, new SKRect(0, 0, e.Info.Width, e.Info.Height));
             canvas.DrawPath(_currentPath, _paint);
         }
 

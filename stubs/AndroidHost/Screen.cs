@@ -137,6 +137,7 @@ public sealed class Screen(Phone phone)
                     default: return "date: not a date picker";
                 }
                 return null;
+            case "touch": return Touch(rest);
             case "row": return Row(rest, false);
             case "rowtap": return Row(rest, true);
             case "scan":
@@ -166,6 +167,21 @@ public sealed class Screen(Phone phone)
             case Page { Parent: TabbedPage tp } p: tp.CurrentPage = p; break;
             default: Tapped((View)hit); break;
         }
+        return null;
+    }
+
+    // A finger drawn over the canvas on screen: pressed at the first point, moved through the others, released at the last.
+    string Touch(string rest)
+    {
+        var canvas = OnScreen().OfType<View>().FirstOrDefault(e => e.GetType().GetMethod("SimulateTouch") != null) ?? throw new HostError("no drawing canvas on screen");
+        var pts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToList();
+        if (pts.Count == 0 || pts.Any(p => p.Length != 2)) return "touch: give the points as x,y x,y ...";
+        // A phone lays the canvas out at its requested size; this host has no layout pass.
+        if (canvas.Width <= 0) ((IView)canvas).Frame = new Rect(0, 0, canvas.WidthRequest, canvas.HeightRequest);
+        var m = canvas.GetType().GetMethod("SimulateTouch");
+        var action = m.GetParameters()[0].ParameterType;
+        for (int i = 0; i <= pts.Count; i++)
+            m.Invoke(canvas, [Enum.Parse(action, i == 0 ? "Pressed" : i < pts.Count ? "Moved" : "Released"), pts[Math.Min(i, pts.Count - 1)][0], pts[Math.Min(i, pts.Count - 1)][1]]);
         return null;
     }
 
@@ -245,6 +261,7 @@ public sealed class Screen(Phone phone)
         ToolbarItem ti => $"toolbar: {ti.Text}",
         Page { Parent: TabbedPage tp } tab => $"tab: {tab.Title}{(tp.CurrentPage == tab ? " (current)" : "")}",
         View v when v.GetType().GetMethod("SimulateDetection") != null => "camera: " + (NameOf(v) ?? v.GetType().Name),
+        View v when v.GetType().GetMethod("SimulateTouch") != null => "canvas: " + (NameOf(v) ?? v.GetType().Name),
         View v when v is not Label && Tapper(v) != null => "tappable: " + (NameOf(v) ?? Visible(v).Select(Text).FirstOrDefault(t => t != null)),
         _ => null,
     };
