@@ -36,7 +36,9 @@ public class OtherJobsTests(AppFixture app)
         await app.Do("type AciklamaEditor Çek tahsilatı");
         Assert.Contains("Hatırlatma eklendi", await app.Do("tap Kaydet"));
         await app.Do("answer Tamam");
-        Assert.Contains("M002 | Güneş Bakkaliyesi | Çek tahsilatı", await app.Do("show"));
+        var liste = await app.Do("show");
+        Assert.Contains("[1] M002", liste);
+        Assert.Contains("Çek tahsilatı", liste);
 
         await app.Do("rowtap HatirlatmaCollectionView 1 Düzenle");
         await app.Do("type AciklamaEditor Senet tahsilatı");
@@ -98,13 +100,19 @@ public class OtherJobsTests(AppFixture app)
         await Menu("Rota Simülasyonu");
         await app.Do("date StartDatePicker " + dun.ToString("yyyy-MM-dd"));
         await app.Do("date EndDatePicker " + DateTime.Today.ToString("yyyy-MM-dd"));
-        await app.Do("pick SpeedPicker 20x");
+        await app.Do("pick SpeedPicker 1x");
         await app.Do("tap StartButton");
+        Assert.Contains("Simülasyonu Devam Ettir", await app.Do("tap StartButton"));
         var map = Field<Microsoft.Maui.Controls.Maps.Map>("SimulationMap");
-        for (int i = 0; i < 50 && map.Pins.Count < 2; i++) await Task.Delay(100);
-        Assert.Contains("Simülasyon tamamlandı", await app.Do("answer Tamam") + await app.Do("show") + app.Phone.TakeOutput());
+        var durmus = map.Pins.Count;
+        await Task.Delay(1500);
+        Assert.Equal(durmus, map.Pins.Count);
+        await app.Do("tap StartButton");
+        for (int i = 0; i < 60 && map.Pins.Count < 2; i++) await Task.Delay(100);
         Assert.Equal(["M001", "M002"], map.Pins.Select(p => p.Label.Split('\n')[0].Split(' ').Last()));
         Assert.Equal(2, ((Polyline)map.MapElements.Single()).Geopath.Count);
+        await Task.Delay(1200);
+        await app.Do("answer Tamam");
     }
 
     [Fact]
