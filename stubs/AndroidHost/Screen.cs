@@ -242,12 +242,15 @@ public sealed class Screen(Phone phone)
         RadioButton r => $"check {NameOf(r) ?? Text(r)}: {(r.IsChecked ? "on" : "off")} {Text(r)}{Off(r)}",
         DatePicker d => $"date {NameOf(d)}: {d.Date:yyyy-MM-dd}{Off(d)}",
         TimePicker t => $"time {NameOf(t)}: {t.Time:hh\\:mm}{Off(t)}",
+        View v when v.GetType().GetProperty("Pins")?.GetValue(v) is IEnumerable pins => $"map {NameOf(v)}: pins {{{string.Join(" | ", pins.Cast<object>().Select(Pin))}}}",
         ToolbarItem ti => $"toolbar: {ti.Text}",
         Page { Parent: TabbedPage tp } tab => $"tab: {tab.Title}{(tp.CurrentPage == tab ? " (current)" : "")}",
         View v when v.GetType().GetMethod("SimulateDetection") != null => "camera: " + (NameOf(v) ?? v.GetType().Name),
         View v when v is not Label && Tapper(v) != null => "tappable: " + (NameOf(v) ?? Visible(v).Select(Text).FirstOrDefault(t => t != null)),
         _ => null,
     };
+
+    static string Pin(object p) => $"{p.GetType().GetProperty("Label")?.GetValue(p)} @{(p.GetType().GetProperty("Location")?.GetValue(p) is Location l ? FormattableString.Invariant($"{l.Latitude},{l.Longitude}") : "-")}";
 
     static string Off(VisualElement v) => v.IsEnabled ? "" : " (disabled)";
 

@@ -42,5 +42,5 @@ public static class RotaApi
     static string Plasiyer(HttpRequest r, Kullanici k) => r.Q("plasiyerKodu") is var p && p != "" ? p : k?.KullaniciAdi ?? "";
 
     static IEnumerable<Ziyaret> Ziyaretler(SirketVerisi v, string plasiyer, DateTime gun) =>
-        v.Ziyaretler.Where(z => z.PLASIYERKODU == plasiyer && z.TARIH.Date == gun);
+        v.Ziyaretler.Where(z => z.PLASIYERKODU == plasiyer && z.TARIH.Date == gun && z.TIPI != "ARACKM");
 }
