@@ -264,6 +264,8 @@ namespace MideTra.Pages
                 {
                     var pdfDocument = new PdfDocument();
                     var pdfPage = pdfDocument.AddPage();
+                    // The nine columns reach x = 560 + the balance, past a portrait page's width.
+                    pdfPage.Orientation = PdfSharpCore.PageOrientation.Landscape;
                     var gfx = PdfSharpCore.Drawing.XGraphics.FromPdfPage(pdfPage);
 
                     var regularFont = new PdfSharpCore.Drawing.XFont("OpenSans", 10, PdfSharpCore.Drawing.XFontStyle.Regular);
