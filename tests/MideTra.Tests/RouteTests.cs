@@ -32,7 +32,7 @@ public class RouteTests(AppFixture app)
         var screen = await app.Login("ahmet", "1234");
         Assert.Contains("== Rota (RotaPage)", screen);
         Assert.Contains($"Rota: {Oku(v => v.Rotalar.Count(r => r.PLASIYERKODU == "ahmet"))}   Ziyaret:", screen);
-        Assert.Contains("list _rotaView: 5 rows", screen);
+        Assert.Contains($"list _rotaView: {Oku(v => v.Rotalar.Count(r => r.PLASIYERKODU == "ahmet"))} rows", screen);
         Assert.Contains($"[1] 1. | M001 |", screen);
         Assert.Contains($"Yıldız Market | Bağdat Cad. No:210 | İstanbul / | Kadıköy | Bakiye: {Oku(v => MusteriApi.Bakiye(v, "M001")).ToString("N2", Tr)}", screen);
         Assert.Contains($"M004 | Kardeşler Toptan Gıda | Barbaros Mah. Halk Cad. No:33 | İstanbul / | Ataşehir | Bakiye: {Oku(v => MusteriApi.Bakiye(v, "M004")).ToString("N2", Tr)}", screen);
