@@ -70,7 +70,7 @@ public sealed class Screen(Phone phone)
     static string Text(Element e) => e switch
     {
         Label l => l.FormattedText?.ToString() ?? l.Text,
-        Button b => b.Text, MenuItem m => m.Text, Page p => p.Title, RadioButton r => r.Content?.ToString(), ItemsView or ListView => "list",
+        Button b => b.Text, MenuItem m => m.Text, ImageButton ib => (ib.Source as FileImageSource)?.File, Page p => p.Title, RadioButton r => r.Content?.ToString(), ItemsView or ListView => "list",
         _ => null,
     };
 
@@ -252,7 +252,7 @@ public sealed class Screen(Phone phone)
         InputView iv => $"entry {NameOf(iv) ?? iv.Placeholder}: \"{iv.Text}\"{Off(iv)}",
         Picker p => $"picker {NameOf(p) ?? p.Title}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "-")} {{{string.Join(" | ", p.Items.Take(40))}{(p.Items.Count > 40 ? " | ..." : "")}}}{Off(p)}",
         Button b => $"button: {b.Text}{(NameOf(b) is { } n && n != b.Text ? " (" + n + ")" : "")}{Off(b)}",
-        ImageButton ib => $"button: {NameOf(ib) ?? "(image)"}{Off(ib)}",
+        ImageButton ib => $"button: {NameOf(ib) ?? Text(ib) ?? "(image)"}{Off(ib)}",
         CheckBox c => $"check {NameOf(c)}: {(c.IsChecked ? "on" : "off")}{Off(c)}",
         Switch s => $"check {NameOf(s)}: {(s.IsToggled ? "on" : "off")}{Off(s)}",
         RadioButton r => $"check {NameOf(r) ?? Text(r)}: {(r.IsChecked ? "on" : "off")} {Text(r)}{Off(r)}",
