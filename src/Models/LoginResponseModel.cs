@@ -30,6 +30,7 @@ namespace MideTra.Models
         public string? DigerKasaKodu { get; set; }
         public string? YoneticiSifre { get; set; }
         public bool Satis { get; set; }
+        public bool Alis { get; set; }
         public bool Siparis { get; set; }
         public bool Iade { get; set; }
         public bool Tahsilat { get; set; }

@@ -358,7 +358,7 @@ namespace MideTra.Pages
             int _isSatis = 0;
             if (_alisSatisTipi == "SATIS")
                 _isSatis = 1;
-            StokSecKategorisizPage stokSecKategorisizPage = new StokSecKategorisizPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizTipi, secilenDepoNo, _isSatis, _alisSatisTipi, _evrakTipi, odemeTipi, ozelKod);
+            StokSecMiktarliPage stokSecKategorisizPage = new StokSecMiktarliPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizTipi, secilenDepoNo, _isSatis, _alisSatisTipi, _evrakTipi, odemeTipi, ozelKod);
             // A handler is attached to each new page instance. Each time the screen opens, a fresh
             // page and a fresh handler are created.
             stokSecKategorisizPage.StokSecildi += async secilenStok =>

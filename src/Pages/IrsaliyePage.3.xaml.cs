@@ -961,7 +961,7 @@ public partial class IrsaliyePage : TabbedPage
             }
  
  
-            var stokSecPage = new StokSecKategorisizPage(
+            var stokSecPage = new StokSecMiktarliPage(
                 _lisansNumarasi,
                 _kullaniciAdi,
                 _sirketAdi,

@@ -837,6 +837,7 @@ public class LoginPage : ContentPage
             Preferences.Set("DigerKasaKodu", digerKasaKodu);
             Preferences.Set("YoneticiSifre", yoneticiSifre);
             Preferences.Set("Satis", satis);
+            Preferences.Set("Alis", response.Alis);
             Preferences.Set("Siparis", siparis);
             Preferences.Set("Iade", iade);
             Preferences.Set("Tahsilat", tahsilat);

@@ -209,7 +209,7 @@ public partial class PrinterSelectionPageSiparis : ContentPage
         content.AppendLine($"Bakiye        : {_musteriDetay.BAKIYE:N2}\r\n");
         content.AppendLine($"Evrak Seri    : {_evrakSeri}\r\n");
         content.AppendLine($"Evrak Sıra    : {_evrakSira}\r\n");
-        content.AppendLine($"Tarih         : {_evrakTarihi:ddd.MM.yyyy}\r\n");
+        content.AppendLine($"Tarih         : {_evrakTarihi:dd.MM.yyyy}\r\n");
         content.AppendLine($"Saat          : {DateTime.Now:HH:mm}\r\n");
         content.AppendLine(new string('-', lineLength) + "\r\n");
 

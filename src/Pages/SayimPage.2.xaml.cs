@@ -320,8 +320,7 @@ public partial class SayimPage : TabbedPage
         string grup = "";
         string doviz = "TL";
         int tBirim = 1;
-        // This "MIKTAR" mode opens the same page, with the same arguments, as the plain list.
-        var stokSecSayfasi = new StokSecKategorisizPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, "0", doviz, secilenDepoNo, tBirim, "SATIS", "IRSALIYE", durum, grup);
+        var stokSecSayfasi = new StokSecMiktarliPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, "0", doviz, secilenDepoNo, tBirim, "SATIS", "IRSALIYE", durum, grup);
         stokSecSayfasi.StokSecildi += async secilenStok =>
         {
             StokImage.Source = secilenStok.StokResmi;

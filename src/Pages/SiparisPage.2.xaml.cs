@@ -333,8 +333,8 @@ namespace MideTra.Pages
             yeniSatir.SatirIskontoToplamiM = satirIskontoToplami5;
 
             // The main line is saved before the free-goods line, so the free line can reuse its
-            // line number + 1 and its identifiers.
-            await KaydetSiparis(yeniSatir, false);
+            // line number + 1 and its identifiers; the screen is refreshed after the last of them.
+            await KaydetSiparis(yeniSatir, !mfmiktarsifirdanbuyuk);
 
 
             // The free-goods field is parsed again here; it is reset to "0" only after the free

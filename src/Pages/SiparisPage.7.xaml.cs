@@ -480,8 +480,9 @@ public partial class SiparisPage : TabbedPage
     }
 
     /// <summary>
-    /// Fills the entry fields from a barcode; a 13-digit scale label starting with 2 carries the
-    /// quantity in digits 8-13 (thousandths of a unit times ten).
+    /// Fills the entry fields from a barcode (price from the server, the scanned unit selected); a
+    /// 13-digit scale label starting with 2 carries the quantity in digits 8-13 (thousandths of a
+    /// unit times ten).
     /// </summary>
     private async void OnBarkodSearch(object sender, EventArgs e)
     {
@@ -501,7 +502,8 @@ public partial class SiparisPage : TabbedPage
             StokImage.Source = stok.KRESIM;
             StokKoduLabel.Text = stok.STOKKODU;
             StokAdiLabel.Text = stok.STOKADI;
-            FiyatLabel.Text = stok.PAY.ToString("N2");
+            var fiyat = await SiparisGetAsync($"api/Stok/GetPrice?{Kimlik}&stokKodu={stok.STOKKODU}&birimKodu={stok.STOKSEVIYESIBIRIMI}&dovizTipi={DovizTipiPicker.SelectedItem}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+            FiyatLabel.Text = double.TryParse(fiyat, NumberStyles.Float, CultureInfo.InvariantCulture, out double f) ? f.ToString("N2") : "0";
             KdvEntry.Text = stok.SATISKDV.ToString();
             StokAciklamaLabel.Text = stok.ACIKLAMA;
             StokAnaBirimi.Text = stok.STOKSEVIYESIBIRIMI;
@@ -511,6 +513,7 @@ public partial class SiparisPage : TabbedPage
             Iskonto3.Text = (musteriIskontosu ? _musteriDetay.IskontoOrani3 : stok.ISKONTO3).ToString();
             Iskonto4.Text = musteriIskontosu ? "0" : stok.ISKONTO4.ToString();
             await LoadStokBirimleri(stok.STOKKODU);
+            BirimKoduPicker.SelectedItem = BirimListesi.FirstOrDefault(b => b.BirimKodu == stok.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
             MiktarEntry.Text = "1";
             if (barkod.StartsWith('2') && barkod.Length == 13
                 && double.TryParse(barkod.Substring(7, 6), NumberStyles.Float, CultureInfo.InvariantCulture, out double tartiMiktari))

@@ -167,7 +167,7 @@ public partial class SiparisSevkPage : TabbedPage
         // the raw type string.
         int alisVeSatisMi = 0;
         if (_alisSatisTipi == "SATIS") { alisVeSatisMi = 1; } else { alisVeSatisMi = 0; }
-        var stokSecPage = new StokSecKategorisizPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizTipi, secilenDepoNo, alisVeSatisMi, _alisSatisTipi, _evrakTipi, odemeTipi, ozelKod);
+        var stokSecPage = new StokSecMiktarliPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizTipi, secilenDepoNo, alisVeSatisMi, _alisSatisTipi, _evrakTipi, odemeTipi, ozelKod);
 
         // This handler runs after the user picks an item on the pushed page. It must be attached
         // before PushAsync so that no selection is missed.

@@ -48,7 +48,7 @@ namespace MideTra.Pages.Fatura
             {
                 alisSatisTipi = 1;
             }
-            StokSecKategorisizPage stokSecPage = new StokSecKategorisizPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizIsareti, secilenDepoNo, alisSatisTipi,
+            StokSecMiktarliPage stokSecPage = new StokSecMiktarliPage(_lisansNumarasi, _kullaniciAdi, _sirketAdi, _musteriKodu, dovizIsareti, secilenDepoNo, alisSatisTipi,
                 _alisSatisTipi, _evrakTipi, odemeTipi, ozelKod);
             // The handler fills the editor from the chosen item, loads its units and resets the
             // quantity to 1. The units are loaded before the quantity so the unit list is ready
