@@ -11,7 +11,8 @@ public partial class SiparisPage : TabbedPage
 {
     /// <summary>
     /// New order: series and number first (the line and total loaders read them back), then the
-    /// pickers, lines, totals and campaigns; the header lock and the user's rights run last.
+    /// pickers, lines and totals; the header lock and the user's rights run last. Campaigns follow
+    /// the number (EvrakSiraEntry_TextChanged).
     /// </summary>
     private async Task InitializeSiparisPage()
     {
@@ -28,7 +29,6 @@ public partial class SiparisPage : TabbedPage
             await LoadMusteriBakiye();
             await LoadSatirlarAsync();
             await LoadToplamlarAsync();
-            await LoadKampanyalar();
             await GetLocationAsync();
             await EvrakUstBilgiKilitlemeIslemleri();
             await KullaniciSatirYetkileri();
@@ -61,7 +61,6 @@ public partial class SiparisPage : TabbedPage
             await LoadMusteriBakiye();
             await LoadSatirlarAsync();
             await LoadToplamlarAsync();
-            await LoadKampanyalar();
             await GetLocationAsync();
             await EvrakUstBilgiKilitlemeIslemleri();
             await KullaniciSatirYetkileri();
@@ -443,12 +442,16 @@ public partial class SiparisPage : TabbedPage
         }
     }
 
-    /// <summary>Another number shows that order's lines and totals.</summary>
+    /// <summary>
+    /// Another number shows that order's lines, totals and campaign states; the initializers set
+    /// the number, so the campaigns are loaded here once the key is known.
+    /// </summary>
     private async void EvrakSiraEntry_TextChanged(object sender, TextChangedEventArgs e)
     {
         await LoadSatirlarAsync();
         await LoadToplamlarAsync();
         await EvrakUstBilgiKilitlemeIslemleri();
+        await LoadKampanyalar();
     }
 
     private void DepoPicker_SelectedIndexChanged(object sender, EventArgs e)
