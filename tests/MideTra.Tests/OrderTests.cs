@@ -178,6 +178,21 @@ public class OrderTests(AppFixture app)
     }
 
     [Fact]
+    public async Task DiscountEntryNeedsIskontoMudahale()
+    {
+        var profil = Oku(v => v.Profiller["PLASIYER"]);
+        var eski = profil["IskontoMudahale"];
+        profil["IskontoMudahale"] = System.Text.Json.JsonSerializer.SerializeToElement(false);
+        try
+        {
+            await Ac("ahmet", "1234", 1);
+            await app.Do("type StokAramaBar 8691234000809");
+            Assert.Contains("type: the entry is disabled", await app.Do("type Iskonto1 15"));
+        }
+        finally { profil["IskontoMudahale"] = eski; }
+    }
+
+    [Fact]
     public async Task SaleAboveStockOnHandIsRefusedWithoutNegatifSatis()
     {
         var eldeki = Eldeki("3001");
