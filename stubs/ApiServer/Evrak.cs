@@ -103,7 +103,7 @@ public static class EvrakApi
 
     static IResult Sil(SirketVerisi v, EvrakMaster m)
     {
-        if (m == null) return Results.Text("Evrak bulunamadı.", statusCode: 404);
+        if (m == null) return Results.Ok();   // a document never saved has nothing to undo
         var satirlar = v.EvrakSatirlari.Where(l => l.MasterID == m.ID).ToList();
         if ((Kilit(m) ?? (satirlar.Any(l => l.TeslimMiktar > 0) ? "Teslimatı başlamış sipariş silinemez." : null)) is { } hata) return Results.Text(hata, statusCode: 400);
         foreach (var l in satirlar) SiparisIade(v, l);
