@@ -30,6 +30,7 @@ namespace MideTra.Models
         public string? DigerKasaKodu { get; set; }
         public string? YoneticiSifre { get; set; }
         public bool Satis { get; set; }
+        public bool Alis { get; set; }
         public bool Siparis { get; set; }
         public bool Iade { get; set; }
         public bool Tahsilat { get; set; }
@@ -40,6 +41,7 @@ namespace MideTra.Models
         public bool IskontoMudahale { get; set; }
         public bool KampanyaMudahale { get; set; }
         public bool SatisIptal { get; set; }
+        public bool IrsaliyeIptal { get; set; }
         public bool SiparisIptal { get; set; }
         public bool TahsilatIptal { get; set; }
         public bool DepoTransferIptal { get; set; }

@@ -146,7 +146,7 @@ namespace MideTra.Pages
                 {
                     // The button's own text is the state switch: "Uygula" applies, "Kaldır"
                     // removes, and any other text does nothing. LoadKampanyalar sets Durum to one
-                    // of these two words, and the text is flipped only after the server confirms
+                    // of these two words, and the text (with Durum, which a re-bound row reads) is flipped only after the server confirms
                     // the change.
                     if (button.Text == "Uygula")
                     {
@@ -205,7 +205,7 @@ namespace MideTra.Pages
                                             await LoadToplamlarAsync();
                                             await DisplayAlert("Kampanya Uygulandı", "Seçilen kampanya başarıyla uygulandı.", "Tamam");
                                             // Butonun metnini "Kaldır" olarak değiştir
-                                            button.Text = "Kaldır";
+                                            button.Text = selectedKampanya.Durum = "Kaldır";
                                         }
                                         else
                                         {
@@ -280,7 +280,7 @@ namespace MideTra.Pages
                                         await LoadToplamlarAsync();
                                         await DisplayAlert("Kampanya Kaldırıldı", "Seçilen kampanya başarıyla kaldırıldı.", "Tamam");
                                         // Butonun metnini "Uygula" olarak değiştir
-                                        button.Text = "Uygula";
+                                        button.Text = selectedKampanya.Durum = "Uygula";
                                     }
                                     else
                                     {

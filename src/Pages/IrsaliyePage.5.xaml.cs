@@ -717,6 +717,7 @@ public partial class IrsaliyePage : TabbedPage
         {
             SelectionMode = Microsoft.Maui.Controls.SelectionMode.Single
         };
+        KampanyaCollectionView.ItemTemplate = CreateKampanyaTemplate();
 
         KampanyalarFrame.Content = new Microsoft.Maui.Controls.StackLayout
         {

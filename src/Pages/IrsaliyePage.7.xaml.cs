@@ -441,4 +441,27 @@ public partial class IrsaliyePage : TabbedPage
         }
         return 0;
     }
+
+    /// <summary>
+    /// Campaign row, as on the order page: a radio button to choose it, its code and type,
+    /// "Uygula"/"Kaldır" (the Durum the server reported) and "Detay"; each button carries the campaign.
+    /// </summary>
+    private DataTemplate CreateKampanyaTemplate() => new DataTemplate(() =>
+    {
+        var secim = new RadioButton { GroupName = "Kampanyalar" };
+        secim.SetBinding(RadioButton.IsCheckedProperty, "IsSelected");
+        secim.CheckedChanged += OnKampanyaSelected;
+        var kodLabel = new Label { FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
+        kodLabel.SetBinding(Label.TextProperty, "KampanyaKodu");
+        var tipLabel = new Label { VerticalOptions = LayoutOptions.Center };
+        tipLabel.SetBinding(Label.TextProperty, "KampanyaTipi");
+        var uygulaButton = new Button { WidthRequest = 90 };
+        uygulaButton.SetBinding(Button.TextProperty, "Durum");
+        uygulaButton.SetBinding(Button.CommandParameterProperty, ".");
+        uygulaButton.Clicked += OnKampanyaUygulaClicked;
+        var detayButton = new Button { Text = "Detay", WidthRequest = 80 };
+        detayButton.SetBinding(Button.CommandParameterProperty, ".");
+        detayButton.Clicked += OnKampanyaDetayClicked;
+        return new HorizontalStackLayout { Spacing = 8, Padding = 5, Children = { secim, kodLabel, tipLabel, uygulaButton, detayButton } };
+    });
 }

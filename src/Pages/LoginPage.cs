@@ -837,6 +837,7 @@ public class LoginPage : ContentPage
             Preferences.Set("DigerKasaKodu", digerKasaKodu);
             Preferences.Set("YoneticiSifre", yoneticiSifre);
             Preferences.Set("Satis", satis);
+            Preferences.Set("Alis", response.Alis);
             Preferences.Set("Siparis", siparis);
             Preferences.Set("Iade", iade);
             Preferences.Set("Tahsilat", tahsilat);
@@ -852,6 +853,7 @@ public class LoginPage : ContentPage
             Preferences.Set("IskontoMudahale", iskontoMudahale);
             Preferences.Set("KampanyaMudahale", kampanyaMudahale);
             Preferences.Set("SatisIptal", satisIptal);
+            Preferences.Set("IrsaliyeIptal", response.IrsaliyeIptal);
             Preferences.Set("SiparisIptal", siparisIptal);
             Preferences.Set("TahsilatIptal", tahsilatIptal);
             Preferences.Set("DepoTransferIptal", depoTransferIptal);
