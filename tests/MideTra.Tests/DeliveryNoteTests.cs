@@ -153,7 +153,9 @@ public class DeliveryNoteTests(AppFixture app)
         await app.Do("answer Tamam");
         var hediye = Assert.Single(Satirlar(Son), l => l.KosulKodu == "KMP-KOLA12");
         Assert.Equal(("3001", 1.0, 0.0), (hediye.StokKodu, hediye.Miktar, hediye.Fiyat));
-        Assert.Contains("KMP-KOLA12 | BEDELSIZ | button: Kaldır", await app.Do("show"));
+        var ekran2 = await app.Do("show");
+        Assert.Contains("KMP-KOLA12 | BEDELSIZ | button: Kaldır", ekran2);
+        Assert.Contains("Belirtilmedi | KMP-KOLA12 |", ekran2);
 
         Assert.Contains("kaldırmak istiyor musunuz?", await app.Do("rowtap KampanyaCollectionView 1 Kaldır"));
         Assert.Contains("Seçilen kampanya başarıyla kaldırıldı.", await app.Do("answer Evet"));
