@@ -106,7 +106,8 @@ public partial class IrsaliyePage : TabbedPage
             StokImage.Source = selectedStok.KRESIM;
             StokKoduLabel.Text = selectedStok.STOKKODU;
             StokAdiLabel.Text = selectedStok.STOKADI;
-            FiyatLabel.Text = selectedStok.PAY.ToString("N2");
+            var fiyat = await IrsaliyeGetAsync($"api/Stok/GetPrice?{Yetki}&stokKodu={selectedStok.STOKKODU}&birimKodu={selectedStok.STOKSEVIYESIBIRIMI}&dovizTipi={DovizTipiPicker.SelectedItem}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+            FiyatLabel.Text = double.TryParse(fiyat, NumberStyles.Float, CultureInfo.InvariantCulture, out double f) ? f.ToString("N2") : "0";
             KdvEntry.Text = selectedStok.SATISKDV.ToString();
             StokAciklamaLabel.Text = selectedStok.ACIKLAMA;
             StokAnaBirimi.Text = selectedStok.STOKSEVIYESIBIRIMI;

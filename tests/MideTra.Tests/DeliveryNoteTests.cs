@@ -76,6 +76,7 @@ public class DeliveryNoteTests(AppFixture app)
         var m = Son;
         Assert.Equal(("SATIS", "CIKIS", "NORMAL", "M001"), (m.Tipi, m.GirisCikisTipi, m.NormalIade, m.MusteriKodu));
         Assert.Equal(new[] { "1002:2", "3001:3" }, Satirlar(m).Select(l => $"{l.StokKodu}:{l.Miktar}"));
+        Assert.Equal(Math.Round(V.Fiyat("3001", "ADET", "TL", "M001", true), 2), Satirlar(m)[1].Fiyat); // the scanned line's price comes from the server
         Assert.Equal((kasar - 2, kola - 3), (Stok("1002"), Stok("3001")));
         Assert.Equal(bakiye, MusteriApi.Bakiye(V, "M001"));
 
