@@ -41,6 +41,7 @@ namespace MideTra.Models
         public bool IskontoMudahale { get; set; }
         public bool KampanyaMudahale { get; set; }
         public bool SatisIptal { get; set; }
+        public bool IrsaliyeIptal { get; set; }
         public bool SiparisIptal { get; set; }
         public bool TahsilatIptal { get; set; }
         public bool DepoTransferIptal { get; set; }

@@ -623,15 +623,15 @@ public partial class IrsaliyePage : TabbedPage
             stokMiktarABilgiLabel.SetBinding(Label.TextProperty, "Miktar");
             birimKoduLabel.SetBinding(Label.TextProperty, "BirimKodu");
             fiyatLabel.SetBinding(Label.TextProperty, "Fiyat");
-            kdvOraniLabel.SetBinding(Label.TextProperty, "KDV");
+            kdvOraniLabel.SetBinding(Label.TextProperty, "KdvOrani");
             Iskonto1Label.SetBinding(Label.TextProperty, "Iskonto1");
             Iskonto2Label.SetBinding(Label.TextProperty, "Iskonto2");
             Iskonto3Label.SetBinding(Label.TextProperty, "Iskonto3");
             Iskonto4Label.SetBinding(Label.TextProperty, "Iskonto4");
             aciklamaABilgilabel.SetBinding(Label.TextProperty, "Aciklama");
-            kampanyaLabel.SetBinding(Label.TextProperty, "Kampanya");
-            araToplamLabel.SetBinding(Label.TextProperty, "Tutar");
-            kdvToplamLabel.SetBinding(Label.TextProperty, "KDVTutari");
+            kampanyaLabel.SetBinding(Label.TextProperty, "KosulKodu");
+            araToplamLabel.SetBinding(Label.TextProperty, "AraToplam");
+            kdvToplamLabel.SetBinding(Label.TextProperty, "KdvToplami");
             genelToplamLabel.SetBinding(Label.TextProperty, "GenelToplam");
             deleteButton.SetBinding(Button.CommandParameterProperty, ".");
             deleteButton.Clicked += OnSilClicked;
@@ -717,6 +717,7 @@ public partial class IrsaliyePage : TabbedPage
         {
             SelectionMode = Microsoft.Maui.Controls.SelectionMode.Single
         };
+        KampanyaCollectionView.ItemTemplate = CreateKampanyaTemplate();
 
         KampanyalarFrame.Content = new Microsoft.Maui.Controls.StackLayout
         {

@@ -854,6 +854,7 @@ public class LoginPage : ContentPage
             Preferences.Set("IskontoMudahale", iskontoMudahale);
             Preferences.Set("KampanyaMudahale", kampanyaMudahale);
             Preferences.Set("SatisIptal", satisIptal);
+            Preferences.Set("IrsaliyeIptal", response.IrsaliyeIptal);
             Preferences.Set("SiparisIptal", siparisIptal);
             Preferences.Set("TahsilatIptal", tahsilatIptal);
             Preferences.Set("DepoTransferIptal", depoTransferIptal);
