@@ -169,9 +169,11 @@ public class CountShipmentTests(AppFixture app)
     }
 
     [Fact]
-    public async Task ShippedInvoiceIsPrintedAndThePaymentPageOpensOnItsCustomer()
+    public async Task ShippedInvoiceIsPrintedAndPaidFromItsPage()
     {
         var siparis = Order("SVK-FAT", "SATIS", "M003", ("1003", 3, 60));
+        double ilk;
+        lock (app.Store.Lock) ilk = MusteriApi.Bakiye(V, "M003");
         var yazici = Path.Combine(app.DataDir, "sevk-yazici.txt");
         Environment.SetEnvironmentVariable("HOST_PRINTERS", "SevkYazici=" + yazici);
         await Ship("ahmet", "1234", "Sevk", "SVK-FAT", "Fatura");
@@ -194,15 +196,22 @@ public class CountShipmentTests(AppFixture app)
         Assert.Contains("1003       Suzme Yogurt 1 Kg", fis);
         Assert.Contains("180,00 TL", fis);
 
+        // The payment page opens on the invoice's customer, whose balance carries the invoice; a cash payment of its total.
+        double once;
+        lock (app.Store.Lock) once = MusteriApi.Bakiye(V, "M003");
+        Assert.Equal(ilk + 216, once, 2);                        // 3 x 60 + 20 % VAT
         await app.Do("back");
-        await app.Do("tap Tahsilat Al");
-        for (var i = 0; i < 3; i++) await app.Do("answer Tamam");   // the payment page's own notes, if any
-        var screen = await app.Do("show");
-        string bakiye;
-        lock (app.Store.Lock) bakiye = MusteriApi.Bakiye(V, "M003").ToString("N2", Tr);
+        var screen = await app.Do("tap Tahsilat Al") + await app.Do("show");
         Assert.Contains("(TahsilatMasrafPage)", screen);
-        Assert.Contains("M003", screen);
-        Assert.Contains("Bakiye: " + bakiye, screen);
+        Assert.Contains("Boğaziçi Restoran", screen);
+        Assert.Contains($"Bakiye: {once.ToString("N2", Tr)} TL", screen);
+        await app.Do("pick OdemeTipiPicker NAKIT");
+        await app.Do("pick DovizTipiPicker TL");
+        await app.Do("pick KasaPicker NK-AHMET - Ahmet Yılmaz Araç Kasası");
+        await app.Do("type TutarEntry 216");
+        await app.Do("tap Kaydet");
+        Assert.Contains($"Bakiye: {(once - 216).ToString("N2", Tr)} TL", await app.Do("show"));
+        lock (app.Store.Lock) Assert.Contains(V.Tahsilatlar, t => t.MUSTERIKODU == "M003" && t.EVRAKTIPI == "TAHSILAT" && t.ALACAK == 216 && t.ACIKLAMA == "NAKIT");
         Assert.Equal(0, app.Phone.PendingDialogs);
     }
 
