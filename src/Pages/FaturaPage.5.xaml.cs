@@ -101,7 +101,7 @@ public partial class FaturaPage : TabbedPage
             StokImage.Source = secilenStok.KRESIM;
             StokKoduLabel.Text = secilenStok.STOKKODU;
             StokAdiLabel.Text = secilenStok.STOKADI;
-            FiyatLabel.Text = secilenStok.PAY.ToString("N2");
+            FiyatLabel.Text = (await GetPrice(secilenStok.STOKKODU, secilenStok.STOKSEVIYESIBIRIMI)).ToString("N2");
             KdvEntry.Text = secilenStok.SATISKDV.ToString();
             StokAciklamaLabel.Text = secilenStok.ACIKLAMA;
             StokAnaBirimi.Text = secilenStok.STOKSEVIYESIBIRIMI;

@@ -78,6 +78,26 @@ public partial class FaturaPage : TabbedPage
         }
     }
 
+    /// <summary>
+    /// The price of a stock found by barcode, for this invoice's customer, currency, payment type,
+    /// special code and depot (as the stock pages and the quick sale ask it); 0 when none.
+    /// </summary>
+    private async Task<double> GetPrice(string stokKodu, string birimKodu)
+    {
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+                $"&dovizTipi={DovizTipiPicker.SelectedItem ?? "TL"}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem ?? "ACIK"}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", "Fiyat bilgisi alınamadı: " + ex.Message, "Tamam");
+            return 0;
+        }
+    }
+
     /// <summary>Lines are already on the server; saving marks the invoice as kept and printable.</summary>
     private async void OnKaydetButtonClicked(object sender, EventArgs e)
     {

@@ -38,9 +38,9 @@ public partial class MusteriDetayPage : ContentPage
     }
 
     /// <summary>
-    /// Sets each button's visibility from the stored flags "Tahsilat", "Masraf", "Teklif", "Alis"
-    /// and "Satis", each defaulting to false when absent. All purchase buttons follow "Alis" and
-    /// all sales buttons follow "Satis", including invoices, delivery notes and returns.
+    /// Sets each button's visibility from the stored flags "Tahsilat", "Masraf", "Teklif" and
+    /// "Satis", each defaulting to false when absent. Login writes no "Alis" flag, so the purchase
+    /// buttons follow "Satis" too, as their handlers do.
     /// </summary>
     private void CheckAndSetButtonVisibility()
     {
@@ -54,7 +54,7 @@ public partial class MusteriDetayPage : ContentPage
         var Teklif = Preferences.Default.Get("Teklif", false);
         TeklifVerButton.IsVisible = bool.Parse(Teklif.ToString());
 
-        var Alis = Preferences.Default.Get("Alis", false);
+        var Alis = Preferences.Default.Get("Satis", false);
         AlisSiparisiButton.IsVisible = bool.Parse(Alis.ToString());
 
         var Satis = Preferences.Default.Get("Satis", false);

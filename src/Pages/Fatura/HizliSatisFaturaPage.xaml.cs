@@ -32,7 +32,7 @@ namespace MideTra.Pages.Fatura
 
         private double enlem;
         private double boylam;
-        private int secilenDepoNo;
+        private int secilenDepoNo = int.TryParse(Preferences.Default.Get("PlasiyerCikisDepo", "0"), out var depo) ? depo : 0;
         private bool _yeniEvrakmi;
         private int _yazdirmaSayisi;
         private string _evrakUstBilgiMusteriKodu;
