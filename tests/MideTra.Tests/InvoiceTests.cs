@@ -51,16 +51,24 @@ public class InvoiceTests(AppFixture app)
         var bakiye = Bakiye("M001");
         Assert.Contains("Fatura / Evrak", await FaturaAc("Satış Faturası"));
         Assert.Contains("Evrak satırı kaydedildi", await SatirEkle(Kasar, 5));
+        // A second line found by search on the stock page.
+        await app.Do("tap Stok Seç");
+        await app.Do("type StokAramaBar burgu");
+        await app.Do("row StokListView 1");
+        await app.Do("answer Evet");
+        await app.Do("type MiktarEntry 2");
+        await app.Do("tap Satır Ekle");
+        await app.Do("answer Tamam");
         var screen = await Kaydet();
         Assert.Contains("Evrak başarıyla kaydedildi", screen);
-        // 5 x 165,00 less the 2 % discount = 808,50, plus 1 % VAT = 816,59, as the server totals it.
-        Assert.Contains("808,50", screen);
-        Assert.Contains("816,59", screen);
+        // 5 x 165,00 + 2 x 22,00 less the 2 % discount = 851,62, plus 1 % VAT = 860,14, as the server totals it.
+        Assert.Contains("851,62", screen);
+        Assert.Contains("860,14", screen);
 
         var m = SonEvrak("M001");
         Assert.Equal(("SATIS", "NORMAL", "2"), (m.Tipi, m.NormalIade, m.DepoKodu));
         Assert.Equal(stok - 5, Stok("1002", "2"));
-        Assert.Equal(bakiye + 816.585, Bakiye("M001"), 2);
+        Assert.Equal(bakiye + 860.1362, Bakiye("M001"), 6);
         await app.Do("back");
         await app.Do("answer Evet");
     }
@@ -205,9 +213,9 @@ public class InvoiceTests(AppFixture app)
         await FaturaAc("Satış Faturası");
         await SatirEkle(Kasar, 1);
         await Kaydet();
-        await app.Do("tap Tahsilat Al");
+        var tap = await app.Do("tap Tahsilat Al");
+        for (var i = tap.Split("alert:").Length; i > 1; i--) await app.Do("answer Tamam"); // the payment page's own load messages, if any
         var screen = await app.Do("show");
-        while (screen.Contains("alert:") && !(await app.Do("answer Tamam")).Contains("no dialog")) { } // the payment page's own load errors, if any
         Assert.Contains("(TahsilatMasrafPage)", screen);
         Assert.Contains("M001", screen);
         Assert.Contains("Yıldız Market", screen);
