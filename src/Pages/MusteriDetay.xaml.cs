@@ -38,9 +38,9 @@ public partial class MusteriDetayPage : ContentPage
     }
 
     /// <summary>
-    /// Sets each button's visibility from the stored flags "Tahsilat", "Masraf", "Teklif" and
-    /// "Satis", each defaulting to false when absent. Login writes no "Alis" flag, so the purchase
-    /// buttons follow "Satis" too, as their handlers do.
+    /// Sets each button's visibility from the stored flags "Tahsilat", "Masraf", "Teklif", "Alis"
+    /// and "Satis", each defaulting to false when absent. All purchase buttons follow "Alis" and
+    /// all sales buttons follow "Satis", including invoices, delivery notes and returns.
     /// </summary>
     private void CheckAndSetButtonVisibility()
     {
@@ -54,7 +54,7 @@ public partial class MusteriDetayPage : ContentPage
         var Teklif = Preferences.Default.Get("Teklif", false);
         TeklifVerButton.IsVisible = bool.Parse(Teklif.ToString());
 
-        var Alis = Preferences.Default.Get("Satis", false);
+        var Alis = Preferences.Default.Get("Alis", false);
         AlisSiparisiButton.IsVisible = bool.Parse(Alis.ToString());
 
         var Satis = Preferences.Default.Get("Satis", false);
@@ -198,7 +198,7 @@ public partial class MusteriDetayPage : ContentPage
     }
     /// <summary>
     /// A purchase order is opened under the "Siparis" permission. The menu button's visibility,
-    /// though, follows "Satis", so the button can be visible while this check refuses it, or the
+    /// though, follows "Alis", so the button can be visible while this check refuses it, or the
     /// reverse.
     /// </summary>
     private async void OnAlisSiparisiClicked(object sender, EventArgs e)
@@ -367,8 +367,8 @@ public partial class MusteriDetayPage : ContentPage
             }
         }
 
-        // The purchase invoice is gated by the "Satis" permission, which also controls this
-        // button's visibility.
+        // The purchase invoice is gated by the "Satis" permission, not by "Alis", which controls
+        // this button's visibility.
         var Satis = Preferences.Default.Get("Satis", false);
         if (!bool.Parse(Satis.ToString()))
         {
@@ -513,7 +513,7 @@ public partial class MusteriDetayPage : ContentPage
         }
 
         // Delivery notes in both directions are gated by "Irsaliye", which the visibility setup
-        // never reads. The buttons themselves follow "Satis".
+        // never reads. The buttons themselves follow "Alis" and "Satis".
         var Satis = Preferences.Default.Get("Irsaliye", false);
         if (!bool.Parse(Satis.ToString()))
         {
