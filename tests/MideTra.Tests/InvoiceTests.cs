@@ -219,6 +219,9 @@ public class InvoiceTests(AppFixture app)
         Assert.Contains("(TahsilatMasrafPage)", screen);
         Assert.Contains("M001", screen);
         Assert.Contains("Yıldız Market", screen);
+        // The balance it shows already holds this invoice.
+        Assert.Contains($"Bakiye: {Bakiye("M001").ToString("N2", System.Globalization.CultureInfo.GetCultureInfo("tr-TR"))} TL", screen);
+        Assert.Contains("EvrakSeriEntry: \"TAH-ahmet\"", screen);
     }
 
     // The direction rule (api.md §7.2/§7.3): stock and balance follow sale/purchase × normal/return,
