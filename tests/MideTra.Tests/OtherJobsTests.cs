@@ -148,7 +148,8 @@ public class OtherJobsTests(AppFixture app)
         {
             var screen = await app.Restart();
             Assert.Contains("picker _dilPicker: English", screen);
-            Assert.Contains("Versiyon Güncelleme", screen + app.Phone.TakeOutput());
+            for (int i = 0; i < 50 && !screen.Contains("Versiyon Güncelleme"); i++) { await Task.Delay(100); screen += app.Phone.TakeOutput(); }
+            Assert.Contains("Versiyon Güncelleme", screen);
             await app.Do("answer Tamam");
         }
         finally { lock (app.Store.Lock) app.Store.Versiyon = "25.06.11.01"; }
