@@ -79,12 +79,12 @@ public partial class GrafikMasrafPage : TabbedPage
                         .Select(g => new TashilatMasrafRaporVerisi
                         {
                             Tarih = g.Key,
-                            Aciklama = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.HareketTuru == "A").Select(d => d.Aciklama).FirstOrDefault(),
-                            TahsilatTutar = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
-                            NakitTutar = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.Aciklama == "NAKIT" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
-                            KrediKartiTutar = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.Aciklama == "KREDIKARTI" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
-                            CekTutar = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.Aciklama == "CEK" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
-                            SenetTutar = g.Where(d => d.EvrakTipi == "TAHSILAT" && d.Aciklama == "SENET" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak)
+                            Aciklama = g.Where(d => d.EvrakTipi == "MASRAF" && d.HareketTuru == "A").Select(d => d.Aciklama).FirstOrDefault(),
+                            TahsilatTutar = g.Where(d => d.EvrakTipi == "MASRAF" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
+                            NakitTutar = g.Where(d => d.EvrakTipi == "MASRAF" && d.Aciklama == "NAKIT" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
+                            KrediKartiTutar = g.Where(d => d.EvrakTipi == "MASRAF" && d.Aciklama == "KREDIKARTI" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
+                            CekTutar = g.Where(d => d.EvrakTipi == "MASRAF" && d.Aciklama == "CEK" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak),
+                            SenetTutar = g.Where(d => d.EvrakTipi == "MASRAF" && d.Aciklama == "SENET" && d.HareketTuru == "A").Sum(d => d.Borc > 0 ? d.Borc : d.Alacak)
                         })
                         .ToList();
 

@@ -98,7 +98,7 @@ namespace MideTra.Pages
                                 .Select(g => new EvrakRaporVerisi
                                 {
                                     Tarih = g.Key,
-                                    AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "IADE").Sum(d => d.AraToplam)
+                                    AraToplam = g.Where(d => d.EvrakTipi == "TEKLIF").Sum(d => d.AraToplam)
                                 }).ToList();
 
                             combinedEntries.Clear();

@@ -148,6 +148,11 @@ public partial class RaporlarPage : ContentPage
                             var tapGesture = new TapGestureRecognizer();
                             tapGesture.Tapped += async (sender, args) =>
                             {
+                                if (await DisplayAlert("Detay", "Detayına gitmek ister misiniz?", "Evet", "Hayır"))
+                                {
+                                    await LoadMusteriDetails(evrak.MusteriKodu, evrak.AdresNo?.ToString() ?? "0");
+                                    await Navigation.PushAsync(new IrsaliyePage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, evrak, _musteriDetayModel, false));
+                                }
                             };
 
                             // Satırdaki her hücreye tıklanabilirlik ekle
