@@ -40,6 +40,7 @@ public static class RaporApi
                 var tutar = o["GenelToplam"]!.GetValue<double>();
                 o["EvrakSiraNo"] = m.EvrakSira; o["HareketTuru"] = m.NormalIade == "IADE" ? "A" : "B";
                 o["Borc"] = m.NormalIade == "IADE" ? 0 : tutar; o["Alacak"] = m.NormalIade == "IADE" ? tutar : 0; o["KasaKodu"] = "";
+                o["Enlem"] = m.Enlem ?? 0; o["Boylam"] = m.Boylam ?? 0;   // non-null numbers in TahsilatRaporuModel
                 return (m.Tarih, o);
             }).Concat(Tahsilatlar(v, k, r).Where(t => t.EVRAKTIPI == "TAHSILAT").Select(t => (t.TARIH, TahsilatSatiri(v, t))))
             .OrderBy(x => x.Item1).Select(x => x.Item2).ToList()));

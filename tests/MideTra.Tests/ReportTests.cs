@@ -145,12 +145,13 @@ public class ReportTests(AppFixture app)
     [Fact]
     public async Task ChartsShowTheSumsOfTheStoredDataAndThePdfShowsThem() => await WithData(async () =>
     {
-        double stokToplam;
+        double[] stoklar;
         lock (app.Store.Lock)
         {
             var v = app.Store.Of("ANADOLU");
-            stokToplam = v.Stoklar.Sum(s => v.DepodakiMiktar(s.STOKKODU, "2", DateTime.Now));
+            stoklar = v.Stoklar.Select(s => v.DepodakiMiktar(s.STOKKODU, "2", DateTime.Now)).Where(m => m != 0).ToArray();
         }
+        var stokToplam = stoklar.Sum();
         var grafikler = new (string Rapor, double[] Degerler, string Etiket)[]
         {
             ("Tahsilat", [240, 150, 90], $"Nakit - Toplam: {Tl(150)}"),
@@ -163,7 +164,7 @@ public class ReportTests(AppFixture app)
             ("Teklif", [70], $"Toplam: {Tl(70)}"),
             ("Alış İade", [80], $"Toplam: {Tl(80)}"),
             ("Satış İade", [50], $"Toplam: {Tl(50)}"),
-            ("Depo Stok Raporu", [], $"Toplam: {Tl(stokToplam)}"),
+            ("Depo Stok Raporu", stoklar, $"Toplam: {Tl(stokToplam)}"),
         };
         await Open("Grafik Raporlar");
         foreach (var (rapor, degerler, etiket) in grafikler)
@@ -191,7 +192,7 @@ public class ReportTests(AppFixture app)
             Assert.True(pdf != "", rapor + ": " + paylas);
             var metin = PdfText(pdf);
             foreach (var d in degerler) Assert.Contains(Tl(d), metin);
-            if (degerler.Length > 0) Assert.Contains(Gun.ToString("dd.MM.yyyy"), metin);
+            if (rapor != "Depo Stok Raporu") Assert.Contains(Gun.ToString("dd.MM.yyyy"), metin);
             await app.Do("back");
             await AnswerAll("Tamam");
         }
