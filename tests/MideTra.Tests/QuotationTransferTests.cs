@@ -149,11 +149,11 @@ public class QuotationTransferTests(AppFixture app)
     }
 
     [Fact]
-    public async Task TransferFromTheHomeMenuMovesStockFromSourceToTargetAndReopensByNumber()
+    public async Task TransferFromTheHomeMenuMovesStockFromSourceToTargetAndReopensFromTheVehicleLoadingReport()
     {
-        var screen = await YeniTransfer();
-        Assert.Contains("DepoTransfer / Evrak", screen);
-        var (seri, sira) = (Alan(screen, "EvrakSeriEntry"), long.Parse(Alan(screen, "EvrakSiraEntry")));
+        Assert.Contains("DepoTransfer / Evrak", await YeniTransfer());
+        await app.Do("type EvrakSeriEntry DT-MENU");
+        var sira = long.Parse(Alan(await app.Do("show"), "EvrakSiraEntry"));
         var (merkez, arac) = (Stok("2003", "1"), Stok("2003", "2"));
 
         await app.Do("pick DepoPicker Merkez Depo (Ümraniye)");
@@ -164,12 +164,22 @@ public class QuotationTransferTests(AppFixture app)
         await app.Do("tap Kaydet");
         await app.Do("answer Tamam");
 
-        var m = Evrak("DEPOTRANSFER", seri, sira);
-        Assert.Equal(("1", "2"), (m.DepoKodu, m.HedefDepoKodu));
+        var m = Evrak("DEPOTRANSFER", "DT-MENU", sira);
+        Assert.Equal(("1", "2", "ahmet"), (m.DepoKodu, m.HedefDepoKodu, m.MusteriKodu));
         Assert.Equal((merkez - 10, arac + 10), (Stok("2003", "1"), Stok("2003", "2")));
 
-        screen = await YeniTransfer();
-        await app.Do("type EvrakSiraEntry " + sira);
+        // The salesperson's vehicle depot received it: the vehicle loading report lists it and opens it.
+        await app.Do("back");
+        await app.Do("answer Evet");
+        await app.Do("tap Menü");
+        await app.Do("answer Raporlar");
+        await app.Do("pick RaporTipiPicker Araç Yükleme");
+        Assert.Contains("link: DT-MENU", await app.Do("tap Raporla"));
+        await app.Do("tap DT-MENU");
+        await app.Do("answer Evet");
+        var screen = await app.Do("show");
+        Assert.Contains("entry EvrakSeriEntry: \"DT-MENU\" (disabled)", screen);
+        Assert.Contains($"entry EvrakSiraEntry: \"{sira}\" (disabled)", screen);
         screen = await app.Do("tap Satırlar") + await app.Do("show");
         Assert.Contains("2003 | Kırmızı Mercimek 1 Kg | 10,00 | ADET", screen);
     }
