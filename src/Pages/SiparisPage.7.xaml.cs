@@ -11,7 +11,8 @@ public partial class SiparisPage : TabbedPage
 {
     /// <summary>
     /// New order: series and number first (the line and total loaders read them back), then the
-    /// pickers, lines, totals and campaigns; the header lock and the user's rights run last.
+    /// pickers, lines and totals; the header lock and the user's rights run last. Campaigns follow
+    /// the number (EvrakSiraEntry_TextChanged).
     /// </summary>
     private async Task InitializeSiparisPage()
     {
@@ -28,7 +29,6 @@ public partial class SiparisPage : TabbedPage
             await LoadMusteriBakiye();
             await LoadSatirlarAsync();
             await LoadToplamlarAsync();
-            await LoadKampanyalar();
             await GetLocationAsync();
             await EvrakUstBilgiKilitlemeIslemleri();
             await KullaniciSatirYetkileri();
@@ -61,7 +61,6 @@ public partial class SiparisPage : TabbedPage
             await LoadMusteriBakiye();
             await LoadSatirlarAsync();
             await LoadToplamlarAsync();
-            await LoadKampanyalar();
             await GetLocationAsync();
             await EvrakUstBilgiKilitlemeIslemleri();
             await KullaniciSatirYetkileri();
@@ -443,12 +442,16 @@ public partial class SiparisPage : TabbedPage
         }
     }
 
-    /// <summary>Another number shows that order's lines and totals.</summary>
+    /// <summary>
+    /// Another number shows that order's lines, totals and campaign states; the initializers set
+    /// the number, so the campaigns are loaded here once the key is known.
+    /// </summary>
     private async void EvrakSiraEntry_TextChanged(object sender, TextChangedEventArgs e)
     {
         await LoadSatirlarAsync();
         await LoadToplamlarAsync();
         await EvrakUstBilgiKilitlemeIslemleri();
+        await LoadKampanyalar();
     }
 
     private void DepoPicker_SelectedIndexChanged(object sender, EventArgs e)
@@ -480,8 +483,9 @@ public partial class SiparisPage : TabbedPage
     }
 
     /// <summary>
-    /// Fills the entry fields from a barcode; a 13-digit scale label starting with 2 carries the
-    /// quantity in digits 8-13 (thousandths of a unit times ten).
+    /// Fills the entry fields from a barcode (price from the server, the scanned unit selected); a
+    /// 13-digit scale label starting with 2 carries the quantity in digits 8-13 (thousandths of a
+    /// unit times ten).
     /// </summary>
     private async void OnBarkodSearch(object sender, EventArgs e)
     {
@@ -501,7 +505,8 @@ public partial class SiparisPage : TabbedPage
             StokImage.Source = stok.KRESIM;
             StokKoduLabel.Text = stok.STOKKODU;
             StokAdiLabel.Text = stok.STOKADI;
-            FiyatLabel.Text = stok.PAY.ToString("N2");
+            var fiyat = await SiparisGetAsync($"api/Stok/GetPrice?{Kimlik}&stokKodu={stok.STOKKODU}&birimKodu={stok.STOKSEVIYESIBIRIMI}&dovizTipi={DovizTipiPicker.SelectedItem}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+            FiyatLabel.Text = double.TryParse(fiyat, NumberStyles.Float, CultureInfo.InvariantCulture, out double f) ? f.ToString("N2") : "0";
             KdvEntry.Text = stok.SATISKDV.ToString();
             StokAciklamaLabel.Text = stok.ACIKLAMA;
             StokAnaBirimi.Text = stok.STOKSEVIYESIBIRIMI;
@@ -511,6 +516,7 @@ public partial class SiparisPage : TabbedPage
             Iskonto3.Text = (musteriIskontosu ? _musteriDetay.IskontoOrani3 : stok.ISKONTO3).ToString();
             Iskonto4.Text = musteriIskontosu ? "0" : stok.ISKONTO4.ToString();
             await LoadStokBirimleri(stok.STOKKODU);
+            BirimKoduPicker.SelectedItem = BirimListesi.FirstOrDefault(b => b.BirimKodu == stok.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
             MiktarEntry.Text = "1";
             if (barkod.StartsWith('2') && barkod.Length == 13
                 && double.TryParse(barkod.Substring(7, 6), NumberStyles.Float, CultureInfo.InvariantCulture, out double tartiMiktari))

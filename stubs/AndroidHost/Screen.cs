@@ -70,7 +70,7 @@ public sealed class Screen(Phone phone)
     static string Text(Element e) => e switch
     {
         Label l => l.FormattedText?.ToString() ?? l.Text,
-        Button b => b.Text, MenuItem m => m.Text, Page p => p.Title, RadioButton r => r.Content?.ToString(), ItemsView or ListView => "list",
+        Button b => b.Text, MenuItem m => m.Text, ImageButton ib => (ib.Source as FileImageSource)?.File, Page p => p.Title, RadioButton r => r.Content?.ToString(), ItemsView or ListView => "list",
         _ => null,
     };
 
@@ -137,6 +137,7 @@ public sealed class Screen(Phone phone)
                     default: return "date: not a date picker";
                 }
                 return null;
+            case "touch": return Touch(rest);
             case "row": return Row(rest, false);
             case "rowtap": return Row(rest, true);
             case "scan":
@@ -166,6 +167,21 @@ public sealed class Screen(Phone phone)
             case Page { Parent: TabbedPage tp } p: tp.CurrentPage = p; break;
             default: Tapped((View)hit); break;
         }
+        return null;
+    }
+
+    // A finger drawn over the canvas on screen: pressed at the first point, moved through the others, released at the last.
+    string Touch(string rest)
+    {
+        var canvas = OnScreen().OfType<View>().FirstOrDefault(e => e.GetType().GetMethod("SimulateTouch") != null) ?? throw new HostError("no drawing canvas on screen");
+        var pts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToList();
+        if (pts.Count == 0 || pts.Any(p => p.Length != 2)) return "touch: give the points as x,y x,y ...";
+        // A phone lays the canvas out at its requested size; this host has no layout pass.
+        if (canvas.Width <= 0) ((IView)canvas).Frame = new Rect(0, 0, canvas.WidthRequest, canvas.HeightRequest);
+        var m = canvas.GetType().GetMethod("SimulateTouch");
+        var action = m.GetParameters()[0].ParameterType;
+        for (int i = 0; i <= pts.Count; i++)
+            m.Invoke(canvas, [Enum.Parse(action, i == 0 ? "Pressed" : i < pts.Count ? "Moved" : "Released"), pts[Math.Min(i, pts.Count - 1)][0], pts[Math.Min(i, pts.Count - 1)][1]]);
         return null;
     }
 
@@ -236,18 +252,22 @@ public sealed class Screen(Phone phone)
         InputView iv => $"entry {NameOf(iv) ?? iv.Placeholder}: \"{iv.Text}\"{Off(iv)}",
         Picker p => $"picker {NameOf(p) ?? p.Title}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "-")} {{{string.Join(" | ", p.Items.Take(40))}{(p.Items.Count > 40 ? " | ..." : "")}}}{Off(p)}",
         Button b => $"button: {b.Text}{(NameOf(b) is { } n && n != b.Text ? " (" + n + ")" : "")}{Off(b)}",
-        ImageButton ib => $"button: {NameOf(ib) ?? "(image)"}{Off(ib)}",
+        ImageButton ib => $"button: {NameOf(ib) ?? Text(ib) ?? "(image)"}{Off(ib)}",
         CheckBox c => $"check {NameOf(c)}: {(c.IsChecked ? "on" : "off")}{Off(c)}",
         Switch s => $"check {NameOf(s)}: {(s.IsToggled ? "on" : "off")}{Off(s)}",
         RadioButton r => $"check {NameOf(r) ?? Text(r)}: {(r.IsChecked ? "on" : "off")} {Text(r)}{Off(r)}",
         DatePicker d => $"date {NameOf(d)}: {d.Date:yyyy-MM-dd}{Off(d)}",
         TimePicker t => $"time {NameOf(t)}: {t.Time:hh\\:mm}{Off(t)}",
+        View v when v.GetType().GetProperty("Pins")?.GetValue(v) is IEnumerable pins => $"map {NameOf(v)}: pins {{{string.Join(" | ", pins.Cast<object>().Select(Pin))}}}",
         ToolbarItem ti => $"toolbar: {ti.Text}",
         Page { Parent: TabbedPage tp } tab => $"tab: {tab.Title}{(tp.CurrentPage == tab ? " (current)" : "")}",
         View v when v.GetType().GetMethod("SimulateDetection") != null => "camera: " + (NameOf(v) ?? v.GetType().Name),
+        View v when v.GetType().GetMethod("SimulateTouch") != null => "canvas: " + (NameOf(v) ?? v.GetType().Name),
         View v when v is not Label && Tapper(v) != null => "tappable: " + (NameOf(v) ?? Visible(v).Select(Text).FirstOrDefault(t => t != null)),
         _ => null,
     };
+
+    static string Pin(object p) => $"{p.GetType().GetProperty("Label")?.GetValue(p)} @{(p.GetType().GetProperty("Location")?.GetValue(p) is Location l ? FormattableString.Invariant($"{l.Latitude},{l.Longitude}") : "-")}";
 
     static string Off(VisualElement v) => v.IsEnabled ? "" : " (disabled)";
 
