@@ -232,6 +232,10 @@ public partial class PrinterSelectionPageFatura : ContentPage
             {
                 await DisplayAlert("Uyarı", "Yazdırma işlemi Başarılı, ancak yazdırma durumu API'ye bildirilemedi.", "Tamam");
             }
+
+            // The login's FaturaImza asks for the customer's signature on the printed document.
+            if (Preferences.Default.Get("FaturaImza", false))
+                await Navigation.PushAsync(new SignaturePage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, _evrakSeri, _evrakSira, Preferences.Default.Get("PlasiyerKodu", ""), _evrakTipi, _normalIade, _musteriDetay.MusteriKodu));
         }
         catch (Exception ex)
         {

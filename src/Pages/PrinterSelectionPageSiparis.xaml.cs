@@ -323,6 +323,10 @@ public partial class PrinterSelectionPageSiparis : ContentPage
             {
                 await this.DisplayAlert("Uyarı", "Yazdırma işlemi Başarılı, ancak yazdırma durumu API'ye bildirilemedi.", "Tamam");
             }
+
+            // The login's SiparisImza asks for the customer's signature on the printed document.
+            if (Preferences.Default.Get("SiparisImza", false))
+                await Navigation.PushAsync(new SignaturePage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, _evrakSeri, _evrakSira, Preferences.Default.Get("PlasiyerKodu", ""), _evrakTipi, _normalIade, _musteriDetay.MusteriKodu));
         }
         catch (Exception ex)
         {

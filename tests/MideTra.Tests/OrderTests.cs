@@ -334,7 +334,11 @@ public class OrderTests(AppFixture app)
     {
         var yazici = Path.Combine(app.DataDir, "siparis-yazici.txt");
         Environment.SetEnvironmentVariable("HOST_PRINTERS", "Yazici=" + yazici);
-        var sira = await Ac("ahmet", "1234", 1);
+        var profil = Oku(v => v.Profiller["PLASIYER"]);
+        profil["SiparisImza"] = System.Text.Json.JsonSerializer.SerializeToElement(true);
+        string sira;
+        try { sira = await Ac("ahmet", "1234", 1); }
+        finally { profil["SiparisImza"] = System.Text.Json.JsonSerializer.SerializeToElement(false); }
         await Ekle("kola", "3");
         await app.Do("answer Tamam");
         await app.Do("tap Toplamlar");
@@ -346,7 +350,8 @@ public class OrderTests(AppFixture app)
         await app.Do("pick PrinterPicker Yazici");
         await app.Do("pick TemplatePicker 40 Kolon");
         Assert.Contains("Yazdırma işlemi tamamlandı", await app.Do("tap Yazdır"));
-        await app.Do("answer Tamam");
+        Assert.Contains("(SignaturePage)", await app.Do("answer Tamam"));   // the login's SiparisImza asks for a signature
+        await app.Do("back");
 
         var fis = File.ReadAllText(yazici);
         Assert.Contains("SIPARIS BELGESI", fis);
