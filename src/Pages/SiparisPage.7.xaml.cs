@@ -449,6 +449,7 @@ public partial class SiparisPage : TabbedPage
     private async void EvrakSiraEntry_TextChanged(object sender, TextChangedEventArgs e)
     {
         await LoadSatirlarAsync();
+        if (EyuklenenSatirlar.Count > 0) Kaydedildimi = true;
         await LoadToplamlarAsync();
         await EvrakUstBilgiKilitlemeIslemleri();
         await LoadKampanyalar();

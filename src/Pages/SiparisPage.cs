@@ -413,7 +413,7 @@ namespace MideTra.Pages
 
                     // Önce ilgili stoğun birimlerini yükle, sonra seçimi ata
                     await LoadStokBirimleri(stok.StokKodu);
-                    BirimKoduPicker.SelectedItem = birim;
+                    BirimKoduPicker.SelectedItem = BirimListesi.FirstOrDefault(b => b.BirimKodu == birim.BirimKodu) ?? BirimKoduPicker.SelectedItem;
 
                     // Satırı ekle
                     EkleSatir();

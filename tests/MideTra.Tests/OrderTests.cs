@@ -97,6 +97,9 @@ public class OrderTests(AppFixture app)
         Assert.Contains("list list: 5 rows", await app.Do("show"));
         await app.Do("tap Toplamlar");
         Assert.Contains(genel, await app.Do("show"));
+        Assert.Contains("Evrak kaydedildi. Çıkmak", await app.Do("back"));  // a reopened order is a saved one
+        await app.Do("answer Evet");
+        Assert.Equal(5, Satirlar("S-ahmet", sira).Count);
     }
 
     [Fact]
@@ -120,11 +123,15 @@ public class OrderTests(AppFixture app)
         }
         finally { ahmet.AndroidStokMenu = "STOK"; }
 
-        await Ac("zeynep", "5678", 1, "Yıldız");
+        var no = await Ac("zeynep", "5678", 1, "Yıldız");
         Assert.Contains("(StokSecMiktarliSiparisPage)", await app.Do("tap Stok Seç"));
+        await app.Do("type StokAramaBar kola");
+        Assert.Contains("Evrak satırı kaydedildi", await app.Do("rowtap StokListView 1 EKLE"));
+        await app.Do("answer Tamam");
+        Assert.Equal("3001", Assert.Single(Satirlar("S-zeynep", no)).StokKodu);
         await app.Do("back");
         await app.Do("back");
-        await app.Do("answer Evet");  // leaving the unsaved (empty) order deletes it
+        await app.Do("answer Evet");  // leaving the unsaved order deletes it
         await app.Do("answer Tamam");
         await app.Do("tap Satış Faturası");
         await app.Do("tap Satırlar");
