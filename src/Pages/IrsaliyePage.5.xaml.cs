@@ -630,9 +630,9 @@ public partial class IrsaliyePage : TabbedPage
             Iskonto4Label.SetBinding(Label.TextProperty, "Iskonto4");
             aciklamaABilgilabel.SetBinding(Label.TextProperty, "Aciklama");
             kampanyaLabel.SetBinding(Label.TextProperty, "KosulKodu");
-            araToplamLabel.SetBinding(Label.TextProperty, "AraToplam");
-            kdvToplamLabel.SetBinding(Label.TextProperty, "KdvToplami");
-            genelToplamLabel.SetBinding(Label.TextProperty, "GenelToplam");
+            araToplamLabel.SetBinding(Label.TextProperty, new Binding("AraToplam", stringFormat: "{0:N2}"));
+            kdvToplamLabel.SetBinding(Label.TextProperty, new Binding("KdvToplami", stringFormat: "{0:N2}"));
+            genelToplamLabel.SetBinding(Label.TextProperty, new Binding("GenelToplam", stringFormat: "{0:N2}"));
             deleteButton.SetBinding(Button.CommandParameterProperty, ".");
             deleteButton.Clicked += OnSilClicked;
             editButton.SetBinding(Button.CommandParameterProperty, ".");

@@ -59,6 +59,7 @@ public partial class IrsaliyePage : TabbedPage
             await LoadMusteriBakiye();
             await GetLocationAsync();
             await EvrakUstBilgiKiilitlemeIslemleri();
+            await LoadKampanyalar();
             if (DovizTipiPicker.Items.Count == 1)
             {
                 DovizTipiPicker.SelectedIndex = 0;

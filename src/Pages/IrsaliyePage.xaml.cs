@@ -504,7 +504,6 @@ public partial class IrsaliyePage : TabbedPage
             await GetLocationAsync();
             await EvrakUstBilgiKiilitlemeIslemleri();
             await KullaniciSatirYetkileri();
-            await LoadKampanyalar();
             // Adds the customer's average term in days to the date already in the payment picker,
             // which is today at this point. For example, a term of 30 moves 10 March to 9 April,
             // and a term of 0 leaves it on today. This runs only for a new document, so running it
@@ -545,7 +544,6 @@ public partial class IrsaliyePage : TabbedPage
             await GetLocationAsync();
             await EvrakUstBilgiKiilitlemeIslemleri();
             await KullaniciSatirYetkileri();
-            await LoadKampanyalar();
         }
         catch (Exception ex)
         {

@@ -158,6 +158,21 @@ public class DeliveryNoteTests(AppFixture app)
         Assert.Contains("KMP-KOLA12 | BEDELSIZ | button: Kaldır", ekran2);
         Assert.Contains("Belirtilmedi | KMP-KOLA12 |", ekran2);
 
+        // Saved, left, and reopened from the İrsaliye report: the lines show their totals and the campaign can be removed.
+        await Kaydet();
+        await app.Do("back");
+        await app.Do("answer Evet");
+        await app.Do("back");
+        await app.Do("tap Menü");
+        await app.Do("answer Raporlar");
+        await app.Do("pick RaporTipiPicker İrsaliye");
+        await app.Do("tap Raporla");
+        await app.Do("tap 478,80 TL");
+        await app.Do("answer Evet");
+        await app.Do("tap Satırlar");
+        var ekran3 = await app.Do("show");
+        Assert.Contains("3001 | Kola 1 L | 12 | ADET | 35 | 20 | 5 | 0 | 0 | 0 | Belirtilmedi | 399,00 | 79,80 | 478,80 |", ekran3);
+        Assert.Contains("KMP-KOLA12 | BEDELSIZ | button: Kaldır", ekran3);
         Assert.Contains("kaldırmak istiyor musunuz?", await app.Do("rowtap KampanyaCollectionView 1 Kaldır"));
         Assert.Contains("Seçilen kampanya başarıyla kaldırıldı.", await app.Do("answer Evet"));
         await app.Do("answer Tamam");
