@@ -559,7 +559,7 @@ namespace MideTra.Pages
                 StokImage.Source = urun.KRESIM;
                 StokKoduLabel.Text = urun.STOKKODU;
                 StokAdiLabel.Text = urun.STOKADI;
-                FiyatLabel.Text = urun.PAY.ToString("N2");
+                FiyatLabel.Text = (await GetPrice(urun.STOKKODU, urun.STOKSEVIYESIBIRIMI)).ToString("N2");
                 KdvEntry.Text = urun.SATISKDV.ToString();
                 StokAciklamaLabel.Text = urun.ACIKLAMA;
                 StokAnaBirimi.Text = urun.STOKSEVIYESIBIRIMI;
@@ -612,6 +612,26 @@ namespace MideTra.Pages
 
 
             isSearching = false;
+        }
+
+        /// <summary>
+        /// The price of a stock found by barcode, asked as the stock picker of this page asks it
+        /// (this transfer's currency and depot, open payment, no special code); 0 when none.
+        /// </summary>
+        private async Task<double> GetPrice(string stokKodu, string birimKodu)
+        {
+            try
+            {
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+                    $"&dovizTipi={DovizTipiPicker.SelectedItem ?? "TL"}&musteriKodu={_musteriKodu}&ozelKod=&odemeTipi=ACIK&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+                return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "Fiyat bilgisi alınamadı: " + ex.Message, "Tamam");
+                return 0;
+            }
         }
     }
 }

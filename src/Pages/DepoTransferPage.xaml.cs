@@ -597,8 +597,12 @@ namespace MideTra.Pages
             {
                 //Ana ekranın iceriğin setleme       
                 await LoadDovizTipleri(); // await context üzerinden yeniden yükleme
-                await LoadDepolarAsync();
-                await LoadHedefDepolarAsync();
+                // A reopened document keeps the depots SetPickerValues selected from it.
+                if (YeniEvrakmi)
+                {
+                    await LoadDepolarAsync();
+                    await LoadHedefDepolarAsync();
+                }
                 await LoadMusteriDovizTuru();
                 await LoadSatirlarAsync();
                 await LoadToplamlarAsync();

@@ -180,8 +180,17 @@ public class QuotationTransferTests(AppFixture app)
         var screen = await app.Do("show");
         Assert.Contains("entry EvrakSeriEntry: \"DT-MENU\" (disabled)", screen);
         Assert.Contains($"entry EvrakSiraEntry: \"{sira}\" (disabled)", screen);
+        Assert.Contains("picker DepoPicker: Merkez Depo (Ümraniye) {", screen);
         screen = await app.Do("tap Satırlar") + await app.Do("show");
         Assert.Contains("2003 | Kırmızı Mercimek 1 Kg | 10,00 | ADET", screen);
+
+        // A line added now goes between the transfer's own depots; by the box barcode it takes the stock's price.
+        await app.Do("type StokAramaBar 8691234000410");
+        Assert.Contains("entry FiyatLabel: \"12,00\"", await app.Do("show"));
+        await app.Do("tap Satır Ekle");
+        await app.Do("answer Tamam");
+        var ayran = Satirlar(m).Single(l => l.StokKodu == "1004");
+        Assert.Equal(("1", "2", 12.0), (ayran.DepoKodu, ayran.HedefDepo, ayran.Fiyat));
     }
 
     [Fact]
