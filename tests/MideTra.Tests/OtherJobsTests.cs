@@ -135,6 +135,13 @@ public class OtherJobsTests(AppFixture app)
         using var http = new HttpClient { BaseAddress = new Uri(app.Url) };
         Assert.Contains(stok.STOKKODU, await http.GetStringAsync("api/Stok/GetStokByBarkod?kullaniciAdi=zeynep&sirketAdi=ANADOLU&barkod=8690000055555"));
         Assert.Contains(stok.STOKKODU, await http.GetStringAsync("api/Stok/SearchStok?kullaniciAdi=zeynep&sirketAdi=ANADOLU&searchTerm=zeytin"));
+
+        // The page's own scan finds the card: its name, main unit and sale price.
+        await app.Do("tap camera_icon.png");
+        Assert.Contains("Barkod ile Stok tanımlanmış", await app.Do("scan 8690000055555"));
+        var screen = await app.Do("answer Tamam") + await app.Do("show");
+        Assert.Contains("picker AnaBirimPicker: Adet {", screen);
+        Assert.Contains("entry SatisFiyatEntry: \"320,50\"", screen);
     }
 
     [Fact]

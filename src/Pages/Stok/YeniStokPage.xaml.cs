@@ -14,6 +14,7 @@ public partial class YeniStokPage : ContentPage
     private readonly string _apiUrl = "";
     private bool isSearching = false;
     private bool isBarkodOkuyucuKullaniyor = false;
+    private List<BirimModel> anaBirimler = new();
 
     public YeniStokPage(string kullaniciAdi, string lisansNumarasi, string sirketAdi)
     {
@@ -48,6 +49,7 @@ public partial class YeniStokPage : ContentPage
                     var birimler = await response.Content.ReadFromJsonAsync<List<BirimModel>>();
                     if (birimler != null)
                     {
+                        anaBirimler = birimler;
                         AnaBirimPicker.ItemsSource = birimler.Select(b => b.BirimAdi).ToList();
                         // The first unit from the server becomes the default. EkraniTemizle
                         // restores this same default.
@@ -123,10 +125,10 @@ public partial class YeniStokPage : ContentPage
         if (stok != null)
         {
             StokAdiEntry.Text = stok.STOKADI;
-            SatisFiyatEntry.Text = stok.PAY.ToString("N2");
+            SatisFiyatEntry.Text = (await GetPrice(stok.STOKKODU, stok.STOKSEVIYESIBIRIMI)).ToString("N2");
             SatisKdvEntry.Text = stok.SATISKDV.ToString();
             AlisKdvEntry.Text = stok.SATISKDV.ToString();
-            AnaBirimPicker.SelectedItem = stok.STOKSEVIYESIBIRIMI;
+            AnaBirimPicker.SelectedItem = anaBirimler.FirstOrDefault(b => b.BirimKodu == stok.STOKSEVIYESIBIRIMI)?.BirimAdi;
             // Save stays disabled until a later search returns null. Null also comes back when the
             // lookup fails or times out, so save is re-enabled in those cases too.
             StokKaydetButton.IsEnabled = false;
@@ -138,6 +140,26 @@ public partial class YeniStokPage : ContentPage
         }
 
         isSearching = false;
+    }
+
+    /// <summary>
+    /// The sale price of a stock found by barcode, in the given unit and this page's sale currency,
+    /// as the document pages ask it; 0 when none.
+    /// </summary>
+    private async Task<double> GetPrice(string stokKodu, string birimKodu)
+    {
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+                $"&dovizTipi={SatisDovizPicker.SelectedItem ?? "TL"}&musteriKodu=&ozelKod=&odemeTipi=ACIK&alisSatisTipi=1&depoKodu=0");
+            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", "Fiyat bilgisi alınamadı: " + ex.Message, "Tamam");
+            return 0;
+        }
     }
 
     private async Task<SearchStokModelBarkod?> GetStokByBarkod(string barkod)
