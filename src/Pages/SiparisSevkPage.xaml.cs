@@ -464,7 +464,8 @@ public partial class SiparisSevkPage : TabbedPage
             {
                 DovizTipiPicker.SelectedIndex = 0;
             }
-
+            // The order's depot, payment type, currency and special code, once their lists are loaded.
+            SetPickerValues(siparisMasterModelKontrolEvragi);
 
         }
         catch (Exception ex)

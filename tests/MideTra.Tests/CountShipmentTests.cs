@@ -219,6 +219,8 @@ public class CountShipmentTests(AppFixture app)
     public async Task GoodsReceiptRaisesTheDeliveredQuantityPartlyThenFullyAndRefusesMore()
     {
         var siparis = Order("KBL-IRS", "ALIS", "M004", ("4001", 10, 150));
+        double merkez;
+        lock (app.Store.Lock) { V.Evraklar.Single(e => e.ID == siparis).DepoKodu = "1"; merkez = V.DepodakiMiktar("4001", "1", DateTime.Now); }   // not ahmet's van (2)
         await Ship("ahmet", "1234", "Kabul", "KBL-IRS", "İrsaliye");
 
         await app.Do("type StokAramaBar 8691234001417");        // a box of 4
@@ -228,6 +230,7 @@ public class CountShipmentTests(AppFixture app)
         await app.Do("tap Satır Ekle");
         await app.Do("answer Tamam");
         Assert.Equal(4, Teslim(siparis, "4001"));
+        lock (app.Store.Lock) Assert.Equal(merkez + 4, V.DepodakiMiktar("4001", "1", DateTime.Now));   // into the order's depot
         await app.Do("tap Sipariş Evrağı");
         Assert.Contains("4001 | Toz Deterjan 4 Kg | 10,00 | 4,00 | ADET", await app.Do("show"));
 
