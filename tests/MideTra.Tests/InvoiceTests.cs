@@ -121,6 +121,17 @@ public class InvoiceTests(AppFixture app)
         Assert.Contains("(RotaPage)", await app.Login("ahmet", "1234"));
         await app.Do("tap Menü");
         await app.Do("answer Hızlı Satış");
+        // A printed sale, then "Yeni": the new sale is not saved.
+        await app.Do("type StokAramaBar " + Makarna);
+        await app.Do("tap Satır Ekle");
+        Environment.SetEnvironmentVariable("HOST_PRINTERS", "KasaYazici=" + Path.Combine(app.DataDir, "kasa-yazici.txt"));
+        await app.Do("tap Yazdır");
+        await app.Do("pick PrinterPicker KasaYazici");
+        await app.Do("pick TemplatePicker 40 Kolon");
+        Assert.Contains("Yazdırma işlemi tamamlandı", await app.Do("tap Yazdır"));
+        await app.Do("answer Tamam");
+        await app.Do("back");
+        await app.Do("tap Yeni");
         await app.Do("type StokAramaBar " + Kasar);
         await app.Do("tap Satır Ekle");
         var m = SonEvrak("PA");

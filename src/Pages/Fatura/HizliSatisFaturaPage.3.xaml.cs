@@ -74,7 +74,8 @@ public partial class HizliSatisFaturaPage : ContentPage
 
     private async void OnEvrakSiraYeniClicked(object sender, EventArgs e)
     {
-        // This reinitializes the page to start a new document.
+        // This reinitializes the page to start a new document, which is not saved yet.
+        Kaydedildimi = false;
         InitializeHizliSatisFaturaPage();
     }
 
