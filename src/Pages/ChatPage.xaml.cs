@@ -151,14 +151,7 @@ public partial class ChatPage : ContentPage
             }
 
             // CollectionView'a mesajları bağla
-            MessagesCollectionView.ItemsSource = messages.Select(m =>
-                new
-                {
-                    Content = m.Content,
-                    Timestamp = m.Timestamp != DateTime.MinValue ? m.Timestamp.ToString("dd.MM.yyyy HH:mm") : "",
-                    IsIncoming = m.IsIncoming
-                }
-            );
+            MessagesCollectionView.ItemsSource = Messages;
         }
     }
 
@@ -206,8 +199,8 @@ public partial class ChatPage : ContentPage
         content.Add(new StringContent(_receiverId), "ReceiverId");
         content.Add(new StringContent(messageContent), "MessageContent");
 
-        // The file from the last pick goes with this message. The field is kept after sending, so
-        // later messages carry it too until another file is picked.
+        // The file from the last pick goes with this message; it is cleared once the message is
+        // sent, so later messages go without it.
         if (selectedFileResult != null)
         {
             Stream stream = await selectedFileResult.OpenReadAsync();
@@ -233,6 +226,7 @@ public partial class ChatPage : ContentPage
                     Messages.Add(newMessage);
 
                     MessageEntry.Text = string.Empty;
+                    selectedFileResult = null;
 
                     // The short pause lets the CollectionView lay out the added item before
                     // scrolling to it.

@@ -66,10 +66,14 @@ public class OtherJobsTests(AppFixture app)
         await app.Do("answer Tamam");
         await app.Do("type MessageEntry Ekteki fiyat listesi");
         await app.Do("tap Gönder");
+        // The sender sees his own messages, and the file went with the one message only.
+        await app.Do("type MessageEntry Aldınız mı?");
+        Assert.Contains("Ekteki fiyat listesi", await app.Do("tap Gönder") + await app.Do("show"));
+        Assert.Equal("", app.Store.Of("ANADOLU").Mesajlar.Last().FilePath);
 
         await app.Login("zeynep", "5678");
-        Assert.Contains("Ekteki fiyat listesi", await Menu("Mesajlar"));
-        var mesaj = app.Store.Of("ANADOLU").Mesajlar.Last();
+        Assert.Contains("Aldınız mı?", await Menu("Mesajlar"));
+        var mesaj = app.Store.Of("ANADOLU").Mesajlar.Last(m => m.Content == "Ekteki fiyat listesi");
         Assert.Equal(("ahmet", "zeynep"), (mesaj.SenderId, mesaj.ReceiverId));
         Assert.Equal("fiyat listesi", File.ReadAllText(mesaj.FilePath));
     }
