@@ -66,10 +66,14 @@ public class OtherJobsTests(AppFixture app)
         await app.Do("answer Tamam");
         await app.Do("type MessageEntry Ekteki fiyat listesi");
         await app.Do("tap Gönder");
+        // The sender sees his own messages, and the file went with the one message only.
+        await app.Do("type MessageEntry Aldınız mı?");
+        Assert.Contains("Ekteki fiyat listesi", await app.Do("tap Gönder") + await app.Do("show"));
+        Assert.Equal("", app.Store.Of("ANADOLU").Mesajlar.Last().FilePath);
 
         await app.Login("zeynep", "5678");
-        Assert.Contains("Ekteki fiyat listesi", await Menu("Mesajlar"));
-        var mesaj = app.Store.Of("ANADOLU").Mesajlar.Last();
+        Assert.Contains("Aldınız mı?", await Menu("Mesajlar"));
+        var mesaj = app.Store.Of("ANADOLU").Mesajlar.Last(m => m.Content == "Ekteki fiyat listesi");
         Assert.Equal(("ahmet", "zeynep"), (mesaj.SenderId, mesaj.ReceiverId));
         Assert.Equal("fiyat listesi", File.ReadAllText(mesaj.FilePath));
     }
@@ -135,6 +139,13 @@ public class OtherJobsTests(AppFixture app)
         using var http = new HttpClient { BaseAddress = new Uri(app.Url) };
         Assert.Contains(stok.STOKKODU, await http.GetStringAsync("api/Stok/GetStokByBarkod?kullaniciAdi=zeynep&sirketAdi=ANADOLU&barkod=8690000055555"));
         Assert.Contains(stok.STOKKODU, await http.GetStringAsync("api/Stok/SearchStok?kullaniciAdi=zeynep&sirketAdi=ANADOLU&searchTerm=zeytin"));
+
+        // The page's own scan finds the card: its name, main unit and sale price.
+        await app.Do("tap camera_icon.png");
+        Assert.Contains("Barkod ile Stok tanımlanmış", await app.Do("scan 8690000055555"));
+        var screen = await app.Do("answer Tamam") + await app.Do("show");
+        Assert.Contains("picker AnaBirimPicker: Adet {", screen);
+        Assert.Contains("entry SatisFiyatEntry: \"320,50\"", screen);
     }
 
     [Fact]
