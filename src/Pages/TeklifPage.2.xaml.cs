@@ -292,7 +292,8 @@ namespace MideTra.Pages
                 StokImage.Source = stok.KRESIM;
                 StokKoduLabel.Text = stok.STOKKODU;
                 StokAdiLabel.Text = stok.STOKADI;
-                FiyatLabel.Text = stok.PAY.ToString("N2");
+                var fiyat = await GetAsync($"api/Stok/GetPrice?{Kimlik}&stokKodu={stok.STOKKODU}&birimKodu={stok.STOKSEVIYESIBIRIMI}&dovizTipi={DovizTipiPicker.SelectedItem}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
+                FiyatLabel.Text = double.TryParse(fiyat, NumberStyles.Float, CultureInfo.InvariantCulture, out double f) ? f.ToString("N2") : "0";
                 KdvEntry.Text = stok.SATISKDV.ToString();
                 StokAciklamaLabel.Text = stok.ACIKLAMA;
                 StokAnaBirimi.Text = stok.STOKSEVIYESIBIRIMI;
@@ -302,6 +303,7 @@ namespace MideTra.Pages
                 Iskonto3.Text = (musteriIskontosu ? _musteriDetay.IskontoOrani3 : stok.ISKONTO3).ToString();
                 Iskonto4.Text = musteriIskontosu ? "0" : stok.ISKONTO4.ToString();
                 await LoadStokBirimleri(stok.STOKKODU);
+                BirimKoduPicker.SelectedItem = BirimListesi.FirstOrDefault(b => b.BirimKodu == stok.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
                 MiktarEntry.Text = "1";
                 if (barkod.StartsWith('2') && barkod.Length == 13
                     && double.TryParse(barkod.Substring(7, 6), NumberStyles.Float, CultureInfo.InvariantCulture, out double tartiMiktari))

@@ -100,6 +100,12 @@ public class QuotationTransferTests(AppFixture app)
         screen = await app.Do("tap Satırlar") + await app.Do("show");
         Assert.Contains("list: 1 rows", screen);
         Assert.Contains("2003 | Kırmızı Mercimek 1 Kg | 5,00 | ADET | 55,00", screen);
+
+        // The box barcode of 1003 takes the server's price and selects the box: one box is 6 pieces at the piece price.
+        screen = await app.Do("type StokAramaBar 8691234000311");
+        Assert.Contains("entry FiyatLabel: \"85,00\"", screen);
+        Assert.Contains("picker BirimKoduPicker: Kasa", screen);
+        Assert.Contains("1003 | Süzme Yoğurt 1 Kg | 6,00 | ADET | 85,00", await app.Do("tap Satır Ekle") + await app.Do("answer Tamam"));
     }
 
     [Fact]
