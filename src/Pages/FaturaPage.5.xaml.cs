@@ -125,6 +125,7 @@ public partial class FaturaPage : TabbedPage
             // Units are loaded before the quantity is set, so the quantity entry is filled last
             // for the chosen product.
             await LoadStokBirimleri(secilenStok.STOKKODU); // Stok birimlerini yükle
+            BirimKoduPicker.SelectedItem = BirimKoduPicker.ItemsSource?.Cast<BirimModel>().FirstOrDefault(b => b.BirimKodu == secilenStok.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
             // Only 13-character codes starting with "2" are treated as weight-encoded. Every other
             // barcode, and any parse failure below, leaves the quantity at 1.
             if (barkod.StartsWith("2") && barkod.Length == 13)

@@ -187,6 +187,11 @@ public class InvoiceTests(AppFixture app)
         Environment.SetEnvironmentVariable("HOST_PRINTERS", "FaturaYazici=" + yazici);
         await FaturaAc("Satış Faturası");
         await SatirEkle(Kasar, 2);
+        // The Kola box barcode adds a box (12 pieces at the piece price); the line shows its totals, the campaigns their codes.
+        await SatirEkle("8691234000816", 1);
+        var satirlar = await app.Do("show");
+        Assert.Contains("3001 | Kola 1 L | 12,00 | ADET | 35,00 | 20 | 5,00 | 0,00 | 0,00 | 0,00 | Belirtilmedi | 399,00 | 79,80 | 478,80", satirlar);
+        Assert.Contains("[1] KMP-KOLA12", satirlar);
         await Kaydet();
         await app.Do("tap Yazdır");
         await app.Do("pick PrinterPicker FaturaYazici");
