@@ -21,6 +21,7 @@ public partial class PrinterSelectionPageFatura : ContentPage
     private readonly long _evrakSira;
     private readonly ObservableCollection<FaturaDetayModel> _eklenenSatirlar;
     private SirketModel sirketModel;
+    private double? _bakiye;
 
     public PrinterSelectionPageFatura(string kullaniciAdi, string lisansNumarasi, string sirketAdi, string evrakSeri, long evrakSira,
         string alisSatisTipi, string evrakTipi, string normalIade, MusteriDetayModel musteriDetay,
@@ -96,6 +97,7 @@ public partial class PrinterSelectionPageFatura : ContentPage
             await DisplayAlert("Hata", "Şirket bilgileri alınamadı.", "Tamam");
             return;
         }
+        _bakiye = await LoadMusteriBakiye();
         await PrintReceipt(selectedPrinter, GenerateReceiptContent(satirlar, selectedTemplate));
         await SaveLastUsedPrinterInfo(selectedPrinter);
     }
@@ -120,6 +122,22 @@ public partial class PrinterSelectionPageFatura : ContentPage
         {
             Console.WriteLine($"Bağlantı hatası: {ex.Message}");
             return false;
+        }
+    }
+
+    /// <summary>The customer's balance on the server, which already holds this invoice (its lines are saved as they are added); null on any failure.</summary>
+    private async Task<double?> LoadMusteriBakiye()
+    {
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var json = await client.GetStringAsync($"{ApiSettingsPage.APIURL}/api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriDetay.MusteriKodu}");
+            return JsonSerializer.Deserialize<List<Dictionary<string, double>>>(json)?.FirstOrDefault()?.GetValueOrDefault("BAKIYE");
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Hata: {ex.Message}");
+            return null;
         }
     }
 
@@ -172,8 +190,10 @@ public partial class PrinterSelectionPageFatura : ContentPage
         Satir($"İl/İlçe       : {_musteriDetay.Il}/{_musteriDetay.Ilce}");
         // A sale adds to the customer's balance, a purchase or a sales return takes from it.
         double etki = (_alisSatisTipi == "ALIS") ^ (_normalIade == "IADE") ? -_genelToplam : _genelToplam;
-        Satir($"Önceki Bakiye : {_musteriDetay.BAKIYE:N2}");
-        Satir($"Bakiye        : {(_musteriDetay.BAKIYE ?? 0) + etki:N2}");
+        // The server's balance already holds this invoice; without it the card's balance is taken as the one before it.
+        double bakiye = _bakiye ?? (_musteriDetay.BAKIYE ?? 0) + etki;
+        Satir($"Önceki Bakiye : {bakiye - etki:N2}");
+        Satir($"Bakiye        : {bakiye:N2}");
         Satir($"Evrak Seri    : {_evrakSeri}");
         Satir($"Evrak Sıra    : {_evrakSira}");
         Satir($"Tarih         : {_evrakTarihi:dd.MM.yyyy}");

@@ -186,6 +186,7 @@ public class InvoiceTests(AppFixture app)
         var yazici = Path.Combine(app.DataDir, "fatura-yazici.txt");
         Environment.SetEnvironmentVariable("HOST_PRINTERS", "FaturaYazici=" + yazici);
         await FaturaAc("Satış Faturası");
+        await app.Do("type EvrakSeriEntry F-YAZ");
         await SatirEkle(Kasar, 2);
         // The Kola box barcode adds a box (12 pieces at the piece price); the line shows its totals, the campaigns their codes.
         await SatirEkle("8691234000816", 1);
@@ -204,12 +205,35 @@ public class InvoiceTests(AppFixture app)
         Assert.Contains($"Evrak Sira    : {m.EvrakSira}", fis);
         Assert.Contains("Kasar Peyniri", fis);
         Assert.Equal(1, m.YazdirmaSayisi);
+        // The slip's balance counts this invoice once, printed here and again from Raporlar → Satış.
+        void BakiyeDogru(string fis)
+        {
+            Assert.Contains($"Onceki Bakiye : {(Bakiye("M001") - Toplam(m)).ToString("N2", Store.Tr)}", fis);
+            Assert.Contains($"Bakiye        : {Bakiye("M001").ToString("N2", Store.Tr)}", fis);
+        }
+        BakiyeDogru(fis);
 
         await app.Do("back");
         await app.Do("tap Evrak Sil");
         Assert.Contains("Yazdırılmış Evrak Silinemez", await app.Do("answer Evet"));
         await app.Do("answer Tamam");
         Assert.Contains(m, Oku(v => v.Evraklar.ToList()));
+
+        File.Delete(yazici);
+        await app.Login("ahmet", "1234");
+        await app.Do("tap Menü");
+        await app.Do("answer Raporlar");
+        await app.Do("pick RaporTipiPicker Satış");
+        await app.Do("tap Raporla");
+        await app.Do("tap F-YAZ");
+        await app.Do("answer Evet");
+        await app.Do("tap Toplamlar");
+        await app.Do("tap Yazdır");
+        await app.Do("pick PrinterPicker FaturaYazici");
+        await app.Do("pick TemplatePicker 40 Kolon");
+        Assert.Contains("Yazdırma işlemi tamamlandı", await app.Do("tap Yazdır"));
+        await app.Do("answer Tamam");
+        BakiyeDogru(File.ReadAllText(yazici));
     }
 
     [Fact]
