@@ -72,6 +72,7 @@ public sealed class Phone
             }));
             p.App.Handler = new StubHandler(ctx);
             p.App.DescendantAdded += (_, e) => { if (e.Element is Page pg) pg.IsPlatformEnabled = true; };
+            p.App.PageAppearing += (_, pg) => Screen.LayOut(pg);
             p.Window = (Window)((IApplication)p.App).CreateWindow(null);
             p.Window.Handler = new StubHandler(ctx);
             foreach (var el in ((IVisualTreeElement)p.Window).GetVisualTreeDescendants()) if (el is Page pg) pg.IsPlatformEnabled = true;

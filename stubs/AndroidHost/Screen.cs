@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace AndroidHost;
@@ -77,9 +78,9 @@ public sealed class Screen(Phone phone)
     static bool Is(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
     /// <summary>The control named by the longest leading words of args (name, then label text), and the words left.</summary>
-    (T, string) Take<T>(string args, Func<T, string> label = null) where T : Element
+    (T, string) Take<T>(string args, Func<T, string> label = null, IEnumerable<Element> among = null) where T : Element
     {
-        var all = OnScreen().OfType<T>().ToList();
+        var all = (among ?? OnScreen()).OfType<T>().ToList();
         var words = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         for (int k = words.Length; k > 0; k--)
         {
@@ -106,11 +107,7 @@ public sealed class Screen(Phone phone)
                 return null;
             case "type":
                 var (input, text) = Take<InputView>(rest, e => e.Placeholder);
-                if (!input.IsEnabled || input.IsReadOnly) return "type: the entry is disabled";
-                input.Text = text;
-                if (input is Entry entry) entry.SendCompleted();
-                if (input is SearchBar sb) sb.OnSearchButtonPressed();
-                return null;
+                return Type(input, text);
             case "pick":
                 var (picker, item) = Take<Picker>(rest, p => p.Title);
                 var idx = picker.Items.ToList().FindIndex(x => Is(x, item));
@@ -138,8 +135,9 @@ public sealed class Screen(Phone phone)
                 }
                 return null;
             case "touch": return Touch(rest);
-            case "row": return Row(rest, false);
-            case "rowtap": return Row(rest, true);
+            case "row":
+            case "rowtap":
+            case "rowtype": return Row(rest, verb);
             case "scan":
                 var cam = OnScreen().FirstOrDefault(e => e.GetType().GetMethod("SimulateDetection") != null)
                     ?? throw new HostError("no barcode camera on screen");
@@ -148,6 +146,15 @@ public sealed class Screen(Phone phone)
                 return r2 is false ? "scan: the camera is not detecting" : null;
             default: return "unknown command: " + verb;
         }
+    }
+
+    static string Type(InputView input, string text)
+    {
+        if (!input.IsEnabled || input.IsReadOnly) return "type: the entry is disabled";
+        input.Text = text;
+        if (input is Entry entry) entry.SendCompleted();
+        if (input is SearchBar sb) sb.OnSearchButtonPressed();
+        return null;
     }
 
     string Tap(string key)
@@ -176,13 +183,18 @@ public sealed class Screen(Phone phone)
         var canvas = OnScreen().OfType<View>().FirstOrDefault(e => e.GetType().GetMethod("SimulateTouch") != null) ?? throw new HostError("no drawing canvas on screen");
         var pts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToList();
         if (pts.Count == 0 || pts.Any(p => p.Length != 2)) return "touch: give the points as x,y x,y ...";
-        // A phone lays the canvas out at its requested size; this host has no layout pass.
-        if (canvas.Width <= 0) ((IView)canvas).Frame = new Rect(0, 0, canvas.WidthRequest, canvas.HeightRequest);
         var m = canvas.GetType().GetMethod("SimulateTouch");
         var action = m.GetParameters()[0].ParameterType;
         for (int i = 0; i <= pts.Count; i++)
             m.Invoke(canvas, [Enum.Parse(action, i == 0 ? "Pressed" : i < pts.Count ? "Moved" : "Released"), pts[Math.Min(i, pts.Count - 1)][0], pts[Math.Min(i, pts.Count - 1)][1]]);
         return null;
+    }
+
+    // A phone lays a page out when it shows; this host has no layout pass, so a canvas gets its requested size then.
+    public static void LayOut(Page page)
+    {
+        foreach (var canvas in Visible(page).OfType<View>().Where(e => e.GetType().GetMethod("SimulateTouch") != null))
+            if (canvas.Width <= 0) ((IView)canvas).Frame = new Rect(0, 0, canvas.WidthRequest, canvas.HeightRequest);
     }
 
     static void Tapped(View v)
@@ -202,8 +214,14 @@ public sealed class Screen(Phone phone)
         return items.ToList();
     }
 
-    static Element RowView(Element list, object item)
+    // A phone keeps a row's view while its item stays in the list; the views of items gone are dropped.
+    readonly ConditionalWeakTable<Element, Dictionary<object, Element>> _rows = new();
+
+    Element RowView(Element list, object item)
     {
+        var rows = _rows.GetValue(list, _ => new(ReferenceEqualityComparer.Instance));
+        foreach (var gone in rows.Keys.Except(Items(list).Cast<object>(), ReferenceEqualityComparer.Instance).ToList()) rows.Remove(gone);
+        if (rows.TryGetValue(item, out var kept)) return kept;
         var tpl = (list as ItemsView)?.ItemTemplate ?? (list as ListView)?.ItemTemplate;
         if (tpl is DataTemplateSelector sel) tpl = sel.SelectTemplate(item, list);
         if (tpl == null) return null;
@@ -211,7 +229,7 @@ public sealed class Screen(Phone phone)
         if (content is ViewCell vc) content = vc.View;
         content.Parent = list;
         ((BindableObject)content).BindingContext = item;
-        return content;
+        return rows[item] = content;
     }
 
     string RowText(Element list, object item) => RowView(list, item) switch
@@ -221,7 +239,7 @@ public sealed class Screen(Phone phone)
         var v => string.Join(" | ", Visible(v).Select(Line).Where(s => s != null && !s.StartsWith("tappable")).Select(s => s.Replace("\n", " "))),
     };
 
-    string Row(string rest, bool button)
+    string Row(string rest, string verb)
     {
         var (list, more) = Take<View>(rest);
         if (list is not (ItemsView or ListView)) return "row: not a list";
@@ -229,7 +247,12 @@ public sealed class Screen(Phone phone)
         var items = Items(list);
         if (!int.TryParse(words[0], out var n) || n < 1 || n > items.Count) return $"row: the list has {items.Count} rows";
         var item = items[n - 1];
-        if (button)
+        if (verb == "rowtype")
+        {
+            var (input, text) = Take<InputView>(words.Length > 1 ? words[1] : "", e => e.Placeholder, Visible(RowView(list, item)));
+            return Type(input, text);
+        }
+        if (verb == "rowtap")
         {
             var key = words.Length > 1 ? words[1] : "";
             var b = Visible(RowView(list, item)).OfType<Button>().FirstOrDefault(x => Is(x.Text, key) || Is(x.StyleId, key))

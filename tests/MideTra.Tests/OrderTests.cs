@@ -72,6 +72,7 @@ public class OrderTests(AppFixture app)
 
         Assert.Contains("(StokSecMiktarliSiparisPage)", await app.Do("tap HIZLI EKLE"));
         await app.Do("type StokAramaBar makarna");
+        await app.Do("rowtype StokListView 2 Miktar 3");
         for (var n = 1; n <= 2; n++)
         {
             Assert.Contains("Evrak satırı kaydedildi", await app.Do($"rowtap StokListView {n} EKLE"));
@@ -83,7 +84,7 @@ public class OrderTests(AppFixture app)
         await app.Do("answer Tamam");
 
         var satirlar = Satirlar("S-ahmet", sira);
-        Assert.Equal(["3001:12", "3001:24", "1002:1", "2001:1", "2002:1"], satirlar.Select(l => $"{l.StokKodu}:{l.Miktar}"));
+        Assert.Equal(["3001:12", "3001:24", "1002:1", "2001:1", "2002:3"], satirlar.Select(l => $"{l.StokKodu}:{l.Miktar}"));
         Assert.Equal(35, satirlar[1].Fiyat);
         var genel = Genel("S-ahmet", sira).ToString("N2", Tr);
         Assert.Contains(genel, await app.Do("show"));
@@ -268,6 +269,7 @@ public class OrderTests(AppFixture app)
         await app.Do("answer Evet");
         Assert.Contains("Seçilen kampanya başarıyla uygulandı", await app.Do("answer Tamam"));
         await app.Do("answer Tamam");
+        Assert.Contains("KMP-KOLA12 | BEDELSIZ | button: Kaldır", await app.Do("show"));
         var hediye = Satirlar("S-zeynep", sira).Single(l => l.KosulKodu == "KMP-KOLA12");
         Assert.Equal(("3001", 2.0, 0.0), (hediye.StokKodu, hediye.Miktar, hediye.Fiyat));
         await app.Do("tap Toplamlar");

@@ -127,6 +127,8 @@ public class PaymentTests(AppFixture app)
         Assert.Contains("Tahsilat? Yapan: ahmet", fis);
         Assert.All(Fis(seri, sira), t => Assert.Equal(1, t.YAZDIRMASAYISI));
         Assert.Contains("(SignaturePage)", await app.Do("show"));
+        Assert.Contains("İmza başarıyla gönderildi", await app.Do("tap Kaydet ve Gönder"));  // nothing drawn
+        await app.Do("answer Tamam");
     }
 
     [Fact]
