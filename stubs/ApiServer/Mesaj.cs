@@ -30,7 +30,7 @@ public static class MesajApi
             }
             return s.Run(r, (v, k) =>
             {
-                var m = new Mesaj { Id = s.YeniId(), SenderId = f["SenderId"], ReceiverId = f["ReceiverId"], Content = f["MessageContent"], FilePath = yol, Timestamp = DateTime.UtcNow };
+                var m = new Mesaj { Id = s.YeniId(), SenderId = f["SenderId"], ReceiverId = f["ReceiverId"], Content = f["MessageContent"], FilePath = yol, Timestamp = DateTime.Now };
                 v.Mesajlar.Add(m);
                 return Json(v, m, m.SenderId);
             });

@@ -81,7 +81,7 @@ public static class MusteriApi
         var a = m.ADRESLER.FirstOrDefault(x => x.ADRESKODU == adresKodu) ?? m.ADRESLER.FirstOrDefault() ?? new MusteriAdres();
         foreach (var (ad, deger) in JsonSerializer.SerializeToNode(a, ApiHost.Json).AsObject()) o[ad] = deger?.DeepClone();
         o["BAKIYE"] = Bakiye(v, m.MUSTERIKODU);
-        foreach (var saat in new[] { "ACILISSAATI", "KAPANISSAATI", "TESLIMSAATI" }) o[saat] = DateTime.Today;
+        foreach (var saat in new[] { "ACILISSAATI", "KAPANISSAATI", "TESLIMSAATI" }) if (o[saat] == null) o.Remove(saat);   // none stored: none answered
         return o;
     }
 

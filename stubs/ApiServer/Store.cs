@@ -185,6 +185,7 @@ public class Musteri
     public string ISKONTOKODU { get; set; } = ""; public string OZELKODU { get; set; } = ""; public string DOVIZTURU { get; set; } = "TL"; public string SEKTORKODU { get; set; } = "";
     public int ORTALAMAVADE { get; set; } public int RESMI { get; set; } public int EFATURA { get; set; } public int EFATURATIPI { get; set; } public int ANACARI { get; set; } public string ANAMUSTERIKODU { get; set; } = "";
     public bool AKTIF { get; set; } = true; public bool SATISDURSUN { get; set; } public double ACILISBAKIYE { get; set; }
+    public DateTime? ACILISSAATI { get; set; } public DateTime? KAPANISSAATI { get; set; } public DateTime? TESLIMSAATI { get; set; }
     public List<MusteriAdres> ADRESLER { get; set; } = new();
 }
 

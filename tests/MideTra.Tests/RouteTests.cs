@@ -48,6 +48,7 @@ public class RouteTests(AppFixture app)
         Assert.Contains("Vergi Numarası :\n9870012345", screen);
         Assert.Contains("Riski :\n50.000,00", screen);
         Assert.Contains("Sektör Kodu :\nMARKET", screen);
+        Assert.Contains("Açılış Saati :\n08:00\nKapanış Saati :\n22:00\nTeslim Saati :\n10:30", screen);
         var a = Adres("M001");
         Assert.Contains($"map MusteriMap: pins {{Müşteri Kodu: M001, Ünvan: Yıldız Market @{Konum(a.ENLEM.Value, a.BOYLAM.Value)} | Mevcut Konumunuz @41.0082,28.9784}}", screen);
         Assert.Contains("Mesafe: 8179 metre", screen);
