@@ -1,6 +1,7 @@
 // Console stand-in for the Android phone: the screen as text and the finger (tap, type, pick, ...).
 // Everything here runs on the UI thread.
 using System.Collections;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -214,14 +215,23 @@ public sealed class Screen(Phone phone)
         return items.ToList();
     }
 
-    // A phone keeps a row's view while its item stays in the list; the views of items gone are dropped.
-    readonly ConditionalWeakTable<Element, Dictionary<object, Element>> _rows = new();
+    // A phone keeps a row's view while its item stays in the list; it makes the view again when the list's
+    // collection replaces or resets the item, and drops the views of items gone.
+    readonly ConditionalWeakTable<Element, Tuple<object, Dictionary<object, Element>>> _rows = new();
 
     Element RowView(Element list, object item)
     {
-        var rows = _rows.GetValue(list, _ => new(ReferenceEqualityComparer.Instance));
+        var src = (object)(list as ItemsView)?.ItemsSource ?? (list as ListView)?.ItemsSource;
+        if (!_rows.TryGetValue(list, out var kept) || kept.Item1 != src)
+        {
+            var made = new Dictionary<object, Element>(ReferenceEqualityComparer.Instance);
+            if (src is INotifyCollectionChanged cc)
+                cc.CollectionChanged += (_, e) => { if (e.Action == NotifyCollectionChangedAction.Reset) made.Clear(); foreach (var o in e.OldItems ?? Array.Empty<object>()) made.Remove(o); };
+            _rows.AddOrUpdate(list, kept = Tuple.Create(src, made));
+        }
+        var rows = kept.Item2;
         foreach (var gone in rows.Keys.Except(Items(list).Cast<object>(), ReferenceEqualityComparer.Instance).ToList()) rows.Remove(gone);
-        if (rows.TryGetValue(item, out var kept)) return kept;
+        if (rows.TryGetValue(item, out var view)) return view;
         var tpl = (list as ItemsView)?.ItemTemplate ?? (list as ListView)?.ItemTemplate;
         if (tpl is DataTemplateSelector sel) tpl = sel.SelectTemplate(item, list);
         if (tpl == null) return null;
