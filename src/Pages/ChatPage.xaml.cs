@@ -218,10 +218,10 @@ public partial class ChatPage : ContentPage
                     var newMessage = new MessageModel
                     {
                         Content = messageContent,
-                        Timestamp = DateTime.UtcNow,
+                        Timestamp = DateTime.Now,
                         IsIncoming = false // Giden mesaj
                     };
-                    // The message is added locally with the current UTC time instead of reloading
+                    // The message is added locally with the current local time instead of reloading
                     // from the server.
                     Messages.Add(newMessage);
 
