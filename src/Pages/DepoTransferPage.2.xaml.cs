@@ -441,7 +441,7 @@ public partial class DepoTransferPage : TabbedPage
         // VAT is taken on the line total after all discounts. With 100 total, 14.5 discount and an
         // 18 rate, kdvToplami is 85.5 * 18 / 100 = 15.39.
         kdvToplami = (depoTransferRequest.SatirToplami - (iskonto1 + iskonto2 + iskonto3 + iskonto4 + iskontoM)) * depoTransferRequest.SatirKdvOrani / 100;
-        depoTransferRequest.SatirKdvToplami -= kdvToplami;
+        depoTransferRequest.SatirKdvToplami = kdvToplami;
 
         // İskonto ve Vergi Toplamları
         depoTransferRequest.SatirIskontoToplami1 = iskonto1;
@@ -558,7 +558,7 @@ public partial class DepoTransferPage : TabbedPage
         double kdvToplami = 0;
 
         kdvToplami = (depoTransferRequest.SatirToplami - (iskonto1 + iskonto2 + iskonto3 + iskonto4 + iskontoM)) * depoTransferRequest.SatirKdvOrani / 100;
-        depoTransferRequest.SatirKdvToplami -= kdvToplami;
+        depoTransferRequest.SatirKdvToplami = kdvToplami;
 
         // İskonto ve Vergi Toplamları
         depoTransferRequest.SatirIskontoToplami1 = iskonto1;

@@ -437,9 +437,7 @@ public partial class FaturaPage : TabbedPage
         // VAT is worked out on the total after all discounts. With 855 left and 20% VAT, satirKDV
         // is 171.
         satirKDV = ((satir.SatirToplami - (iskonto_1Hesap + iskonto_2Hesap + iskonto_3Hesap + iskonto_4Hesap + iskonto_MHesap)) * satir.SatirKdvOrani) / 100;
-        // SatirKdvToplami gets the computed VAT subtracted from its current value instead of
-        // having it assigned. With a starting value of 0, 171 of VAT is stored as -171.
-        satir.SatirKdvToplami -= satirKDV;
+        satir.SatirKdvToplami = satirKDV;
 
         // Earlier the discount total fields held the entered rates. Here they are overwritten with
         // the amounts computed above, so a rate of 10 on 1000 is stored as 100.
@@ -593,7 +591,7 @@ public partial class FaturaPage : TabbedPage
 
         double satirKDV = 0;
         satirKDV = ((satir.SatirToplami - (iskonto_1Hesap + iskonto_2Hesap + iskonto_3Hesap + iskonto_4Hesap + iskonto_MHesap)) * satir.SatirKdvOrani) / 100;
-        satir.SatirKdvToplami -= satirKDV;
+        satir.SatirKdvToplami = satirKDV;
 
         satir.SatirIskontoToplami1 = iskonto_1Hesap;
         satir.SatirIskontoToplami2 = iskonto_2Hesap;

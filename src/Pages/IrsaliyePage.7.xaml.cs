@@ -295,8 +295,7 @@ public partial class IrsaliyePage : TabbedPage
 
     /// <summary>
     /// One line as posted to api/Irsaliye/EvrakKaydet, header taken from the screen. Discounts
-    /// apply one after another; the VAT of the discounted total is stored negated, as on the
-    /// invoice page.
+    /// apply one after another; the VAT is that of the discounted total, as on the invoice page.
     /// </summary>
     private IrsaliyeKaydetRequest YeniIrsaliyeSatiri(string stokKodu, double fiyat, double kdvOrani, double[] iskonto, double miktar, string birimKodu, string kosulKodu)
     {
@@ -330,7 +329,7 @@ public partial class IrsaliyePage : TabbedPage
         satir.SatirIskontoToplami2 = tutar[1];
         satir.SatirIskontoToplami3 = tutar[2];
         satir.SatirIskontoToplami4 = tutar[3];
-        satir.SatirKdvToplami -= kalan * satir.SatirKdvOrani / 100;
+        satir.SatirKdvToplami = kalan * satir.SatirKdvOrani / 100;
         return satir;
     }
 

@@ -322,7 +322,7 @@ namespace MideTra.Pages
             // VAT is taken on the net amount after all five discounts. For example, 855 at 20%
             // gives 171.
             satirKdvToplami = ((yeniSatir.SatirToplami - (satirIskontoToplami1 + satirIskontoToplami2 + satirIskontoToplami3 + satirIskontoToplami4 + satirIskontoToplami5)) * yeniSatir.SatirKdvOrani / 100.0);
-            yeniSatir.SatirKdvToplami -= satirKdvToplami;
+            yeniSatir.SatirKdvToplami = satirKdvToplami;
 
             // The calculated amounts replace the raw rates that the initializer put into the
             // SatirIskontoToplami fields.
@@ -528,7 +528,7 @@ namespace MideTra.Pages
             }
             double satirKdvToplami = 0;
             satirKdvToplami = ((yeniSatir.SatirToplami - (satirIskontoToplami1 + satirIskontoToplami2 + satirIskontoToplami3 + satirIskontoToplami4 + satirIskontoToplami5)) * yeniSatir.SatirKdvOrani / 100.0);
-            yeniSatir.SatirKdvToplami -= satirKdvToplami;
+            yeniSatir.SatirKdvToplami = satirKdvToplami;
 
             yeniSatir.SatirIskontoToplami1 = satirIskontoToplami1;
             yeniSatir.SatirIskontoToplami2 = satirIskontoToplami2;

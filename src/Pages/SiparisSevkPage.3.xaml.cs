@@ -393,7 +393,7 @@ public partial class SiparisSevkPage : TabbedPage
             // VAT is charged on the line total after all discounts. Continuing the example at 20%:
             // (1000 - 145) * 20 / 100 = 171.
             kdvtutari = ((saveEvrakInvoiceRequest.SatirToplami - (satirIskontoTutari1 + satirIskontoTutari2 + satirIskontoTutari3 + satirIskontoTutari4 + satirIskontoTutariM)) * saveEvrakInvoiceRequest.SatirKdvOrani) / 100;
-            saveEvrakInvoiceRequest.SatirKdvToplami -= kdvtutari;
+            saveEvrakInvoiceRequest.SatirKdvToplami = kdvtutari;
             saveEvrakInvoiceRequest.SatirIskontoToplami1 = satirIskontoTutari1;
             saveEvrakInvoiceRequest.SatirIskontoToplami2 = satirIskontoTutari2;
             saveEvrakInvoiceRequest.SatirIskontoToplami3 = satirIskontoTutari3;

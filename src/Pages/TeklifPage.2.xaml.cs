@@ -105,7 +105,7 @@ namespace MideTra.Pages
             satir.SatirIskontoToplami3 = tutarlar[2];
             satir.SatirIskontoToplami4 = tutarlar[3];
             satir.SatirIskontoToplamiM = 0;
-            satir.SatirKdvToplami -= kalan * satir.SatirKdvOrani / 100.0;
+            satir.SatirKdvToplami = kalan * satir.SatirKdvOrani / 100.0;
             await KaydetTeklif(satir);
         }
 

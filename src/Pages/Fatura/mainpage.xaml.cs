@@ -286,10 +286,7 @@ namespace MideTra.Pages.Fatura {
             // total of 100, discounts of 19 and a rate of 18, this gives 81 * 18 / 100 = 14.58.
             SatirKdvToplami = ((newSatir.SatirToplami - toplamSatirIskontol) * newSatir.SatirKdvOrani / 100);
 
-            // SatirKdvToplami starts at its default and is decreased here, so the value sent is
-            // the negative of the computed VAT. With a line total of 100, no discount and a rate
-            // of 18, this stores -18.
-            newSatir.SatirKdvToplami -= SatirKdvToplami;
+            newSatir.SatirKdvToplami = SatirKdvToplami;
 
             // Iskonto Toplamlarını Kaydediyoruz
             newSatir.SatirIskontoToplami1 = iskonto1;
