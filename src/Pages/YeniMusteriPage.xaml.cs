@@ -91,7 +91,7 @@ public partial class YeniMusteriPage : ContentPage
 				OrtalamaVade = 0,
 				SektorKodu = "",
 				Gsm = "",
-				Resmi = 1,
+				Resmi = ResmiSwitch.IsToggled ? 1 : 0,
 				EFatura = 0,
 				EFaturaTipi = 0,
 				AnaCari = 0,

@@ -217,10 +217,11 @@ public class RouteTests(AppFixture app)
         await app.Do("type İl İstanbul");
         await app.Do("type İlçe Üsküdar");
         await app.Do("type Vergi Numarası 1112223334");
+        await app.Do("check ResmiSwitch off");
         Assert.Contains("Müşteri kaydedildi.", await app.Do("tap Kaydet"));
         await app.Do("answer Tamam");
         var m = Oku(v => v.Musteriler.Last(x => x.UNVAN == "Kısıklı Şarküteri"));
-        Assert.Equal(("zeynep", "1112223334", "Kısıklı Cad. No:9", 41.0082), (m.PLASIYERKODU, m.VERGINUMARASI, m.ADRESLER[0].ADRES, m.ADRESLER[0].ENLEM));
+        Assert.Equal(("zeynep", "1112223334", "Kısıklı Cad. No:9", 41.0082, 0), (m.PLASIYERKODU, m.VERGINUMARASI, m.ADRESLER[0].ADRES, m.ADRESLER[0].ENLEM, m.RESMI));
 
         await app.Do("back");
         Assert.Contains($"{m.MUSTERIKODU} | Kısıklı Şarküteri", await app.Do("show"));
