@@ -117,8 +117,9 @@ namespace MideTra.Pages
 
 
         /// <summary>
-        /// Always restores the stored values, whether or not edit mode is set. This is the only
-        /// path where a prefilled reminder's fields reach the controls.
+        /// Restores the stored customer, date and note whether or not edit mode is set, and the
+        /// Aktif flag only in edit mode, so a new reminder stays active. This is the only path
+        /// where a prefilled reminder's fields reach the controls.
         /// </summary>
         private async void LoadSettingsAndInitializeMusteri()
         {
@@ -141,7 +142,8 @@ namespace MideTra.Pages
 
             TarihPicker.Date = _hatirlatma.TARIH ?? DateTime.Now;
             AciklamaEditor.Text = _hatirlatma.ACIKLAMA;
-            AktifSwitch.IsToggled = _hatirlatma.AKTIF.GetValueOrDefault() == 1;
+            if (_isEditMode)
+                AktifSwitch.IsToggled = _hatirlatma.AKTIF.GetValueOrDefault() == 1;
 
         }
 

@@ -50,6 +50,15 @@ public class OtherJobsTests(AppFixture app)
         await app.Do("answer Evet");
         await app.Do("answer Tamam");
         Assert.Contains("HatirlatmaCollectionView: 0 rows", await app.Do("show"));
+
+        // One added from the customer's page keeps its switch on and is stored active.
+        await app.Login("ahmet", "1234");
+        await app.Do("row _rotaView 2");
+        await app.Do("tap Yeni Hatırlatma Ekle");
+        await app.Do("type AciklamaEditor Kasa sayımı");
+        Assert.Contains("Hatırlatma eklendi", await app.Do("tap Kaydet"));
+        await app.Do("answer Tamam");
+        Assert.Equal(1, app.Store.Of("ANADOLU").Hatirlatmalar.Single(h => h.ACIKLAMA == "Kasa sayımı").AKTIF);
     }
 
     [Fact]
