@@ -487,7 +487,7 @@ public class LoginPage : ContentPage
                 apkFilePathi = apkFilePath;
 
                 // APK dosyasını yüklüyoruz
-                InstallApk(apkFilePath);
+                MideTra.Helpers.InstallApkHelper.InstallApk(apkFilePath);
             }
             else
             {

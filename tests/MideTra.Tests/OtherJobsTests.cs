@@ -176,7 +176,10 @@ public class OtherJobsTests(AppFixture app)
 
         Preferences.Default.Set("ApkUrl", app.Url + "/downloads/midetra.apk");
         await app.Do("tap _versiyonGuncelleButton");
-        await app.Do("answer Tamam");
+        var (konsol, eski) = (new StringWriter(), Console.Out);   // the installer is another app's screen, told on the console
+        Console.SetOut(konsol);
+        try { await app.Do("answer Tamam"); } finally { Console.SetOut(eski); }
+        Assert.Contains("[activity] android.intent.action.VIEW content://", konsol.ToString());
         Assert.True(File.Exists(Path.Combine(FileSystem.CacheDirectory, "com.norvelia.alestamaui.apk")));
         Assert.Contains("open: https://www.mobileapp.example", await app.Do("tap www.mobileapp.example"));
         await app.Do("pick _dilPicker Türkçe");
