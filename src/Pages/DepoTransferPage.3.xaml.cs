@@ -85,7 +85,7 @@ namespace MideTra.Pages
             // The Get<bool> value is turned into a string and then parsed back, so the result is
             // just the stored flag. Without the change permission, a printed document is refused
             // here with its own message before the general printed-document check below.
-            if ((bool.Parse(Preferences.Default.Get<bool>("DepoTransferDegistirme", false).ToString()) == false) && YazdirmaSayisi > 0)
+            if ((bool.Parse(Preferences.Default.Get<bool>("DatDegistirme", false).ToString()) == false) && YazdirmaSayisi > 0)
             {
                 await DisplayAlert("Hata", "DepoTransfer Değiştirme Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
                 return;
@@ -371,7 +371,7 @@ namespace MideTra.Pages
             _secimPopupUrunTipi = 1;
 
 
-            var stokSecPage = new StokSecPage(
+            var stokSecPage = new StokSecMiktarliPage(
                _lisansNumarasi,
                _kullaniciAdi,
                _sirketAdi,
@@ -564,6 +564,7 @@ namespace MideTra.Pages
                 StokAciklamaLabel.Text = urun.ACIKLAMA;
                 StokAnaBirimi.Text = urun.STOKSEVIYESIBIRIMI;
                 await LoadStokBirimleri(urun.STOKKODU);
+                BirimKoduPicker.SelectedItem = BirimKoduPicker.ItemsSource?.Cast<BirimModel>().FirstOrDefault(b => b.BirimKodu == urun.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
 
                 // Weighed-item barcodes are 13 digits starting with '2'; the last six digits are
                 // read as quantity. Any other scanned code, including one where this parse fails,

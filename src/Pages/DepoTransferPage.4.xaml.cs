@@ -366,7 +366,8 @@ private async Task GetStokByBarkod_old(string barkod)
                 // Numeric values are shown with the current culture's "N2" format, and a missing
                 // value is shown as "0".
                 MiktarEntry.Text = item.Miktar?.ToString("N2") ?? "0";
-                BirimKoduPicker.SelectedItem = item.BirimKodu;
+                await LoadStokBirimleri(item.StokKodu);
+                BirimKoduPicker.SelectedItem = BirimKoduPicker.ItemsSource?.Cast<BirimModel>().FirstOrDefault(b => b.BirimKodu == item.BirimKodu) ?? BirimKoduPicker.SelectedItem;
                 FiyatLabel.Text = item.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = item.KdvOrani?.ToString("N0") ?? "0";
                 AciklamaEntry.Text = item.Aciklama;

@@ -99,6 +99,25 @@ public partial class SayimPage : TabbedPage
         }
         return result;
     }
+    /// <summary>
+    /// The price of a stock found by barcode, asked as the stock pickers of this page ask it (no
+    /// customer, TL, open payment, no special code, sales, the selected depot); 0 when none.
+    /// </summary>
+    private async Task<double> GetPrice(string stokKodu, string birimKodu)
+    {
+        try
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+                $"&dovizTipi=TL&musteriKodu=0&ozelKod=&odemeTipi=ACIK&alisSatisTipi=1&depoKodu={secilenDepoNo}");
+            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", "Fiyat bilgisi alınamadı: " + ex.Message, "Tamam");
+            return 0;
+        }
+    }
     private async void EkleSatir()
     {
         double girilen;
@@ -412,10 +431,11 @@ public partial class SayimPage : TabbedPage
             StokImage.Source = stok.KRESIM;
             StokKoduLabel.Text = stok.STOKKODU;
             StokAdiLabel.Text = stok.STOKADI;
-            FiyatLabel.Text = stok.PAY.ToString("N2");
+            FiyatLabel.Text = (await GetPrice(stok.STOKKODU, stok.STOKSEVIYESIBIRIMI)).ToString("N2");
             StokAciklamaLabel.Text = stok.ACIKLAMA;
             StokAnaBirimi.Text = stok.STOKSEVIYESIBIRIMI;
             await LoadStokBirimleri(stok.STOKKODU);
+            BirimKoduPicker.SelectedItem = BirimKoduPicker.ItemsSource?.Cast<BirimModel>().FirstOrDefault(b => b.BirimKodu == stok.BIRIMKODU) ?? BirimKoduPicker.SelectedItem;
 
             // Barkoda göre miktar hesaplama
             if (barkod.StartsWith('2') && barkod.Length == 13)

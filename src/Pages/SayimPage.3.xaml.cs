@@ -125,7 +125,7 @@ namespace MideTra.Pages
 
                 await LoadStokBirimleri(SayimDetay.STOKKODU);
 
-                BirimKoduPicker.SelectedItem = SayimDetay.BIRIMKODU; // Birim
+                BirimKoduPicker.SelectedItem = BirimKoduPicker.ItemsSource?.Cast<BirimModel>().FirstOrDefault(b => b.BirimKodu == SayimDetay.BIRIMKODU) ?? BirimKoduPicker.SelectedItem; // Birim
                 StokAnaBirimi.Text = SayimDetay.BIRIMKODU; // Stok ana Birim
             }
         }
@@ -137,10 +137,10 @@ namespace MideTra.Pages
         /// </summary>
         private async void OnSilClicked(object sender, EventArgs e)
         {
-            // A user whose Yonetici preference equals 1 is refused here before any dialog or
+            // A user whose Yonetici preference equals 0 is refused here before any dialog or
             // request.
             int yonetici = Preferences.Get("Yonetici", 0);
-            if (int.Parse(yonetici.ToString()) == 1)
+            if (int.Parse(yonetici.ToString()) == 0)
             {
                 await DisplayAlert("Hata", "Sayim İptal Yetkiniz bulunmamaktadır. Yöneticiniz ile görüşünüz.", "Tamam");
                 return;

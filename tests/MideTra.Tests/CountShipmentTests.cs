@@ -77,10 +77,12 @@ public class CountShipmentTests(AppFixture app)
         Assert.Contains($"entry EvrakSiraEntry: \"{sonraki}\"", screen);
         Assert.Contains("picker DepoPicker: Araç 34 ABC 123 (Ahmet)", screen);
 
-        // By barcode, counted in boxes of 12: the server gets main units.
+        // By the box barcode, counted in boxes of 12 at the stock's price: the server gets main units.
         await app.Do("tap Satırlar");
-        await app.Do("type StokAramaBar 8691234000205");
-        await app.Do("pick BirimKoduPicker Koli");
+        await app.Do("type StokAramaBar 8691234000212");
+        screen = await app.Do("show");
+        Assert.Contains("entry FiyatLabel: \"165,00\"", screen);
+        Assert.Contains("picker BirimKoduPicker: Koli {", screen);
         await app.Do("type MiktarEntry 2");
         Assert.Contains("Sayım satırı kaydedildi", await app.Do("tap Satır Ekle"));
         await app.Do("answer Tamam");
@@ -99,6 +101,8 @@ public class CountShipmentTests(AppFixture app)
         Assert.Contains("list list: 2 rows", screen);
         Assert.Contains("1002 | Kaşar Peyniri 400 g | 24 | ADET", screen);
         Assert.Contains("1004 | Ayran 200 ml | 7 | ADET", screen);
+        await app.Do("rowtap list 1 Detay");
+        Assert.Contains("picker BirimKoduPicker: Adet {", await app.Do("show"));   // the line's unit
 
         // Next sheet is empty; back to the previous one brings the two lines again.
         await app.Do("tap Sayım");
@@ -110,18 +114,19 @@ public class CountShipmentTests(AppFixture app)
         await app.Do("tap Satırlar");
         Assert.Contains("list list: 2 rows", await app.Do("show"));
 
-        // The salesperson deletes one line.
+        // The salesperson may not delete a line; the manager opens that sheet by its series, deletes one line, then the sheet whole.
+        Assert.Contains("Sayim İptal Yetkiniz bulunmamaktadır", await app.Do("rowtap list 1 Sil"));
+        await app.Do("answer Tamam");
+        await Menu("zeynep", "5678", "Sayım");
+        await app.Do("type EvrakSeriEntry DS-ahmet");
+        await app.Do("tap Onceki Fiş");
+        Assert.Contains($"entry EvrakSiraEntry: \"{sonraki}\"", await app.Do("show"));
+        await app.Do("tap Satırlar");
         Assert.Contains("silmek istediğinize emin misiniz", await app.Do("rowtap list 1 Sil"));
         Assert.Contains("Sayim başarıyla silindi", await app.Do("answer Evet"));
         await app.Do("answer Tamam");
         lock (app.Store.Lock)
             Assert.Equal(new[] { "1004" }, V.Sayimlar.Where(s => s.EVRAKSERI == "DS-ahmet" && s.FISNO == sonraki).Select(s => s.STOKKODU));
-
-        // The manager opens that sheet by its series and deletes it whole.
-        await Menu("zeynep", "5678", "Sayım");
-        await app.Do("type EvrakSeriEntry DS-ahmet");
-        await app.Do("tap Onceki Fiş");
-        Assert.Contains($"entry EvrakSiraEntry: \"{sonraki}\"", await app.Do("show"));
         await app.Do("tap İşlem");
         await app.Do("tap Evrak Sil");
         Assert.Contains("Sayim başarıyla silindi", await app.Do("answer Evet"));

@@ -190,13 +190,36 @@ public class QuotationTransferTests(AppFixture app)
         screen = await app.Do("tap Satırlar") + await app.Do("show");
         Assert.Contains("2003 | Kırmızı Mercimek 1 Kg | 10,00 | ADET", screen);
 
-        // A line added now goes between the transfer's own depots; by the box barcode it takes the stock's price.
+        // A line added now goes between the transfer's own depots; by the box barcode it takes the stock's price and the box of 24.
         await app.Do("type StokAramaBar 8691234000410");
-        Assert.Contains("entry FiyatLabel: \"12,00\"", await app.Do("show"));
+        screen = await app.Do("show");
+        Assert.Contains("entry FiyatLabel: \"12,00\"", screen);
+        Assert.Contains("picker BirimKoduPicker: Koli {", screen);
+        await app.Do("type MiktarEntry 2");
         await app.Do("tap Satır Ekle");
         await app.Do("answer Tamam");
         var ayran = Satirlar(m).Single(l => l.StokKodu == "1004");
-        Assert.Equal(("1", "2", 12.0), (ayran.DepoKodu, ayran.HedefDepo, ayran.Fiyat));
+        Assert.Equal(("1", "2", 12.0, 48.0), (ayran.DepoKodu, ayran.HedefDepo, ayran.Fiyat, ayran.Miktar));
+
+        // "Detay" on the lentil line brings the lentil's own units (a box of 10) with the line's unit selected.
+        await app.Do("rowtap list 1 Detay");
+        Assert.Contains("picker BirimKoduPicker: Adet {", await app.Do("show"));
+        await app.Do("pick BirimKoduPicker Koli");
+        await app.Do("type MiktarEntry 1");
+        await app.Do("tap Satır Ekle");
+        await app.Do("answer Tamam");
+        Assert.Equal(20, Satirlar(m).Where(l => l.StokKodu == "2003").Sum(l => l.Miktar));
+
+        // The manager's stock menu (MIKTAR) opens the stock picker with quantities; she opens the transfer from the unloading report.
+        await app.Login("zeynep", "5678");
+        await app.Do("tap Menü");
+        await app.Do("answer Raporlar");
+        await app.Do("pick RaporTipiPicker Araç Boşaltma");
+        Assert.Contains("link: DT-MENU", await app.Do("tap Raporla"));
+        await app.Do("tap DT-MENU");
+        await app.Do("answer Evet");
+        await app.Do("tap Satırlar");
+        Assert.Contains("(StokSecMiktarliPage)", await app.Do("tap Stok Seç"));
     }
 
     [Fact]
