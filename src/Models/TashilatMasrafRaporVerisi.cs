@@ -4,8 +4,8 @@ using Microsoft.Maui.Graphics;
 namespace MideTra.Models
 {
     /// <summary>
-    /// Daily collection report row. Toplam adds all six amounts, so each payment should be stored
-    /// in exactly one of them or it is counted twice.
+    /// Daily collection report row. TahsilatTutar holds the day's whole total and the type amounts
+    /// are its parts, so Toplam is TahsilatTutar alone.
     /// </summary>
     public class TashilatMasrafRaporVerisi
     {
@@ -20,9 +20,9 @@ namespace MideTra.Models
         public string EvrakTipi { get; set; }
         public string NormalIade { get; set; }
         /// <summary>
-        /// Computed on every read: 100 cash plus 50 card plus 0 elsewhere gives 150.
+        /// Computed on every read: a day of 100 cash and 50 card gives 150.
         /// </summary>
-        public double Toplam { get { return TahsilatTutar + NakitTutar + KrediKartiTutar + CekTutar + SenetTutar + DigerTutar; } }
+        public double Toplam { get { return TahsilatTutar; } }
         /// <summary>
         /// Always black, whatever the amounts or document type.
         /// </summary>

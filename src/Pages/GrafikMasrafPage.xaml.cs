@@ -203,7 +203,7 @@ public partial class GrafikMasrafPage : TabbedPage
                 KrediKartiTutar = item.KrediKartiTutar > 0 ? item.KrediKartiTutar : 0,
                 CekTutar = item.CekTutar > 0 ? item.CekTutar : 0,
                 SenetTutar = item.SenetTutar > 0 ? item.SenetTutar : 0,
-                EvrakTipi = "TAHSILAT",
+                EvrakTipi = "MASRAF",
                 NormalIade = "NORMAL",
                 Aciklama = item.Aciklama,
             });

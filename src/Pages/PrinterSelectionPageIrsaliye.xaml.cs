@@ -312,9 +312,9 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
         receipt.AppendLine($"İl/İlçe       : {_musteriDetay.Il}/{_musteriDetay.Ilce}\r\n");
        
         receipt.AppendLine($"Önceki Bakiye : {_musteriDetay.BAKIYE?.ToString("N2")}\r\n");
-        // BAKIYE is nullable. When it is null, both this difference and the previous line come out
+        // BAKIYE is nullable. When it is null, both this sum and the previous line come out
         // empty instead of 0.00.
-        receipt.AppendLine($"Bakiye        : {_genelToplam - _musteriDetay.BAKIYE:N2}\r\n");
+        receipt.AppendLine($"Bakiye        : {_musteriDetay.BAKIYE + _genelToplam:N2}\r\n");
 
 
         receipt.AppendLine($"Evrak Seri    : {_evrakSeri}\r\n");

@@ -19,10 +19,8 @@ public partial class RaporlarPage : ContentPage
 
         if (answer)
         {
-            var firstEvrak = evrakList.FirstOrDefault();
-            // The address number comes from the first item of the list, not from the tapped
-            // document; an empty list or a null AdresNo falls back to "0".
-            await LoadMusteriDetails(evrak.MusteriKodu, firstEvrak?.AdresNo?.ToString() ?? "0");
+            // The address number comes from the tapped document; a null AdresNo falls back to "0".
+            await LoadMusteriDetails(evrak.MusteriKodu, evrak.AdresNo?.ToString() ?? "0");
 
             // Awaiting LoadMusteriDetails first matters because _musteriDetayModel is read here;
             // the final false argument opens the page in view mode.
@@ -39,8 +37,7 @@ public partial class RaporlarPage : ContentPage
 
         if (answer)
         {
-            var firstEvrak = evrakList.FirstOrDefault();
-            await LoadMusteriDetails(evrak.MusteriKodu, firstEvrak?.AdresNo?.ToString() ?? "0");
+            await LoadMusteriDetails(evrak.MusteriKodu, evrak.AdresNo?.ToString() ?? "0");
 
             await Navigation.PushAsync(new FaturaPage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, evrak, _musteriDetayModel,false));
         }
@@ -54,8 +51,7 @@ public partial class RaporlarPage : ContentPage
 
         if (answer)
         {
-            var firstEvrak = evrakList.FirstOrDefault();
-            await LoadMusteriDetails(evrak.MusteriKodu, firstEvrak?.AdresNo?.ToString() ?? "0");
+            await LoadMusteriDetails(evrak.MusteriKodu, evrak.AdresNo?.ToString() ?? "0");
 
             await Navigation.PushAsync(new DepoTransferPage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, evrak, _musteriDetayModel,false));
         }
@@ -69,8 +65,7 @@ public partial class RaporlarPage : ContentPage
 
         if (answer)
         {
-            var firstEvrak = evrakList.FirstOrDefault();
-            await LoadMusteriDetails(evrak.MusteriKodu, firstEvrak?.AdresNo?.ToString() ?? "0");
+            await LoadMusteriDetails(evrak.MusteriKodu, evrak.AdresNo?.ToString() ?? "0");
 
             await Navigation.PushAsync(new TeklifPage(_kullaniciAdi, _lisansNumarasi, _sirketAdi, evrak, _musteriDetayModel,false));
         }

@@ -266,6 +266,7 @@ public class DeliveryNoteTests(AppFixture app)
         Assert.Contains("VD:Umraniye VN: 0680012345", fis);
         Assert.Contains($"Evrak Sira    : {Son.EvrakSira}", fis);
         Assert.Contains("1004       Ayran 200 ml", fis);
+        Assert.Contains($"Bakiye        : {(MusteriApi.Bakiye(V, "M001") + (double)EvrakApi.MasterJson(V, Son)["GenelToplam"]).ToString("N2", Store.Tr)}", fis);   // after this note
         Assert.Equal(1, Son.YazdirmaSayisi);
 
         await app.Do("back");

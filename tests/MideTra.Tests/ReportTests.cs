@@ -140,6 +140,20 @@ public class ReportTests(AppFixture app)
             Assert.Contains("EvrakSiraEntry: \"1\"", screen);
             Assert.Contains(sayfa, screen.Split('\n')[0]);
         }
+        // A second row, taken at M003's branch address, opens with that address, not the first row's.
+        foreach (var tip in new[] { "Satış", "Sipariş", "Teklif" })
+        {
+            await Open("Raporlar");
+            await Report(tip);
+            await app.Do("tap Boğaziçi Restoran");
+            await app.Do("answer Evet");
+            await AnswerAll("Tamam");
+            Assert.Contains("Şube: Yeniköy Köybaşı Cad. No:17", await app.Do("show"));
+        }
+    }, (v, evrak) =>
+    {
+        foreach (var (tip, sira, seri) in new[] { ("FATURA", 5L, "F-R"), ("SIPARIS", 2L, "S-R"), ("TEKLIF", 2L, "T-R") })
+            evrak(tip, sira, seri, "SATIS", "NORMAL", "M003", ("1001", 1, 10, 20), Gun, "2", "").AdresNo = 1;
     });
 
     [Fact]
@@ -181,6 +195,8 @@ public class ReportTests(AppFixture app)
             await AnswerAll("Tamam");
             var screen = await app.Do("show");
             Assert.True(screen.Contains(etiket), $"{rapor}: {etiket}\n{tap}\n{screen}");
+            var tip = rapor switch { "Tahsilat" or "Tahsilat ve Masraf" => "TAHSILAT", "Masraf" => "MASRAF", _ => null };   // one row a day, its total the day's
+            if (tip != null) Assert.Contains($"{Gun:dd.MM.yyyy} | {tip} | NAKIT | {Tl(degerler[0])}", screen);
 
             var girdiler = await app.Phone.RunAsync(() => (app.Phone.Screen.Top.Parent is TabbedPage tp ? tp.Children.ToList() : [app.Phone.Screen.Top]).SelectMany(Charts)
                 .SelectMany(c => c.Chart?.Entries ?? []).Select(e => (double)e.Value).ToList());
@@ -193,6 +209,7 @@ public class ReportTests(AppFixture app)
             var metin = PdfText(pdf);
             foreach (var d in degerler) Assert.Contains(Tl(d), metin);
             if (rapor != "Depo Stok Raporu") Assert.Contains(Gun.ToString("dd.MM.yyyy"), metin);
+            if (tip != null) Assert.Contains($"{Gun:dd.MM.yyyy} - {tip} - NORMAL - {Tl(degerler[0])}", metin);
             await app.Do("back");
             await AnswerAll("Tamam");
         }
