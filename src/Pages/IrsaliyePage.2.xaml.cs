@@ -179,6 +179,7 @@ namespace MideTra.Pages
                             DepoKodu       = string.IsNullOrEmpty(satir.SatirDepoKodu)
                                 ? "0"
                                 : satir.SatirDepoKodu,
+                            AdresSiraNo    = Convert.ToInt32(_adresKodu),
                             EvrakSeriSira = $"{evrakSeri}-{evrakSira}",
                             ProjeKodu      = satir.ProjeKodu,
                             TevkifatKodu   = satir.Tevkifat,

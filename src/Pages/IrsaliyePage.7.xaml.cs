@@ -306,7 +306,7 @@ public partial class IrsaliyePage : TabbedPage
             DepoKodu = secilenDepoNo, Miktar = miktar, BirimKodu = birimKodu,
             EvrakSeri = EvrakSeriEntry.Text, EvrakSira = long.Parse(EvrakSiraEntry.Text),
             EvrakTarihi = EvrakTarihiPicker.Date ?? DateTime.Today, Teslimtarihi = TeslimTarihiPicker.Date ?? DateTime.Today, OdemeTarihi = OdemeTarihiPicker.Date ?? DateTime.Today,
-            MusteriKodu = _musteriKodu, DovizTipi = DovizTipiPicker.SelectedItem?.ToString(), DovizKuru = 1,
+            MusteriKodu = _musteriKodu, AdresSiraNo = Convert.ToInt32(_adresKodu), DovizTipi = DovizTipiPicker.SelectedItem?.ToString(), DovizKuru = 1,
             OzelKod = OzelKodPicker.SelectedItem?.ToString(), OdemeTipi = OdemeTipiPicker.SelectedItem?.ToString(),
             SiraNo = KaydedilenSatirlar.Count, FisNo = EvrakSeriEntry.Text + "-" + EvrakSiraEntry.Text,
             AlisSatisTipi = _alisSatisTipi, GirisCikisTipi = _girisCikisTipi, EvrakTipi = _evrakTipi, NormalIade = _normalIade,

@@ -64,6 +64,7 @@ namespace MideTra.Pages
                 Teslimtarihi = TeslimTarihiPicker.Date.Value,
                 OdemeTarihi = OdemeTarihiPicker.Date.Value,
                 MusteriKodu = _musteriKodu,
+                AdresSiraNo = Convert.ToInt32(_adresKodu),
                 DovizTipi = DovizTipiPicker.SelectedItem?.ToString(),
                 DovizKuru = 1,
                 OzelKod = OzelKodPicker.SelectedItem?.ToString(),

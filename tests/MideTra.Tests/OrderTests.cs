@@ -101,6 +101,12 @@ public class OrderTests(AppFixture app)
         Assert.Contains("Evrak kaydedildi. Çıkmak", await app.Do("back"));  // a reopened order is a saved one
         await app.Do("answer Evet");
         Assert.Equal(5, Satirlar("S-ahmet", sira).Count);
+
+        // Route row 4 is M003 at its branch address: the order is stored there.
+        var sube = await Ac("ahmet", "1234", 4);
+        await Ekle("kola", "1");
+        await app.Do("answer Tamam");
+        Assert.Equal((0, 1), (Siparis("S-ahmet", sira).AdresNo, Siparis("S-ahmet", sube).AdresNo));
     }
 
     [Fact]
