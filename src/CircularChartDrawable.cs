@@ -24,12 +24,13 @@ namespace MideTra
             float completedAngle = (CompletedPercentage / 100) * 360;
 
             canvas.FillColor = Colors.LightGray;
-            canvas.FillArc(center.X - radius, center.Y - radius, center.X + radius, center.Y + radius, completedAngle - 90, 360 - completedAngle, true);
+            canvas.FillArc(center.X - radius, center.Y - radius, radius * 2, radius * 2, 90 - completedAngle, 90, true);
 
             canvas.FillColor = Colors.DodgerBlue;
-            // The blue slice starts at -90, and the gray slice starts where it ends, so the two
-            // together cover a full 360.
-            canvas.FillArc(center.X - radius, center.Y - radius, center.X + radius, center.Y + radius, -90, completedAngle, true);
+            // Angles run counter-clockwise from 3 o'clock, so 90 is the top. Drawn clockwise, the
+            // blue slice runs from 90 to 90 - completedAngle and the gray slice from there back to
+            // 90, so the two together cover a full 360.
+            canvas.FillArc(center.X - radius, center.Y - radius, radius * 2, radius * 2, 90, 90 - completedAngle, true);
 
             canvas.FontColor = Colors.Black;
             canvas.FontSize = 16;
