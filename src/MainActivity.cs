@@ -27,6 +27,8 @@ public class MainActivity : MauiAppCompatActivity
     {
         base.OnCreate(savedInstanceState);
 
+        var bluetoothRequested = false;
+
         // Android 12 (API 31) split Bluetooth into runtime scan and connect permissions; older
         // versions do not request them here.
         if ((int)Android.OS.Build.VERSION.SdkInt >= 31)
@@ -42,11 +44,13 @@ public class MainActivity : MauiAppCompatActivity
             Android.Manifest.Permission.BluetoothConnect,
             Android.Manifest.Permission.AccessFineLocation
         }, RequestBluetoothPermissionsId);
+                bluetoothRequested = true;
             }
         }
 
         // Microphone access is requested on every launch until it is granted.
-        if (CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted)
+        // When the Bluetooth prompt is pending, the microphone prompt follows its result.
+        if (!bluetoothRequested && CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted)
         {
             RequestPermissions(new[] { Android.Manifest.Permission.RecordAudio }, RequestMicrophonePermissionsId);
         }
@@ -58,6 +62,11 @@ public class MainActivity : MauiAppCompatActivity
         if (requestCode == RequestBluetoothPermissionsId)
         {
             var allPermissionsGranted = grantResults.All(grantResult => grantResult == Permission.Granted);
+
+            if (CheckSelfPermission(Android.Manifest.Permission.RecordAudio) != Permission.Granted)
+            {
+                RequestPermissions(new[] { Android.Manifest.Permission.RecordAudio }, RequestMicrophonePermissionsId);
+            }
         }
     }
 
