@@ -150,7 +150,7 @@ namespace MideTra.Pages
                     client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
 
                     var jsonContent = new StringContent(JsonSerializer.Serialize(yeniZiyaret), Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", jsonContent);
+                    var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? "")}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? "")}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? "")}", jsonContent);
 
                     if (response.IsSuccessStatusCode)
                     {
