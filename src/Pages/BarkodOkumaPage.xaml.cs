@@ -22,6 +22,7 @@ public partial class BarkodOkumaPage : global::Microsoft.Maui.Controls.ContentPa
 
 	private void SetOrientation()
 	{
+		DeviceDisplay.MainDisplayInfoChanged -= OnMainDisplayInfoChanged;
 		DeviceDisplay.MainDisplayInfoChanged += OnMainDisplayInfoChanged;
 		DeviceDisplay.KeepScreenOn = true;
 		SetRedLine();
@@ -94,5 +95,7 @@ public partial class BarkodOkumaPage : global::Microsoft.Maui.Controls.ContentPa
 	{
 		base.OnDisappearing();
 		cameraBarcodeReaderView.IsDetecting = false;
+		DeviceDisplay.MainDisplayInfoChanged -= OnMainDisplayInfoChanged;
+		DeviceDisplay.KeepScreenOn = false;
 	}
 }
