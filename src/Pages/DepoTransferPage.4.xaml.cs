@@ -514,11 +514,14 @@ private async Task GetStokByBarkod_old(string barkod)
                     if (exit)
                     {
                         // An unsaved document is deleted on the server before the page is popped.
-                        // long.Parse throws if the sequence entry is empty or not numeric, and the
-                        // pop below is then skipped. DeleteEvrak can also return early without
+                        // If the sequence entry is empty or not numeric, no deletion is attempted
+                        // and the page still closes. DeleteEvrak can also return early without
                         // deleting when permission is missing or the document was printed, and the
                         // page still closes.
-                        await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                        if (long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                        {
+                            await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                        }
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
                 });
