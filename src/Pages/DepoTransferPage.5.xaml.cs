@@ -110,7 +110,12 @@ public partial class DepoTransferPage : TabbedPage
             bool uyari = await DisplayAlert("Uyarı", "Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır");
             if (uyari)
             {
-                await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                {
+                    await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                    return;
+                }
+                await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
             }
         });
     }
