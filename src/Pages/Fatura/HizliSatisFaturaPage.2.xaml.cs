@@ -257,14 +257,14 @@ namespace MideTra.Pages.Fatura
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // The server body is turned into comma-decimal form before the
-                        // culture-dependent TryParse. "12.50" becomes "12,50" and parses as 12.5
-                        // under a culture whose decimal separator is a comma.
+                        // The server body is turned into comma-decimal form before TryParse,
+                        // which reads a comma as the decimal separator. "12.50" becomes "12,50"
+                        // and parses as 12.5.
                         content = content.Replace(".", ",");
 
                         // An unparsable body, a non-success status or an exception all produce a
                         // price of 0. Only the exception path shows an alert.
-                        if (double.TryParse(content, out var parsedFiyat))
+                        if (double.TryParse(content, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out var parsedFiyat))
                         {
                             fiyat = parsedFiyat;
                         }
@@ -527,7 +527,10 @@ namespace MideTra.Pages.Fatura
                         // Leaving an unsaved document deletes it on the server first. DeleteEvrak
                         // may refuse for permission or print count, and the page is still popped
                         // afterwards.
-                        await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                        if (long.TryParse(EvrakSiraEntry.Text, out var evrakSira))
+                        {
+                            await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                        }
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
                 });
