@@ -24,11 +24,17 @@ public partial class HizliSatisFaturaPage : ContentPage
             return;
         }
 
+        if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+        {
+            await DisplayAlert("Uyarı", "Evrak sıra numarası geçersiz!", "Tamam");
+            return;
+        }
+
         // `FaturaKaydetRequest` modelini oluşturuyoruz ve alanları dolduruyoruz
         FaturaKaydetRequest faturaRequest = new FaturaKaydetRequest
         {
             EvrakSeri = EvrakSeriEntry.Text,
-            EvrakSira = long.Parse(EvrakSiraEntry.Text),
+            EvrakSira = evrakSira,
             EvrakTarihi = BugunTarihi
         };
 
@@ -38,7 +44,7 @@ public partial class HizliSatisFaturaPage : ContentPage
                                                                                          _lisansNumarasi,
                                                                                          _sirketAdi,
                                                                                          EvrakSeriEntry.Text,
-                                                                                         long.Parse(EvrakSiraEntry.Text),
+                                                                                         evrakSira,
                                                                                          _alisSatisTipi,
                                                                                           _evrakTipi,
                                                                                           _normalIade,
