@@ -176,8 +176,9 @@ namespace MideTra.Pages
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Hata", $"Satırlar yüklenemedi: {ex.Message}", "Tamam");
             }
         }
 
