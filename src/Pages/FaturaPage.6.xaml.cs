@@ -66,7 +66,7 @@ public partial class FaturaPage : TabbedPage
         var myFaturaObject = new FaturaObject
             {
                 EvrakSeri = EvrakSeriEntry.Text,
-                EvrakSira = Convert.ToInt32(EvrakSiraEntry.Text),
+                EvrakSira = string.IsNullOrWhiteSpace(EvrakSiraEntry.Text) ? 0 : Convert.ToInt32(EvrakSiraEntry.Text),
                 EvrakTarihi = EvrakTarihiPicker.Date,
                 TeslimTarihi = TeslimTarihiPicker.Date,
                 CariKodu = ViewModel.MusteriKoduLabel.Text,
@@ -88,6 +88,8 @@ public partial class FaturaPage : TabbedPage
     {
         string stokKodu = StokKoduLabel.Text;
 
+        try
+        {
         if (EvrakSeriEntry.Text == "SIP")
         {
 
@@ -154,6 +156,11 @@ public partial class FaturaPage : TabbedPage
             // Satırı ObservableCollection'a ekleyin
             EklenenSatirlar.Add(eklenenSatir);
         }
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Hata", ex.Message, "Tamam");
+        }
     }
 
     // Bu metod, kampanyaları yükler ve satırlara atar
@@ -169,7 +176,7 @@ public partial class FaturaPage : TabbedPage
         {
             if (double.TryParse(satir.StokKodu, out double stokKodu))
             {
-                string requestUri = $"http://{Preferences.Get("ApiAdres", "")}/api/Kampanya/{stokKodu}"; // API URL
+                string requestUri = $"http://{Preferences.Get("ApiAdres", "")}/api/Kampanya/{satir.StokKodu}"; // API URL
                 string JsonMsg = "{" +
                               "\"FirmaKodu\":\"" + DataAccess.GetFirmaKodu() + "\"," +
                               "\"SubeKodu\":\"" + UserSession.GetValue("KullaniciSubeKodu")?.ToString().Trim() + "\"" +
@@ -210,7 +217,7 @@ public partial class FaturaPage : TabbedPage
         string stokJsonResult = await Authentication.PostJsonData(serviceUrl, jsonStok);
         var myStokObject = JsonSerializer.Deserialize<StokObject>(stokJsonResult);
         // 2. Stok bilgilerini etiketlere yaz
-        if (stokkodu == myStokObject.StokKodu)
+        if (myStokObject != null && stokkodu == myStokObject.StokKodu)
         {
             StokKoduLabel.Text = myStokObject.StokKodu;
             StokAdiLabel.Text = myStokObject.StokAdi;
@@ -319,7 +326,7 @@ public partial class FaturaPage : TabbedPage
                 await DisplayAlert("Bilgi", "Mail'e bağlanılıyor...", "Tamam");
 
                 // PDF dosyasının yolu
-                string pdfFilePath = Path.Combine(FileSystem.AppDataDirectory, "c:\\siparis.pdf");
+                string pdfFilePath = Path.Combine(FileSystem.AppDataDirectory, "siparis.pdf");
 
                 // PDF dosyasını oku
                 byte[] pdfAttachment;
@@ -554,6 +561,10 @@ public partial class FaturaPage : TabbedPage
             string serviceUrl = DataAccess.GetServiceUrl() + "/Stok/StokBilgileriniGetir";
             string stokJsonResult = await Authentication.PostJsonData(serviceUrl, jsonSubstituteStok);
             var myStokObject = JsonSerializer.Deserialize<StokObject>(stokJsonResult);
+            if (myStokObject == null)
+            {
+                continue;
+            }
 
 
 
@@ -585,6 +596,8 @@ public partial class FaturaPage : TabbedPage
 
             gfx.DrawString($"{km.ToString("#,##0.00")}", detayFont, XBrushes.Black, new XRect(508, lineNumber, page.Width + 12, page.Height));
 
+            gTutar += km;
+            kdvToplam += ktarih;
             b = myStokObject.BirimFiyat1;
             lineNumber = lineNumber + 28;
         }
@@ -595,7 +608,7 @@ public partial class FaturaPage : TabbedPage
 
         gfx.DrawString($"{gTutar:#,##0.00} TL", detayFont, XBrushes.Black, new XRect(326, 536, page.Width - 100, 0));
 
-        string filePathu = @"c:\siparis.pdf";
+        string filePathu = Path.Combine(FileSystem.AppDataDirectory, "siparis.pdf");
 
         document.Save(filePathu);
         document.Close();
