@@ -66,8 +66,8 @@ public partial class GrafikAlisIadePage : TabbedPage
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                 client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
                 // The end date is sent as 23:59:00, so the request covers the whole chosen day up
-                // to that minute. The local filter above compares against the picker's midnight
-                // value.
+                // to that minute. The local filter keeps every row before the day after the end
+                // date.
                 string endpoint = $"api/Rapor/GetAlisIadeFaturaRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 var response = await client.GetAsync(endpoint);
 
@@ -83,11 +83,13 @@ public partial class GrafikAlisIadePage : TabbedPage
                         // Tarih drop out here, so the later Tarih.Value in the grouping never sees
                         // null. Days that have no returns get no group at all.
                         var combinedData = raporData
-     .                       Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+     .                       Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "FATURA",
+                                NormalIade = "IADE",
                                 AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "IADE").Sum(d => d.AraToplam)
                             }).ToList();
 
@@ -115,9 +117,8 @@ public partial class GrafikAlisIadePage : TabbedPage
                             BackgroundColor = SKColor.Parse("#FFFFFF"),
                         };
 
-                        // The label sums Toplam while the chart sums AraToplam, and the objects
-                        // built above set only Tarih and AraToplam.
-                        ToplamLabel.Text = $"Toplam: {combinedData.Sum(d => d.Toplam):N2}";
+                        // The label sums AraToplam, the same value the chart uses.
+                        ToplamLabel.Text = $"Toplam: {combinedData.Sum(d => d.AraToplam):N2}";
                         UpdateRaporListesi(combinedData.Cast<EvrakRaporVerisi>().ToList());
 
                     }
@@ -201,12 +202,12 @@ public partial class GrafikAlisIadePage : TabbedPage
             // room for the date labels and the first table rows.
             float maxBarHeightf = (float)(pageHeight - 180);
             float totalWidth = x;
+            float maxValue = combinedEntries.Count > 0 ? (float)combinedEntries.Max(en => en.Value) : 0;
             foreach (var entry in combinedEntries)
             {
-                // Bar height is the raw value in points, with no scaling. A total of 250.00 draws
-                // 250 points tall, and values larger than maxBarHeightf run above the top of the
-                // page.
-                float height = (float)(entry.Value * 1);
+                // Bar height is scaled so the largest total reaches y points below the top of
+                // the page.
+                float height = (float)(entry.Value / maxValue * (maxBarHeightf - y));
                 var xColor = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
 
                 gfx.DrawRectangle(xColor, x, maxBarHeightf - height, barWidth, height);
@@ -239,7 +240,7 @@ public partial class GrafikAlisIadePage : TabbedPage
                     gfx = XGraphics.FromPdfPage(page);
                     y = 50;
                 }
-                gfx.DrawString($"{row.Tarih:dd.MM.yyyy} - {row.EvrakTipi} - {row.NormalIade} - {row.Toplam:N2}", font, XBrushes.Black, new XPoint(30, y));
+                gfx.DrawString($"{row.Tarih:dd.MM.yyyy} - {row.EvrakTipi} - {row.NormalIade} - {row.AraToplam:N2}", font, XBrushes.Black, new XPoint(30, y));
                 y += 15;
             }
 
