@@ -91,7 +91,7 @@ public partial class GrafikIrsaliyePage : TabbedPage
                         // a null Tarih are dropped here, because lifted comparisons with null are
                         // false. That is what makes the later Tarih.Value safe.
                         var combinedData = detailReports
-                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {
@@ -218,12 +218,24 @@ public partial class GrafikIrsaliyePage : TabbedPage
             float chartBaseY = chartHeight; // Grafiğin tabanı yukarı taşındı
 
             float currentX = margin;
-            float maxChartWidth = margin;
+            float maxChartWidth = margin + combinedEntries.Count * (barWidth + spacing);
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 1f;
+
+            // Grafiği sayfa genişliğine uygun şekilde yatay olarak kaydır
+            if (maxChartWidth > pageWidth)
+            {
+                // This only shrinks horizontally when the bars overrun the page. For example,
+                // maxChartWidth 1030 on an 842-wide page gives (842 - 50) / 1030 ≈ 0.77.
+                float scaleX = (float)(pageWidth - 50) / maxChartWidth;
+                // The transform stays on this gfx, so the first page's table lines drawn after it
+                // are compressed too. Pages added later get a fresh gfx without it.
+                gfx.ScaleTransform(scaleX, 1f); // Y ekseni sabit, sadece X sıkıştırıldı
+            }
 
             foreach (var entry in combinedEntries)
             {
                 // Scale bar height
-                var barHeight = (entry.Value * 1f).Value;
+                var barHeight = (entry.Value / maxValue * (chartHeight - margin)).Value;
 
                 // Draw bar
                 XBrush brush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
@@ -236,17 +248,6 @@ public partial class GrafikIrsaliyePage : TabbedPage
                 // Update maxChartWidth
                 currentX += barWidth + spacing;
                 maxChartWidth = currentX;
-            }
-
-            // Grafiği sayfa genişliğine uygun şekilde yatay olarak kaydır
-            if (maxChartWidth > pageWidth)
-            {
-                // This only shrinks horizontally when the bars overrun the page. For example,
-                // maxChartWidth 1030 on an 842-wide page gives (842 - 50) / 1030 ≈ 0.77.
-                float scaleX = (float)(pageWidth - 50) / maxChartWidth;
-                // The transform stays on this gfx, so the first page's table lines drawn after it
-                // are compressed too. Pages added later get a fresh gfx without it.
-                gfx.ScaleTransform(scaleX, 1f); // Y ekseni sabit, sadece X sıkıştırıldı
             }
 
             // Add detailed data from CombinedData
