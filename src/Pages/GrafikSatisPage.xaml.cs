@@ -100,7 +100,7 @@ public partial class GrafikSatisPage : TabbedPage
                     {
                         // Seçilen tarih aralığındaki verileri filtrele ve grupla
                         var filteredRaporlar = detayRaporlar
-                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {
@@ -230,13 +230,26 @@ public partial class GrafikSatisPage : TabbedPage
             float baseline = (float)pageHeight - 180; // Grafik çubuklarının yükseklik taban çizgisi
 
             // Grafikleri çiz
-            float chartWidth = barWidth;
+            float chartWidth = barWidth + combinedEntries.Count * (barSpacing + barInnerSpacing);
+
+            // Grafik sayfa sığdırma kontrolü
+            var chartState = gfx.Save();
+            if (chartWidth > pageWidth)
+            {
+                // The scale is only horizontal and only when the bars run past the page width. It
+                // applies to the bars only.
+                float scaleFactor = (float)(pageWidth - 50) / chartWidth;
+                gfx.ScaleTransform(scaleFactor, 1);
+            }
+
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(x => (float)x.Value) : 0;
+            float availableHeight = baseline - 50;
 
             foreach (var entry in combinedEntries)
             {
-                // Bar height is the raw subtotal in PDF points with no scaling. A value of 250
-                // draws a bar 250 points tall above the baseline.
-                float barHeight = (float)(entry.Value * 1); // Orijinal yükseklik korunuyor
+                // Bar height is the subtotal in PDF points, scaled down when the tallest bar would
+                // not fit between the baseline and the top margin.
+                float barHeight = maxValue > availableHeight ? (float)(entry.Value * availableHeight / maxValue) : (float)(entry.Value * 1);
                 var outerBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                 // Çubuk çiz
@@ -251,14 +264,7 @@ public partial class GrafikSatisPage : TabbedPage
                 chartWidth = barWidth;
             }
 
-            // Grafik sayfa sığdırma kontrolü
-            if (chartWidth > pageWidth)
-            {
-                // The scale is only horizontal and only when the bars run past the page width. It
-                // applies to drawing done after this call on the current page.
-                float scaleFactor = (float)(pageWidth - 50) / chartWidth;
-                gfx.ScaleTransform(scaleFactor, 1);
-            }
+            gfx.Restore(chartState);
 
             // Grafikten sonraki boşluk
             float y = baseline + 40;
