@@ -72,9 +72,9 @@ namespace MideTra.Pages
                     client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
 
                     // The start date is sent as midnight and the end date as 23:59:00, so the
-                    // picked end day is included. Only the two date values pass through
+                    // picked end day is included. Every query value passes through
                     // Uri.EscapeDataString.
-                    var endpoint = $"api/Rapor/GetSatisTahsilatRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                    var endpoint = $"api/Rapor/GetSatisTahsilatRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                     var response = await client.GetAsync(endpoint);
 
@@ -252,18 +252,30 @@ namespace MideTra.Pages
                 float barHeight = 15f;  // Çubuk kalınlığı
                 float barSpacing = 5f;  // Çubuklar arasındaki boşluk
 
-                // Y ekseni ayarlama (ölçeklendirme olmadan)
+                // Y ekseni ayarlama (en yüksek çubuğa göre ölçeklenir)
                 float chartAreaHeight = (float)(pageHeight - 180); // Grafik alanı yüksekliği
 
                 float currentBarY;
-                float totalBarWidth = barWidth;
+                float totalBarWidth = barWidth + combinedEntries.Count * (barHeight + barSpacing);
+                float maxValue = combinedEntries.Select(e => (float)e.Value).DefaultIfEmpty(0f).Max();
+
+                // Sayfa genişliğine göre ölçekleme
+                XGraphicsState chartState = gfx.Save();
+                if (totalBarWidth > pageWidth)
+                {
+                    // The transform shrinks only the horizontal axis, leaving vertical sizes
+                    // unchanged. For example, a total width of 1000 on a page 842 wide gives a
+                    // scale of 792 / 1000 = 0.792.
+                    float scale = (float)(pageWidth - 50) / totalBarWidth;
+                    gfx.ScaleTransform(scale, 1);
+                }
 
                 // **Çubukları çiz**
                 foreach (var entry in combinedEntries)
                 {
-                    // Bar height is the amount itself in PDF points, with no scaling. An entry of
-                    // 150.00 is drawn 150 points tall, rising from the chart baseline.
-                    float barHeightValue = (float)entry.Value; // entry.Value zaten çubuk boyunu belirliyor
+                    // Bar height is the amount scaled so the largest entry fills the chart area
+                    // above the baseline, leaving 50 points at the top, rising from the chart baseline.
+                    float barHeightValue = (float)entry.Value / maxValue * (chartAreaHeight - 50f); // entry.Value zaten çubuk boyunu belirliyor
 
                     // Çubuğu çiz
                     XBrush barBrush = new PdfSharpCore.Drawing.XSolidBrush(
@@ -283,15 +295,7 @@ namespace MideTra.Pages
                     totalBarWidth = barWidth;
                 }
 
-                // Sayfa genişliğine göre ölçekleme
-                if (totalBarWidth > pageWidth)
-                {
-                    // The transform shrinks only the horizontal axis, leaving vertical sizes
-                    // unchanged. For example, a total width of 1000 on a page 842 wide gives a
-                    // scale of 792 / 1000 = 0.792.
-                    float scale = (float)(pageWidth - 50) / totalBarWidth;
-                    gfx.ScaleTransform(scale, 1);
-                }
+                gfx.Restore(chartState);
 
                 // Grafik altına detay satırları ekle
                 currentBarY = (float)chartAreaHeight + 40f;
