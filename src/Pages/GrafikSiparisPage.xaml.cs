@@ -233,6 +233,7 @@ namespace MideTra.Pages
             // binding an empty list.
             MainThread.BeginInvokeOnMainThread(() =>
             {
+                RaporListesi.ItemsSource = null;
                 CombinedData.Clear();
                 if (dataToDisplay != null && dataToDisplay.Any())
                 {
@@ -285,11 +286,24 @@ namespace MideTra.Pages
                 float baseLineY = (float)(pageHeight - 180);
 
                 float currentX = startX;
+                float maxValue = combinedEntries.Max(en => en.Value) ?? 0;
+                float heightScale = maxValue > baseLineY - startX ? (baseLineY - startX) / maxValue : 1;
+
+                // This width includes the 30-point left margin. The transform is set before the
+                // bars are drawn and undone after them, so it does not reach the table.
+                float totalBarWidth = startX + combinedEntries.Count * (barWidth + spacing);
+                var barState = gfx.Save();
+                if (totalBarWidth > pageWidth)
+                {
+                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth;
+                    gfx.ScaleTransform(scaleFactor, 1);
+                }
+
                 foreach (var entry in combinedEntries)
                 {
-                    // Bar height equals the chart value at one point per unit. For example, a day
-                    // totalling 120.50 draws a bar 120.5 points tall above the baseline.
-                    float barHeight = (float)(entry.Value * 1);
+                    // Bar height equals the chart value at one point per unit, shrunk evenly when
+                    // the tallest bar would not fit above the baseline.
+                    float barHeight = (float)(entry.Value * heightScale);
                     var brush = new PdfSharpCore.Drawing.XSolidBrush(
                         PdfSharpCore.Drawing.XColor.FromArgb(
                             (int)entry.Color.Red,
@@ -314,15 +328,7 @@ namespace MideTra.Pages
                     // gap). For example, ten entries end at 30 + 10 × 20 = 230.
                     currentX += barWidth + spacing;
                 }
-
-                // This width includes the 30-point left margin. A transform set on XGraphics
-                // applies only to what is drawn after it on this page.
-                float totalBarWidth = currentX;
-                if (totalBarWidth > pageWidth)
-                {
-                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth;
-                    gfx.ScaleTransform(scaleFactor, 1);
-                }
+                gfx.Restore(barState);
 
                 float tableStartY = baseLineY + 40;
                 float currentTableY = tableStartY;
