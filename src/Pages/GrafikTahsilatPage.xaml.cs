@@ -99,7 +99,7 @@ public partial class GrafikTahsilatPage : TabbedPage
                         // four payment-type totals. Aciklama keeps only the first matching
                         // description of the day.
                         var combinedData = rapor
-                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Date)
                             .Select(g => new TashilatMasrafRaporVerisi
                             {
@@ -282,12 +282,25 @@ public partial class GrafikTahsilatPage : TabbedPage
             float startY = (float)(pageHeight - 180);
 
             // Çubuk grafikleri çiz
-            float totalWidth = x;
+            float totalWidth = x + combinedEntries.Count * (barWidth + barPadding);
+            float maxValue = combinedEntries.Max(en => en.Value) ?? 0;
+            float heightScale = maxValue > 0 ? (startY - headerY) / maxValue : 0;
+            XGraphicsState barState = gfx.Save();
+
+            // Genişliği ayarlayın
+            if (totalWidth > pageWidth)
+            {
+                // The transform is applied before the bars are drawn and undone after them, so
+                // only the chart is scaled to the page width.
+                float scaleX = (float)(pageWidth - 50) / totalWidth; // Kenar boşluklarını düşün
+                gfx.ScaleTransform(scaleX, 1);
+            }
+
             foreach (var entry in combinedEntries)
             {
-                // One unit of value is one point of height, so a value of 120 draws a 120 pt bar
-                // rising from startY, 180 pt above the page bottom.
-                float barHeight = (float)(entry.Value * 1).Value;
+                // Heights are scaled so the largest value reaches headerY, with bars rising from
+                // startY, 180 pt above the page bottom.
+                float barHeight = (float)(entry.Value * heightScale).Value;
 
                 // Only the RGB channels of the chart colour are used, so the bar is drawn opaque.
                 XBrush brush = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
@@ -299,15 +312,7 @@ public partial class GrafikTahsilatPage : TabbedPage
                 x += barWidth + barPadding;
                 totalWidth = x;
             }
-
-            // Genişliği ayarlayın
-            if (totalWidth > pageWidth)
-            {
-                // A transform applies only to what is drawn afterwards with this gfx, so the list
-                // rows are scaled and the bars already drawn are not.
-                float scaleX = (float)(pageWidth - 50) / totalWidth; // Kenar boşluklarını düşün
-                gfx.ScaleTransform(scaleX, 1);
-            }
+            gfx.Restore(barState);
 
             // The list starts 40 pt below the bar baseline, under the date labels.
             headerY = startY + 40;

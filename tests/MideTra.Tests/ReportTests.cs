@@ -230,6 +230,16 @@ public class ReportTests(AppFixture app)
         Assert.Contains("77,00 TL", tahsilat);         // stored at 23:59:30 on the end day
         Assert.DoesNotContain("150,00 TL", tahsilat);
         Assert.Contains($"Toplam Tutar: {Tl(77)} TL", tahsilat);
+
+        // The payment chart keeps the end day's payment too.
+        await Open("Grafik Raporlar");
+        await app.Do("pick RaporPicker Tahsilat");
+        await app.Do("tap Raporla");
+        await app.Do($"date BaslangicTarihiPicker {Gun.AddDays(1):yyyy-MM-dd}");
+        await app.Do($"date BitisTarihiPicker {Gun.AddDays(2):yyyy-MM-dd}");
+        await app.Do("tap Grafiği Göster");
+        await AnswerAll("Tamam");
+        Assert.Contains($"Nakit - Toplam: {Tl(77)}", await app.Do("show"));
     }, (v, evrak) =>
     {
         evrak("FATURA", 21, "F-R", "SATIS", "NORMAL", "M001", ("1001", 1, 10, 20), Gun.AddDays(1), "2", "");
