@@ -93,7 +93,7 @@ namespace MideTra.Pages
                             // DateTime, so rows for one day with different times become separate
                             // groups.
                             var combinedData = detayListesi
-                                .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                                .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.Date.AddDays(1))
                                 .GroupBy(d => d.Tarih.Value)
                                 .Select(g => new EvrakRaporVerisi
                                 {
@@ -207,11 +207,13 @@ namespace MideTra.Pages
                 // Grafiğin combinedEntries'e göre dinamik çizilebilmesi
                 float yPos = (float)(pageHeight - 180);  // Dinamik y pozisyonu hesaplanacak
                 float totalWidth = barAreaWidth;
+                float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(c => c.Value ?? 0f) : 0f;
+                float maxBarHeight = yPos - 50;
 
                 foreach (var entry in combinedEntries)
                 {
                     // combinedEntries içindeki değerleri al ve çubukları çiz
-                    float barHeight = entry.Value.Value * 1f;
+                    float barHeight = maxValue > 0 ? entry.Value.Value / maxValue * maxBarHeight : 0f;
 
                     // Only RGB is copied from the chart color, so the PDF bars are always fully
                     // opaque.
