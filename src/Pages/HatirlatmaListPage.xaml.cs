@@ -57,9 +57,9 @@ namespace MideTra.Pages
                 var handler = new HttpClientHandler();
                 using (var client = new HttpClient(handler))
                 {
-                    // The three user values go into the query string unescaped, so the service
-                    // sees them exactly as passed to the constructor.
-                    var response = await client.GetAsync($"{apiUrl}/api/Hatirlatma/GetHatirlatmalar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                    // The three user values are escaped before going into the query string, so the
+                    // service sees them exactly as passed to the constructor.
+                    var response = await client.GetAsync($"{apiUrl}/api/Hatirlatma/GetHatirlatmalar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                     if (response.IsSuccessStatusCode)
                     {
                         var json = await response.Content.ReadAsStringAsync();
@@ -133,7 +133,7 @@ namespace MideTra.Pages
                     var handler = new HttpClientHandler();
                     using (var client = new HttpClient(handler))
                     {
-                        var response = await client.DeleteAsync($"{apiUrl}/api/Hatirlatma/DeleteHatirlatma?id={selectedHatirlatma.ID}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                        var response = await client.DeleteAsync($"{apiUrl}/api/Hatirlatma/DeleteHatirlatma?id={selectedHatirlatma.ID}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                         if (response.IsSuccessStatusCode)
                         {
                             // The item is removed locally only when the service reports success,
