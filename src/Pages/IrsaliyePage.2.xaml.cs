@@ -13,6 +13,7 @@ namespace MideTra.Pages
 {
     public partial class IrsaliyePage : TabbedPage
     {
+        private bool _aktarHandlerEklendi;
         /// <summary>
         /// Runs on every appearance. It fills the header pickers, wires the transfer and filter
         /// handlers, loads totals and locks, and then generates a fresh series/sequence and
@@ -36,6 +37,9 @@ namespace MideTra.Pages
             
             // ============ Akttarma blogu ===========
             // Aktar butonuna tıklandığında çalışacak event:
+            if (!_aktarHandlerEklendi)
+            {
+            _aktarHandlerEklendi = true;
             btnAktar.Clicked += async (s, ev) =>
             {
                 string kaynak = pickerIrsaliye.SelectedItem?.ToString();
@@ -159,9 +163,11 @@ namespace MideTra.Pages
                         // order quantity, so only the remaining amount is carried over. For
                         // example, 10 ordered with 4 already on the waybill sends 6. If the lookup
                         // fails, it returns 0 and the full quantity is sent. The result can be
-                        // zero or negative when more has already been delivered, and the request
-                        // is still posted.
+                        // zero or negative when more has already been delivered, and such a row
+                        // is skipped.
                         miktar = miktar - araToplamVeri;
+                        if (miktar <= 0)
+                            continue;
                         
                         var request = new IrsaliyeKaydetRequest
                         {
@@ -217,6 +223,7 @@ namespace MideTra.Pages
                 }
                
             };
+            }
             // ============ Akttarma blogu ===========
             
             LoadStokAciklama();
