@@ -274,10 +274,13 @@ public class LoginPage : ContentPage
 
                 if (appVersiyon != versionResponse.Versiyon)
                 {
+                    await MainThread.InvokeOnMainThreadAsync(async () =>
+                    {
                     await DisplayAlert("Versiyon Güncelleme", "Uygulamanın yeni bir sürümü mevcuttur. Güncellemenizi öneririz.\rVersiyon V:" + versionResponse.Versiyon, "Tamam");
 
                     _versiyonGuncelleButton.Text = "Yeni Versiyonu İndir";
                     _versiyonGuncelleButton.IsVisible = true;
+                    });
                 }
             }
         }
@@ -416,6 +419,8 @@ public class LoginPage : ContentPage
         {
             var handler = new HttpClientHandler();
 
+            try
+            {
             using (var client = new HttpClient(handler))
             {
                 _sirketPicker.Items.Clear();
@@ -433,6 +438,11 @@ public class LoginPage : ContentPage
                         _sirketPicker.Items.Add(sirket["SIRKETKODU"].ToString());
                     }
                 }
+            }
+            }
+            catch (Exception)
+            {
+                // Sunucuya ulaşılamazsa şirket listesi boş kalır
             }
         }
 
