@@ -290,6 +290,8 @@ namespace MideTra.Pages
             }
 
 
+            try
+            {
             // En son bilinen konumu alıyoruz
             var userLocation = await Geolocation.GetLastKnownLocationAsync();
 
@@ -343,6 +345,11 @@ namespace MideTra.Pages
             else
             {
                 await DisplayAlert("Hata", "Geçerli bir konum bulunamadı.", "Tamam");
+            }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "Bir hata oluştu: " + ex.Message, "Tamam");
             }
         }
 
