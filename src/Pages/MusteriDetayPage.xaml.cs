@@ -130,7 +130,8 @@ namespace MideTra.Pages
         private async void OnZiyaretBitirKaydetClicked(object sender, EventArgs e)
         {
             ziyaretModu = false;
-            await ZiyaretIzlemeyeGir();
+            if (!await ZiyaretIzlemeyeGir() || ziyaretKaydiBaslangic == default)
+                return;
             MesafeyiHesapla();
         }
 
@@ -434,6 +435,7 @@ namespace MideTra.Pages
         private void OnMenuButtonClicked(object? sender, EventArgs e)
         {
             MusteriDetayMenu.IsVisible = !MusteriDetayMenu.IsVisible;
+            OtherActionsMenu.IsVisible = !OtherActionsMenu.IsVisible;
         }
 
         private async void OnTahsilatAlClicked(object sender, EventArgs e)
