@@ -49,13 +49,14 @@ namespace MideTra.Pages
                         {
                             foreach (var konum in konumlar)
                             {
+                                if (konum.Enlem == null || konum.Boylam == null) continue;
                                 AddPinToMap(konum.PlasiyerAdi, konum.PlasiyerKodu, konum.Enlem ?? 0, konum.Boylam ?? 0, konum.MusteriKodu, konum.Unvan);
                             }
                         }
                         else
                         {
                             var plasiyerKonum = konumlar.FirstOrDefault(p => p.PlasiyerKodu == _kullaniciAdi);
-                            if (plasiyerKonum != null)
+                            if (plasiyerKonum != null && plasiyerKonum.Enlem != null && plasiyerKonum.Boylam != null)
                             {
                                 AddPinToMap(plasiyerKonum.PlasiyerAdi, plasiyerKonum.PlasiyerKodu, plasiyerKonum.Enlem ?? 0, plasiyerKonum.Boylam ?? 0, plasiyerKonum.MusteriKodu, plasiyerKonum.Unvan);
                             }
