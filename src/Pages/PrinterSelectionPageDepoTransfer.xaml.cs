@@ -117,6 +117,15 @@ public partial class PrinterSelectionPageDepoTransfer : ContentPage
             return;
         }
         
+        if (sirketModel == null)
+        {
+            await InitiliazeSirket();
+            if (sirketModel == null)
+            {
+                await DisplayAlert("Hata", "Şirket bilgileri yüklenemedi.", "Tamam");
+                return;
+            }
+        }
         var receiptContent = GenerateReceiptContent(satirlar, selectedTemplate);
         // PrintReceipt is async void and is not awaited. The printer name below is saved as soon
         // as the print starts, whatever the outcome.
