@@ -36,6 +36,7 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
     private string _sirketAdi;
     private ObservableCollection<IrsaliyeDetayModel> _eklenenSatirlar;
     private SirketModel sirketModel;
+    private Task _sirketYukleme;
     public PrinterSelectionPageIrsaliye(string kullaniciAdi, string lisansNumarasi, string sirketAdi, string evrakSeri,long evrakSira,
        string alisSatisTpi, string evrakTipi, string normalIade, MusteriDetayModel musteriDetay,
      double iskontosuzAraToplam, double araToplam, double iskontoToplami, double kdvToplami, double genelToplam, DateTime evrakTarihi,
@@ -60,9 +61,9 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
         _evrakTarihi = evrakTarihi;
         _eklenenSatirlar = eklenenSatirlar;
         // This call is not awaited, so the company model loads in the background.
-        // GenerateReceiptContent reads sirketModel, and if a print starts before the load ends, or
-        // after it failed and returned null, building the slip throws a NullReferenceException.
-        InitiliazeSirket();
+        // GenerateReceiptContent reads sirketModel, so OnPrintClicked waits for this load first and
+        // loads again when the result is null.
+        _sirketYukleme = InitiliazeSirket();
         _bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
 
         // With Bluetooth off or absent, the constructor stops here and the printer list stays
@@ -143,6 +144,18 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
         if (satirlarSiparisEkle == null || !satirlarSiparisEkle.Any())
         {
             await DisplayAlert("Hata", "Irsaliye satırları yüklenemedi veya boş.", "Tamam");
+            return;
+        }
+
+        if (sirketModel == null)
+        {
+            if (_sirketYukleme.IsCompleted)
+                _sirketYukleme = InitiliazeSirket();
+            await _sirketYukleme;
+        }
+        if (sirketModel == null)
+        {
+            await DisplayAlert("Hata", "Şirket bilgileri yüklenemedi.", "Tamam");
             return;
         }
 
