@@ -170,7 +170,7 @@ public partial class PrinterSelectionPageTeklif : ContentPage
 
         // API URL'sini ve parametreleri oluşturuyoruz
         string url = $"{ApiSettingsPage.APIURL}/api/Teklif/SetEvrakYazdirildi?" +
-                     $"kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+                     $"kullaniciAdi={System.Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={System.Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={System.Uri.EscapeDataString(sirketAdi ?? string.Empty)}&evrakSeri={System.Uri.EscapeDataString(evrakSeri ?? string.Empty)}&evrakSira={evrakSira}&alisSatisTipi={System.Uri.EscapeDataString(alisSatisTipi ?? string.Empty)}&evrakTipi={System.Uri.EscapeDataString(evrakTipi ?? string.Empty)}&normalIade={System.Uri.EscapeDataString(normalIade ?? string.Empty)}";
 
         try
         {
