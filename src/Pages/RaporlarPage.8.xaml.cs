@@ -10,6 +10,7 @@ namespace MideTra.Pages
         {
             // Evrak listesini filtrele
             var filteredList = evrakList.Where(e => (e.EvrakTipi == "IRSALIYE" || e.EvrakTipi == "FATURA")).ToList();
+            var evrakStack = new VerticalStackLayout();
 
             foreach (var evrak in filteredList)
             {
@@ -57,7 +58,9 @@ namespace MideTra.Pages
                     }
                 };
                 frame.GestureRecognizers.Add(tapGestureRecognizer);
+                evrakStack.Add(frame);
             }
+            Content = new ScrollView { Content = evrakStack };
         }
     }
 }
