@@ -75,10 +75,10 @@ public partial class SayimPage : TabbedPage
             if (response.IsSuccessStatusCode)
             {
                 var responseData = await response.Content.ReadAsStringAsync();
-                // Dots are turned into commas before parsing, so the service's decimal text is
-                // read with a comma separator. Any unparsable body, or any failed status, yields
-                // 0.
-                if (double.TryParse(responseData.Replace(".", ","), out double miktar))
+                // Commas are turned into dots before parsing, so the service's decimal text is
+                // read with a dot separator in the invariant culture. Any unparsable body, or any
+                // failed status, yields 0.
+                if (double.TryParse(responseData.Replace(",", "."), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double miktar))
                 {
                     result = miktar;
                 }
@@ -449,7 +449,7 @@ public partial class SayimPage : TabbedPage
                     double miktar = double.Parse(miktarStr, System.Globalization.CultureInfo.InvariantCulture) / 10000.0;
 
                     // Miktarı arayüz elemanına ata
-                    MiktarEntry.Text = miktar.ToString().Replace(".", ",");
+                    MiktarEntry.Text = miktar.ToString(System.Globalization.CultureInfo.CurrentCulture);
                 }
                 catch (FormatException ex)
                 {
