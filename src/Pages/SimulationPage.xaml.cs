@@ -131,7 +131,7 @@ namespace MideTra.Pages
             {
                 // The previous results are cleared first, so a failed request leaves an empty list
                 // rather than stale visits.
-                _ziyaretler.Clear();
+                _ziyaretler = new List<ZiyaretSimulationModel>();
 
                 var handler = new HttpClientHandler();
 
