@@ -98,6 +98,7 @@ public partial class SiparisPage : TabbedPage
     private TahsilatGenelBilgiler _tahsilatNesnesiGenelBilgiler = new();
     //Alt Limit Uyari 
     bool _altLimitaTakildiMi;
+    Task<bool> _altLimitOnayi = Task.FromResult(true);
 
     public Action ViewRefreshed { get; set; }
     private async void RefreshView()
@@ -462,11 +463,12 @@ public partial class SiparisPage : TabbedPage
     #region Methodlar
 
     /// <summary>
-    /// Fire-and-forget from the save handlers: the save continues without waiting for the user's
-    /// answer. It only acts for sales-type movements (Satis).
+    /// Called from the save handlers, which wait for the user's answer through _altLimitOnayi
+    /// before saving. It only acts for sales-type movements (Satis).
     /// </summary>
     private async void AltLimitIsle(float iskontosuzAraToplam)
     {
+        _altLimitOnayi = Task.FromResult(true);
         if (!OzelSiparisAyarlari.Instance.SiparistekiHareket.Equals(OzelSiparisAyarlari.SiparistekiHareketIslem.Satis))
         {
             return;
@@ -480,6 +482,11 @@ public partial class SiparisPage : TabbedPage
             return;
         }
 
+        if (iskontosuzAraToplam <= altLimitTutar)
+        {
+            return;
+        }
+
         // The flag is set before awaiting the dialog, so a second call while the dialog is open
         // returns early instead of stacking a second warning.
         if (_altLimitaTakildiMi)
@@ -489,16 +496,18 @@ public partial class SiparisPage : TabbedPage
 
         _altLimitaTakildiMi = true;
 
-        // The difference is printed with two decimals, e.g. 1250.5 - 1000 gives "250.50". A
-        // negative result means the amount is still below the limit.
+        // The difference is printed with two decimals, e.g. 1250.5 - 1000 gives "250.50"; it is
+        // always positive here.
         string limitFarki = (iskontosuzAraToplam - altLimitTutar).ToString("F2");
 
-        bool result = await Shell.Current.CurrentPage.DisplayAlert(
+        _altLimitOnayi = Shell.Current.CurrentPage.DisplayAlert(
             "Uyarı",
             $"{iskontosuzAraToplam} / {altLimitTutar}{Environment.NewLine}{limitFarki}  Alt limit üzerine çıkıldı. İskonto geçilsin mi?",
             "Tamam",
             "iptal"
         );
+
+        bool result = await _altLimitOnayi;
 
         // Only a cancel clears the flag, so the warning can show again on the next save. After an
         // accept it stays quiet until the page is built again.
@@ -512,7 +521,7 @@ public partial class SiparisPage : TabbedPage
     {
         //Siparisi Faturaya Puslama Methodları
 
-        var response = await Aktar();
+        var response = AktifKullanici.Instance.YeniFaturaAcildiMi ? null : await Aktar();
 
         // A successful transfer switches the page into invoice mode and then resets it through
         // Start. Start triggers RefreshView, which calls back into this method while isLoad is
@@ -936,11 +945,13 @@ public partial class SiparisPage : TabbedPage
             }
             else
             {
+                if (selectedDepo != null) AktifKullanici.Instance.SecilenDepo = selectedDepo;
                 _siparisNesnesiGenelBilgiler.Depo = AktifKullanici.Instance.SecilenDepo;
             }
         }
         else
         {
+            if (selectedDepo != null) AktifKullanici.Instance.SecilenDepo = selectedDepo;
             _siparisNesnesiGenelBilgiler.Depo = AktifKullanici.Instance.SecilenDepo;
         }
 
@@ -980,6 +991,10 @@ public partial class SiparisPage : TabbedPage
         if (selectedValue != null)
         {
             _siparisNesnesiGenelBilgiler.OdemeBilgileri.OdemeGunu = selectedValue;
+        }
+        else
+        {
+            return;
         }
 
         var response = await Aktar();
@@ -1417,9 +1432,9 @@ public partial class SiparisPage : TabbedPage
                         KampanyaId = urun.Kampanya.KampanyaId,
                         MalFazlasiMiktari = urun.Kampanya.MalFazlasiMiktari
                     },
-                    MiktarFarki = _siparisNesnesiUrunListesi.LastOrDefault().MiktarFarki,
-                    FiyatFarki = _siparisNesnesiUrunListesi.LastOrDefault().FiyatFarki,
-                    MiktarFiyatFarki = _siparisNesnesiUrunListesi.LastOrDefault().MiktarFiyatFarki
+                    MiktarFarki = urun.MiktarFarki,
+                    FiyatFarki = urun.FiyatFarki,
+                    MiktarFiyatFarki = urun.MiktarFiyatFarki
                 });
             }
 
@@ -1538,9 +1553,9 @@ public partial class SiparisPage : TabbedPage
                         KampanyaId = urun.Kampanya.KampanyaId,
                         MalFazlasiMiktari = urun.Kampanya.MalFazlasiMiktari
                     },
-                    MiktarFarki = _siparisNesnesiUrunListesi.LastOrDefault().MiktarFarki,
-                    FiyatFarki = _siparisNesnesiUrunListesi.LastOrDefault().FiyatFarki,
-                    MiktarFiyatFarki = _siparisNesnesiUrunListesi.LastOrDefault().MiktarFiyatFarki
+                    MiktarFarki = urun.MiktarFarki,
+                    FiyatFarki = urun.FiyatFarki,
+                    MiktarFiyatFarki = urun.MiktarFiyatFarki
                 });
             }
 
@@ -1560,8 +1575,8 @@ public partial class SiparisPage : TabbedPage
             var response = await Aktar();
 
             // Save order: transfer the order, run the discount-limit check, show the lower-limit
-            // warning without waiting, save the order, then set the document number. Any failure
-            // in the first two steps stops the save.
+            // warning and wait for its answer, save the order, then set the document number. Any
+            // failure in the first two steps, or a cancel on the warning, stops the save.
             if (response.HasError())
             {
                 return;
@@ -1591,6 +1606,8 @@ public partial class SiparisPage : TabbedPage
             }
 
             AltLimitIsle(_siparisNesnesiGenelBilgiler.AraToplam);
+
+            if (!await _altLimitOnayi) return;
 
             // Siparis olusturuluyor
             var response1 = await _siparisNesnesiGenelBilgiler.SiparisKaydetGetAsync();
@@ -1783,6 +1800,8 @@ public partial class SiparisPage : TabbedPage
             }
 
             AltLimitIsle(_siparisNesnesiGenelBilgiler.AraToplam);
+
+            if (!await _altLimitOnayi) return;
 
             // Siparis olusturuluyor
             var response1 = await _siparisNesnesiGenelBilgiler.SiparisKaydetGetAsync();
