@@ -25,15 +25,17 @@ public partial class SiparisPage : TabbedPage
                 this.EvrakSeriEntry.IsEnabled = true;
                 this.EvrakSiraEntry.IsEnabled = true;
                 this.EvrakTarihiPicker.IsEnabled = true;
+                this.DepoPicker.IsEnabled = DepoListesi?.Count > 1;
                 this.TeslimTarihiPicker.IsEnabled = true;
                 this.DovizTipiPicker.IsEnabled = true;
                 this.OdemeTarihiPicker.IsEnabled = true;
                 this.OzelKodPicker.IsEnabled = true;
+                this.OdemeTipiPicker.IsEnabled = true;
             }
             else
             {
-                // DepoPicker and OdemeTipiPicker are only disabled here; the empty branch never
-                // re-enables them, so they stay locked after all lines are removed.
+                // DepoPicker and OdemeTipiPicker are disabled here; the empty branch re-enables
+                // the payment type, and the warehouse when more than one is offered.
                 this.EvrakSeriEntry.IsEnabled = false;
                 this.EvrakSiraEntry.IsEnabled = false;
                 this.EvrakTarihiPicker.IsEnabled = false;
