@@ -7,12 +7,13 @@ namespace MideTra.Pages
     public partial class SiparisPage
     {
         /// <summary>
-        /// Array index equals grid column index: cells use 0 to 14 and the buttons use 15. Total
-        /// row width is 1950 plus 16 one-unit gaps plus 2 of padding, 1968 in all.
+        /// Array index equals grid column index: cells use 0 to 14 and the buttons use 15, as in
+        /// the header grid. Total row width is 1850 plus 15 one-unit gaps plus 2 of padding, 1867
+        /// in all.
         /// </summary>
         private static readonly double[] SatirKolonGenislikleri =
         {
-            100, 200, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 150, 200
+            100, 200, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 150, 200
         };
 
         // Sipariş satırı listesi için satır şablonu
