@@ -274,7 +274,14 @@ namespace MideTra.Pages
                                             // first, so a null check right after it reliably means
                                             // this lookup failed rather than seeing a previous
                                             // customer.
-                                            await LoadMusteriDetails(evrak.MusteriKodu,adresNo);
+                                            try
+                                            {
+                                                await LoadMusteriDetails(evrak.MusteriKodu,adresNo);
+                                            }
+                                            catch (Exception)
+                                            {
+                                                _musteriDetayModel = null;
+                                            }
 
                                             if (_musteriDetayModel == null)
                                             {
