@@ -2,6 +2,7 @@ using MideTra.Models;
 using Microsoft.Maui.Controls;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -90,6 +91,8 @@ public partial class SiparisSevkPage : TabbedPage
         var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();
         if (settings != null && !string.IsNullOrEmpty(settings.ApiUrl))
         {
+            try
+            {
             var handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))// Use your API base URL
             {
@@ -132,6 +135,11 @@ public partial class SiparisSevkPage : TabbedPage
                 {
                     await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı.", "Tamam");
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı: " + ex.Message, "Tamam");
             }
         }
     }
@@ -311,12 +319,13 @@ public partial class SiparisSevkPage : TabbedPage
                 {
                     var json = await response.Content.ReadAsStringAsync();
                     var jsonDoc = JsonDocument.Parse(json);
-                    // Reading SONUC happens inside the posted delegate, outside the try. A missing
-                    // property or an empty array therefore throws on the UI thread, not in the
+                    // Reading SONUC happens before the delegate is posted, inside the try. A missing
+                    // property or an empty array therefore throws here and reaches the
                     // catch below.
+                    var ozelKod = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        OzelKodPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        OzelKodPicker.SelectedItem = ozelKod;
                     });
                 }
             }
@@ -402,8 +411,8 @@ public partial class SiparisSevkPage : TabbedPage
     }
 
     /// <summary>
-    /// Like LoadMusteriOzelKoduAPI, the SONUC value is read in a posted delegate, so parse errors
-    /// there escape this try.
+    /// Like LoadMusteriOzelKoduAPI, the SONUC value is read before the delegate is posted, so parse
+    /// errors there reach this catch.
     /// </summary>
     private async Task LoadMusteriDovizTuruAPI()
     {
@@ -419,9 +428,10 @@ public partial class SiparisSevkPage : TabbedPage
                 {
                     var json = await response.Content.ReadAsStringAsync();
                     var jsonDoc = JsonDocument.Parse(json);
+                    var dovizTuru = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DovizTipiPicker.SelectedItem=jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        DovizTipiPicker.SelectedItem=dovizTuru;
                     });
                 }
 
@@ -489,11 +499,11 @@ public partial class SiparisSevkPage : TabbedPage
                 if (response.IsSuccessStatusCode)
                 {
                     var sonucStr = await response.Content.ReadAsStringAsync();
-                    // Turns the decimal point into a comma before parsing with the current
-                    // culture, e.g. "12.5" becomes "12,5". That parses as 12.5 only under a
-                    // culture that uses a comma decimal separator.
+                    // Turns the decimal point into a comma before parsing with a comma as the
+                    // decimal separator, e.g. "12.5" becomes "12,5", which parses as 12.5 under
+                    // any device culture.
                     sonucStr = sonucStr.Replace(".", ",");
-                    if (double.TryParse(sonucStr, out double v))
+                    if (double.TryParse(sonucStr, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double v))
                     {
                         sonuc = v;
                     }
