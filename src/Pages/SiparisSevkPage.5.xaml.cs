@@ -202,12 +202,12 @@ public partial class SiparisSevkPage : TabbedPage
                 MiktarEntry.Text = selectedDetail.Miktar?.ToString("N2") ?? "0";
                 FiyatLabel.Text = selectedDetail.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = selectedDetail.KdvOrani?.ToString("N0") ?? "0";
-                // The four discount rates are formatted with N0, so any fractional part is not
-                // shown in the entries, while quantity and price keep two decimals.
-                Iskonto1.Text = selectedDetail.Iskonto1?.ToString("N0") ?? "0";
-                Iskonto2.Text = selectedDetail.Iskonto2?.ToString("N0") ?? "0";
-                Iskonto3.Text = selectedDetail.Iskonto3?.ToString("N0") ?? "0";
-                Iskonto4.Text = selectedDetail.Iskonto4?.ToString("N0") ?? "0";
+                // The four discount rates are formatted with N2, like quantity and price, so
+                // fractional rates are kept in the entries.
+                Iskonto1.Text = selectedDetail.Iskonto1?.ToString("N2") ?? "0";
+                Iskonto2.Text = selectedDetail.Iskonto2?.ToString("N2") ?? "0";
+                Iskonto3.Text = selectedDetail.Iskonto3?.ToString("N2") ?? "0";
+                Iskonto4.Text = selectedDetail.Iskonto4?.ToString("N2") ?? "0";
                 AciklamaEntry.Text = selectedDetail.Aciklama;
                 await LoadStokBirimleri(selectedDetail.StokKodu);
             }
@@ -335,9 +335,11 @@ public partial class SiparisSevkPage : TabbedPage
                     // Leaving an unsaved document tries to delete it from the server first.
                     // DeleteEvrak still applies the SatisIptal permission and printed-count checks
                     // and only shows an alert when it refuses, so the PopAsync that follows runs
-                    // either way. Int64.Parse throws if the sequence entry is empty or not
-                    // numeric.
-                    await DeleteEvrak(EvrakSeriEntry.Text, Int64.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                    // either way. Without a numeric sequence there is nothing to delete.
+                    if (long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                    {
+                        await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                    }
                     await Application.Current.MainPage.Navigation.PopAsync();
 
                 }
