@@ -596,9 +596,8 @@ public partial class SiparisSevkPage : TabbedPage
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    // If the body is the JSON literal null, this yields null and the loop inside
-                    // the callback throws on the UI thread.
-                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<FaturaDetayModel>>(result);
+                    // If the body is the JSON literal null, an empty list is used instead.
+                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<FaturaDetayModel>>(result) ?? new List<FaturaDetayModel>();
                     // The collection is bound to the UI, so it is updated on the main thread. The
                     // clear and refill are queued and may finish after this method has returned.
                     Device.BeginInvokeOnMainThread(() =>
@@ -642,7 +641,7 @@ public partial class SiparisSevkPage : TabbedPage
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SiparisDetayModel>>(result);
+                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SiparisDetayModel>>(result) ?? new List<SiparisDetayModel>();
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
