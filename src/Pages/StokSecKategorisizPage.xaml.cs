@@ -4,6 +4,7 @@ using MideTra.Models;
 using Microsoft.Maui.Controls;
 using System.Text.Json;
 using System.Linq;
+using System.Globalization;
 
 namespace MideTra.Pages
 {
@@ -38,6 +39,7 @@ namespace MideTra.Pages
         private string _currentSearchTerm = "%";
         private bool _isLoading = false;
         private bool _isSearching = false;
+        private Task _loadTask = Task.CompletedTask;
 
         public StokSecKategorisizPage(string lisansNumarasi, string kullaniciAdi, string sirketAdi, string musteriKodu, string dovizTipi, int depoNo, int tipi, string alisSatisTipi, string evrakTipi, string odemeTipi, string ozelKod)
         {
@@ -74,6 +76,7 @@ namespace MideTra.Pages
             // cleared and paging restarts at page 1 before loading.
             if (_isSearching) return;
             _isSearching = true;
+            while (_isLoading) await _loadTask;
 
             string searchTerm = StokAramaBar.Text;
             // An empty box searches with "%", the same term used before any search, so every item
@@ -180,11 +183,10 @@ namespace MideTra.Pages
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    // Dots are swapped for commas before parsing with the current culture. The
-                    // parse therefore expects a culture whose decimal separator is a comma: "12.5"
-                    // becomes "12,5", which such a culture reads as 12.5. Unparsable text leaves
-                    // the result at 0.
-                    if (double.TryParse(json.Replace(".", ","), out double result))
+                    // Dots are swapped for commas before parsing with a comma as the decimal
+                    // separator: "12.5" becomes "12,5", which is read as 12.5. Unparsable text
+                    // leaves the result at 0.
+                    if (double.TryParse(json.Replace(".", ","), NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double result))
                     {
                         depodakiMiktar = result;
                     }
@@ -209,7 +211,7 @@ namespace MideTra.Pages
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    if (double.TryParse(json.Replace(".", ","), out double result))
+                    if (double.TryParse(json.Replace(".", ","), NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double result))
                     {
                         
                         fiyat = result;
@@ -248,7 +250,8 @@ namespace MideTra.Pages
         private async void OnRemainingItemsThresholdReached(object sender, EventArgs e)
         {
             if (_isLoading) return;
-            await LoadData(_currentSearchTerm);
+            _loadTask = LoadData(_currentSearchTerm);
+            await _loadTask;
         }
     }
 }

@@ -162,6 +162,13 @@ public class OrderTests(AppFixture app)
         var l = Assert.Single(Satirlar("S-ahmet", sira));
         Assert.Equal(miktar, l.Miktar);
         Assert.Equal(Oku(v => v.Fiyat("3001", "ADET", "TL", "M004", false)), l.Fiyat);
+
+        // On a phone whose culture reads a dot as the decimal separator, ayran's 8.5 stays 8.5.
+        var dil = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        try { await Ekle("ayran", "1"); await app.Do("answer Tamam"); }
+        finally { CultureInfo.DefaultThreadCurrentCulture = dil; }
+        Assert.Equal(8.5, Satirlar("S-ahmet", sira).Last().Fiyat);
     }
 
     [Fact]
