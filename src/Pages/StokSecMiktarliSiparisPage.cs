@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -105,6 +106,10 @@ namespace MideTra.Pages
             var searchText = StokAramaBar.Text;
             // Empty search text is treated as "%", the wildcard for all products.
             _currentSearchTerm = string.IsNullOrEmpty(searchText) ? "%" : searchText;
+
+            // Waits for a page load that is still in flight, so its items land before the list is
+            // cleared.
+            while (_isLoading) await Task.Delay(50);
 
             _currentPage = 1;
             StokListesi.Clear();
@@ -225,11 +230,10 @@ namespace MideTra.Pages
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
-                    // Replacing the dot with a comma means TryParse succeeds only under a culture
-                    // whose decimal separator is a comma. For example, "12.5" becomes "12,5",
-                    // which reads as 12.5.
-                    string miktarText = (await response.Content.ReadAsStringAsync()).Replace(".", ",");
-                    if (double.TryParse(miktarText, out double miktar))
+                    // Any comma is turned into a dot and the text is parsed with the invariant
+                    // culture. For example, "12.5" reads as 12.5 on every device.
+                    string miktarText = (await response.Content.ReadAsStringAsync()).Replace(",", ".");
+                    if (double.TryParse(miktarText, NumberStyles.Float, CultureInfo.InvariantCulture, out double miktar))
                     {
                         return miktar;
                     }
@@ -251,10 +255,10 @@ namespace MideTra.Pages
 
                 if (response.IsSuccessStatusCode)
                 {
-                    // Uses the same dot-to-comma conversion as the stock amount, so the price also
-                    // depends on the device culture.
-                    string priceText = (await response.Content.ReadAsStringAsync()).Replace(".", ",");
-                    if (double.TryParse(priceText, out double price))
+                    // Uses the same invariant-culture parsing as the stock amount, so the price
+                    // does not depend on the device culture.
+                    string priceText = (await response.Content.ReadAsStringAsync()).Replace(",", ".");
+                    if (double.TryParse(priceText, NumberStyles.Float, CultureInfo.InvariantCulture, out double price))
                     {
                         return price;
                     }
