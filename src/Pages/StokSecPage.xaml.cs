@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text.Json;
 using MideTra.Models;
 using Microsoft.Maui.Controls;
@@ -126,10 +127,9 @@ namespace MideTra.Pages
             var selectedAltKategori2 = AltKategori2Spinner.SelectedItem as AltKategoriModel2;
             if (selectedAltKategori2 != null)
             {
-                // selectedKategori and selectedAltKategori1 are dereferenced without checks; the
-                // third picker is reached through the first two, which are expected to hold a
-                // selection.
-                await SearchStokByKategori(StokAramaBar.Text, selectedKategori.KategoriKodu, selectedAltKategori1.KategoriKodu, selectedAltKategori2.KategoriKodu);
+                // An unselected first or second picker passes null, which picks the less
+                // filtered endpoint.
+                await SearchStokByKategori(StokAramaBar.Text, selectedKategori?.KategoriKodu, selectedAltKategori1?.KategoriKodu, selectedAltKategori2.KategoriKodu);
             }
         }
         private async Task SearchStokByKategori(string searchTerm, string anaKategori, string altKategori1, string altKategori2)
@@ -223,10 +223,9 @@ namespace MideTra.Pages
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // Dots are turned into commas before parsing with the current culture, so
-                        // "12.5" reads as 12,5 where comma is the decimal separator; unparseable
-                        // or non-success replies give 0.
-                        if (double.TryParse(content.Replace(".", ","), out var result))
+                        // The reply is parsed with the invariant culture, so "12.5" reads as
+                        // 12.5 on any device; unparseable or non-success replies give 0.
+                        if (double.TryParse(content, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         {
                             sonuc = result;
                         }
@@ -267,9 +266,9 @@ namespace MideTra.Pages
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // Same decimal handling as the quantity: "99.90" becomes "99,90" before
-                        // parsing, and failure yields a price of 0.
-                        if (double.TryParse(content.Replace(".", ","), out var result))
+                        // Same decimal handling as the quantity: "99.90" is parsed with the
+                        // invariant culture, and failure yields a price of 0.
+                        if (double.TryParse(content, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         {
                             sonuc = result;
                         }
