@@ -82,6 +82,8 @@ public partial class Ziyaret : ContentPage
     // Müşteri detaylarını almak için yeni bir API
     private async void LoadMusteriDetails()
     {
+        try
+        {
         var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();
         if (!string.IsNullOrEmpty(settings?.ApiUrl))
         {
@@ -190,6 +192,11 @@ public partial class Ziyaret : ContentPage
                 }
             }
         }
+        }
+        catch (Exception)
+        {
+            await DisplayAlert("Hata", "Müşteri detayları alınamadı.", "Tamam");
+        }
     }
 
 
@@ -197,6 +204,8 @@ public partial class Ziyaret : ContentPage
     // Müşteri bakiyesini almak için yeni bir API
     private async void LoadMusteriBakiye()
     {
+        try
+        {
         var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();
         if (!string.IsNullOrEmpty(settings?.ApiUrl))
         {
@@ -247,6 +256,11 @@ public partial class Ziyaret : ContentPage
                     await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı.", "Tamam");
                 }
             }
+        }
+        }
+        catch (Exception)
+        {
+            await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı.", "Tamam");
         }
     }
 
