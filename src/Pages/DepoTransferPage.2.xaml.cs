@@ -26,7 +26,7 @@ public partial class DepoTransferPage : TabbedPage
             // resulting exception is caught below and shown to the user.
             client.Timeout = TimeSpan.FromSeconds(15);
 
-            var response = await client.GetAsync($"{_apiUrl}/api/DepoTransfer/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+            var response = await client.GetAsync($"{_apiUrl}/api/DepoTransfer/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
             if (response.IsSuccessStatusCode)
             {
                 var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -62,7 +62,7 @@ public partial class DepoTransferPage : TabbedPage
             using var client = new HttpClient(handler);
             client.Timeout = TimeSpan.FromSeconds(15);
 
-            var response = await client.GetAsync($"{_apiUrl}/api/DepoTransfer/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+            var response = await client.GetAsync($"{_apiUrl}/api/DepoTransfer/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
             if (response.IsSuccessStatusCode)
             {
                 var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -93,7 +93,7 @@ public partial class DepoTransferPage : TabbedPage
             client.Timeout = TimeSpan.FromSeconds(15);
 
 
-            var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+            var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
 
             if (response.IsSuccessStatusCode)
@@ -125,7 +125,7 @@ public partial class DepoTransferPage : TabbedPage
             using var client = new HttpClient(handler);
             client.Timeout = TimeSpan.FromSeconds(15);
 
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}");
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}");
             if (response.IsSuccessStatusCode)
             {
                 string responseContent = await response.Content.ReadAsStringAsync();
@@ -176,7 +176,7 @@ public partial class DepoTransferPage : TabbedPage
             client.Timeout = TimeSpan.FromSeconds(15);
 
 
-            var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+            var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
 
             if (response.IsSuccessStatusCode)
             {
@@ -254,7 +254,7 @@ public partial class DepoTransferPage : TabbedPage
 
             // The stock query uses the source depot (secilenDepoNo) and the current local time in
             // "yyyy-MM-dd HH:mm:ss" form as the reference moment for the balance.
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
 
             if (response.IsSuccessStatusCode)
             {
@@ -584,7 +584,7 @@ public partial class DepoTransferPage : TabbedPage
             client.Timeout = TimeSpan.FromSeconds(15);
 
             string url = $"{_apiUrl}/api/Kampanya/GetEvraktakiMiktarDepoTransfer?" +
-                         $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
+                         $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
 
             var response = await client.GetAsync(url);
 

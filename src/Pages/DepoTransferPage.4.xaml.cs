@@ -41,7 +41,7 @@ private async Task<SearchStokModelBarkod> GetStokByBarkod(string barkod)
             // Query values are inserted without URL encoding, so a barcode containing '&', '#' or
             // spaces changes the request.
             var requestUrl =
-                $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
             var response = await client.GetAsync(requestUrl);
             if (response.IsSuccessStatusCode)
             {
@@ -113,7 +113,7 @@ private async Task GetStokByBarkod_old(string barkod)
         using( HttpClient client = new HttpClient(handler))
         {
             client.Timeout = TimeSpan.FromSeconds(15);
-            var requestUrl = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+            var requestUrl = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
             var response = await client.GetAsync(requestUrl);
             if(response.IsSuccessStatusCode)
             {
@@ -186,7 +186,7 @@ private async Task GetStokByBarkod_old(string barkod)
             using (HttpClient client = new HttpClient(haandler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var requestUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                var requestUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                 var response = await client.GetAsync(requestUrl);
 
@@ -273,7 +273,7 @@ private async Task GetStokByBarkod_old(string barkod)
             using (HttpClient client = new HttpClient(haandler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var requestUrl = $"{_apiUrl}/api/Depo/GetDepolarHedef?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                var requestUrl = $"{_apiUrl}/api/Depo/GetDepolarHedef?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 var response = await client.GetAsync(requestUrl);
 
                 if (response.IsSuccessStatusCode)
@@ -570,7 +570,7 @@ private async Task GetStokByBarkod_old(string barkod)
 
         }
         var requestUrl =
-            $"{_apiUrl}/api/DepoTransfer/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+            $"{_apiUrl}/api/DepoTransfer/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
 
         try
         {

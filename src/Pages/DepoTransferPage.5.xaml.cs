@@ -21,7 +21,7 @@ public partial class DepoTransferPage : TabbedPage
         if (!onay) return;
         // The series and number come from the entry fields at call time, so the request targets
         // whatever document the page currently shows.
-        string apiUrl = $"{_apiUrl}/api/DepoTransfer/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
+        string apiUrl = $"{_apiUrl}/api/DepoTransfer/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
         try
         {

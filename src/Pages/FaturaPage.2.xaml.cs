@@ -157,7 +157,7 @@ namespace MideTra.Pages
 
                 // Query values are inserted into the address exactly as they are. A series, number
                 // or customer code read from the screen is sent as typed.
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -207,7 +207,7 @@ namespace MideTra.Pages
                 httpClient.BaseAddress = new Uri(settings.ApiUrl); // API URL'si ayarlama
                 httpClient.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -258,7 +258,7 @@ namespace MideTra.Pages
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
 
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -293,7 +293,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -324,7 +324,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -357,7 +357,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -379,7 +379,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -412,7 +412,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -440,7 +440,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -468,7 +468,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -523,7 +523,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();

@@ -37,7 +37,7 @@ namespace MideTra.Pages
                     Timeout = TimeSpan.FromSeconds(15.0)
                 })
                 {
-                    string url = $"{_apiUrl}/api/Kampanya/GetEvraktakiAraToplamFatura?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
+                    string url = $"{_apiUrl}/api/Kampanya/GetEvraktakiAraToplamFatura?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
                     HttpResponseMessage response = await _httpClient.GetAsync(url);
                     if (response.IsSuccessStatusCode)
                     {
@@ -235,7 +235,7 @@ namespace MideTra.Pages
                     Timeout = TimeSpan.FromSeconds(15.0)
                 })
                 {
-                    HttpResponseMessage response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakMaster" + $"?kullaniciAdi={_kullaniciAdi}" + $"&lisansNumarasi={_lisansNumarasi}" + $"&sirketAdi={_sirketAdi}" + $"&evrakSeri={EvrakSeriEntry.Text}" + $"&evrakSira={EvrakSiraEntry.Text}" + $"&musteriKodu={MusteriKoduLabel.Text}" + $"&alisSatisTipi={_alisSatisTipi}" + $"&evrakTipi={_evrakTipi}" + $"&normalIade={_normalIade}");
+                    HttpResponseMessage response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakMaster" + $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" + $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" + $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" + $"&evrakSeri={EvrakSeriEntry.Text}" + $"&evrakSira={EvrakSiraEntry.Text}" + $"&musteriKodu={MusteriKoduLabel.Text}" + $"&alisSatisTipi={_alisSatisTipi}" + $"&evrakTipi={_evrakTipi}" + $"&normalIade={_normalIade}");
                     if (response.IsSuccessStatusCode)
                     {
                         string content = await response.Content.ReadAsStringAsync();
@@ -517,7 +517,7 @@ namespace MideTra.Pages
                         DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull
                     };
                     StringContent content = new StringContent(System.Text.Json.JsonSerializer.Serialize(data, options), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await httpClient.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                    HttpResponseMessage response = await httpClient.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
                     if (response.IsSuccessStatusCode)
                     {
                         string str = await response.Content.ReadAsStringAsync();

@@ -53,7 +53,7 @@ public partial class FaturaPage : TabbedPage
                     Encoding.UTF8,
                     "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -180,7 +180,7 @@ public partial class FaturaPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                 var response = await client.GetAsync(url);
 
@@ -262,7 +262,7 @@ public partial class FaturaPage : TabbedPage
 
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                 var response = await client.GetAsync(url);
 
@@ -347,7 +347,7 @@ public partial class FaturaPage : TabbedPage
 
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string apiUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                string apiUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 HttpResponseMessage response = await client.GetAsync(apiUrl);
 
                 if (response.IsSuccessStatusCode)

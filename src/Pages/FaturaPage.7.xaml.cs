@@ -43,7 +43,7 @@ public partial class FaturaPage : TabbedPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var yetki = $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+            var yetki = $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
             var response = await client.GetAsync($"{_apiUrl}/api/Kampanya/GetAktifKampanyalar?{yetki}&musteriKodu={_musteriDetay.MusteriKodu}&sektorKodu={_musteriDetay.SektorKodu}");
             if (!response.IsSuccessStatusCode)
             {
@@ -87,7 +87,7 @@ public partial class FaturaPage : TabbedPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                 $"&dovizTipi={DovizTipiPicker.SelectedItem ?? "TL"}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem ?? "ACIK"}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
             return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
         }
@@ -129,7 +129,7 @@ public partial class FaturaPage : TabbedPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.DeleteAsync($"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}");
+            var response = await client.DeleteAsync($"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}");
             if (response.IsSuccessStatusCode)
             {
                 return true;

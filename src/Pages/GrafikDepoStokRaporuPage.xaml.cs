@@ -62,7 +62,7 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
                 // Values go into the query string without URL encoding, so a user or company name
                 // containing '&', '#' or a space changes the request. The license number is sent
                 // both here and as a header.
-                string apiUrl = $"api/Rapor/GetDepoStokRaporu?&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&depoKodu={plasiyerCikisDepo}";
+                string apiUrl = $"api/Rapor/GetDepoStokRaporu?&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&depoKodu={plasiyerCikisDepo}";
 
                 // API çağrısı
                 var response = await client.GetAsync(apiUrl);

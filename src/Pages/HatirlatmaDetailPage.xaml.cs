@@ -171,7 +171,7 @@ namespace MideTra.Pages
                 {
                     // The query values are inserted as they are, with no escaping, so the names
                     // must already be URL-safe.
-                    var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusterilerKodUnvan?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusterilerKodUnvan?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -255,8 +255,8 @@ namespace MideTra.Pages
 			var content = new StringContent(JsonSerializer.Serialize(_hatirlatma), Encoding.UTF8, "application/json");
 
             string requestUrl = _isEditMode
-                ? $"{_apiUrl}/api/Hatirlatma/UpdateHatirlatma?id={_hatirlatma.ID}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}"
-                : $"{_apiUrl}/api/Hatirlatma/AddHatirlatma?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                ? $"{_apiUrl}/api/Hatirlatma/UpdateHatirlatma?id={_hatirlatma.ID}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}"
+                : $"{_apiUrl}/api/Hatirlatma/AddHatirlatma?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
             try
             {

@@ -55,7 +55,7 @@ public partial class IrsaliyePage : TabbedPage
                 var content = new StringContent(System.Text.Json.JsonSerializer.Serialize(iskontoKontrolDatas, jsonOptions), Encoding.UTF8, "application/json");
                 // Credentials and the company name are added to the query string without escaping,
                 // so characters such as '&' or spaces in them would change the query.
-                string url = $"api/IskontoKontrol/Kontrol" + $"?kullaniciAdi={_kullaniciAdi}" + $"&lisansNumarasi={_lisansNumarasi}" + $"&sirketAdi={_sirketAdi}";
+                string url = $"api/IskontoKontrol/Kontrol" + $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" + $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" + $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 var response1 = await client.PostAsync(url, content);
 
                 if (response1.IsSuccessStatusCode)
@@ -204,9 +204,9 @@ public partial class IrsaliyePage : TabbedPage
                 // The barcode is added to the URL unescaped, which only works for barcodes without
                 // reserved URL characters.
                 string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?" +
-                     $"kullaniciAdi={_kullaniciAdi}&" +
-                     $"lisansNumarasi={_lisansNumarasi}&" +
-                     $"sirketAdi={_sirketAdi}&" +
+                     $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&" +
+                     $"lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&" +
+                     $"sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&" +
                      $"barkod={barkod}";
 
                 var response = await client.GetAsync(url);
@@ -287,9 +287,9 @@ public partial class IrsaliyePage : TabbedPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
                 string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?" +
-                     $"kullaniciAdi={_kullaniciAdi}&" +
-                     $"lisansNumarasi={_lisansNumarasi}&" +
-                     $"sirketAdi={_sirketAdi}&" +
+                     $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&" +
+                     $"lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&" +
+                     $"sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&" +
                      $"barkod={barkod}";
 
                 var response = await client.GetAsync(url);
@@ -384,9 +384,9 @@ public partial class IrsaliyePage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15);
                 // 🔹 GET isteğine parametreleri ekliyoruz
                 string url = $"{_apiUrl}/api/Depo/GetDepolarKaynak" +
-                             $"?kullaniciAdi={_kullaniciAdi}" +
-                             $"&lisansNumarasi={_lisansNumarasi}" +
-                             $"&sirketAdi={_sirketAdi}";
+                             $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                             $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                             $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
@@ -638,7 +638,7 @@ public partial class IrsaliyePage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15);
                 
                 string requestUrl = $"{_apiUrl}/api/Kampanya/GetEvraktakiAraToplamIrsaliye?" +
-                                   $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}" +
+                                   $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}" +
                                    $"&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}" +
                                    $"&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
                 
@@ -832,7 +832,7 @@ public partial class IrsaliyePage : TabbedPage
 
                 // The document is identified by series, sequence, customer, sales/purchase type,
                 // document type and normal/return flag, all taken from current page state.
-                var response = await client.GetAsync($"{_apiUrl}/api/Irsaliye/GetEvrakMaster?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Irsaliye/GetEvrakMaster?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -1189,7 +1189,7 @@ public partial class IrsaliyePage : TabbedPage
                 var jsonString = System.Text.Json.JsonSerializer.Serialize(iskontoData, options);
                 var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
                 // On a non-success status the discount fields keep whatever they held before.
                 if (response.IsSuccessStatusCode)
                 {

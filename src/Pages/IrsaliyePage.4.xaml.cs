@@ -39,7 +39,7 @@ namespace MideTra.Pages
 
                 using var client = new HttpClient(handler);
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var url = $"{_apiUrl}/api/Kampanya/GetAktifKampanyalar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriDetay.MusteriKodu}&sektorKodu={_musteriDetay.SektorKodu}";
+                var url = $"{_apiUrl}/api/Kampanya/GetAktifKampanyalar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriDetay.MusteriKodu}&sektorKodu={_musteriDetay.SektorKodu}";
 
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
@@ -58,7 +58,7 @@ namespace MideTra.Pages
                         if (kampanya != null)
                         {
                             // KontrolKampanyaDurumu endpoint'ine istek at
-                            var kontrolUrl = $"{_apiUrl}/api/Kampanya/KontrolKampanyaDurumuIrsaliye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={kampanya.KampanyaKodu}";
+                            var kontrolUrl = $"{_apiUrl}/api/Kampanya/KontrolKampanyaDurumuIrsaliye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={kampanya.KampanyaKodu}";
 
                             var kontrolResponse = await client.GetAsync(kontrolUrl);
                             if (kontrolResponse.IsSuccessStatusCode)
@@ -164,7 +164,7 @@ namespace MideTra.Pages
 
                                 // Kampanya uygunluk kontrolü ve miktar ekleme işlemi
                                 var kontrolUrl = $"{_apiUrl}/api/Kampanya/KontrolKampanyaUygunlukIrsaliye?" +
-                                                 $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={selectedKampanya.KampanyaKodu}&musteriKodu={_musteriKodu}&sektorKodu={_musteriDetay.SektorKodu}";
+                                                 $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={selectedKampanya.KampanyaKodu}&musteriKodu={_musteriKodu}&sektorKodu={_musteriDetay.SektorKodu}";
 
                                 var response = await client.GetAsync(kontrolUrl);
                                 if (response.IsSuccessStatusCode)
@@ -259,7 +259,7 @@ namespace MideTra.Pages
                                 client.Timeout = TimeSpan.FromSeconds(15);
 
                                 var kaldirUrl = $"{_apiUrl}/api/Kampanya/KampanyaKaldirIrsaliye?" +
-                                                 $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={selectedKampanya.KampanyaKodu}&musteriKodu={_musteriKodu}";
+                                                 $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&tipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&kampanyaKodu={selectedKampanya.KampanyaKodu}&musteriKodu={_musteriKodu}";
 
                                 var response = await client.DeleteAsync(kaldirUrl);
                                 if (response.IsSuccessStatusCode)
@@ -388,7 +388,7 @@ namespace MideTra.Pages
                 return;
             }
 
-            var url = $"{_apiUrl}/api/Irsaliye/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+            var url = $"{_apiUrl}/api/Irsaliye/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
 
             try
             {
@@ -429,7 +429,7 @@ namespace MideTra.Pages
 
             if (confirm)
             {
-                var url = $"{_apiUrl}/api/Irsaliye/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
+                var url = $"{_apiUrl}/api/Irsaliye/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
                 try
                 {

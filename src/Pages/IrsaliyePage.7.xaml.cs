@@ -26,7 +26,7 @@ public partial class IrsaliyePage : TabbedPage
     private Frame KampanyalarFrame;
     private CollectionView KampanyaCollectionView;
 
-    private string Yetki => $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+    private string Yetki => $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
     /// <summary>GET on the API with a 15 second timeout; the body, or null for a non-success status.</summary>
     private async Task<string> IrsaliyeGetAsync(string yol)

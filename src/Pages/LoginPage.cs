@@ -1041,7 +1041,7 @@ public class LoginPage : ContentPage
                 client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
 
                 // API URL oluşturuluyor
-                var apiUrl = $"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}&adresKodu={0}";
+                var apiUrl = $"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}&adresKodu={0}";
                 var response = await client.GetAsync(apiUrl);
 
                 if (response.IsSuccessStatusCode)

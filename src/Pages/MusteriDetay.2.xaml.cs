@@ -329,7 +329,7 @@ namespace MideTra.Pages
                         string lon = longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                         // All values travel in the query string and the POST body is null.
-                        var response = await client.PostAsync($"api/Musteri/KoordinatKaydet?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}&adresKodu={_adresKodu}&enlem={lat}&boylam={lon}", null);
+                        var response = await client.PostAsync($"api/Musteri/KoordinatKaydet?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}&adresKodu={_adresKodu}&enlem={lat}&boylam={lon}", null);
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -447,7 +447,7 @@ namespace MideTra.Pages
                         // ZIYARETBITIR) and their texts. Both post to the same endpoint with start
                         // and end time set to now and TamamlandiMi true.
                         var content = new StringContent(JsonSerializer.Serialize(yeniZiyaret), Encoding.UTF8, "application/json");
-                        var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                        var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -552,7 +552,7 @@ namespace MideTra.Pages
                         // The body is the full ZiyaretModel serialized with System.Text.Json
                         // default settings.
                         var content = new StringContent(JsonSerializer.Serialize(yeniZiyaret), Encoding.UTF8, "application/json");
-                        var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                        var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
 
                         if (response.IsSuccessStatusCode)
                         {

@@ -43,9 +43,9 @@ namespace MideTra.Pages
                         using (var client = new HttpClient(httpClientHandler))
                         {
                             var response = await client.DeleteAsync($"{AppApiUrl}/api/Hatirlatma/DeleteHatirlatma?id={hatirlatma.ID}" +
-                                $"&kullaniciAdi={_kullaniciAdi}" +
-                                $"&lisansNumarasi={_lisansNumarasi}" +
-                                $"&sirketAdi={_sirketAdi}");
+                                $"&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                             if (response.IsSuccessStatusCode)
                             {
                                 // The item leaves the local list only after the server reports

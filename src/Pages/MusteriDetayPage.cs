@@ -66,7 +66,7 @@ namespace MideTra.Pages
                     client.BaseAddress = new Uri(ApiSettingsPage.APIURL);
                     client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                     client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
-                    string kimlik = $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}";
+                    string kimlik = $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}";
 
                     var response = await client.GetAsync($"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?{kimlik}&adresKodu={_adresKodu}");
                     if (!response.IsSuccessStatusCode)
@@ -172,7 +172,7 @@ namespace MideTra.Pages
             {
                 using (var client = new HttpClient(new HttpClientHandler()))
                 {
-                    var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Hatirlatma/GetHatirlatmalar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                    var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Hatirlatma/GetHatirlatmalar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                     if (response.IsSuccessStatusCode)
                     {
                         var hatirlatmalar = JsonSerializer.Deserialize<List<HatirlatmaModel>>(await response.Content.ReadAsStringAsync());

@@ -35,7 +35,7 @@ namespace MideTra.Pages
                 using (HttpClient httpClient = new HttpClient(handler))
                 {
                     httpClient.BaseAddress = new Uri(ApiSettingsPage.APIURL);
-                    var requestUri = $"api/Plasiyer/GetPlasiyerlerNerede?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                    var requestUri = $"api/Plasiyer/GetPlasiyerlerNerede?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                     var response = await httpClient.GetAsync(requestUri);
 
                     if (response.IsSuccessStatusCode)

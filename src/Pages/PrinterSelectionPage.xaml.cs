@@ -159,7 +159,7 @@ namespace MideTra.Pages
             {
                 using (var client = new HttpClient())
                 {
-                    var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Tahsilat/GetTahsilatMasrafBySeriSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={_evrakSeri}&evrakSiraNo={_evrakSira}&musteriKodu={_musteriKodu}");
+                    var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Tahsilat/GetTahsilatMasrafBySeriSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={_evrakSeri}&evrakSiraNo={_evrakSira}&musteriKodu={_musteriKodu}");
                     if (response.IsSuccessStatusCode)
                     {
                         return await response.Content.ReadFromJsonAsync<List<TahsilatMasrafModel>>() ?? new List<TahsilatMasrafModel>();

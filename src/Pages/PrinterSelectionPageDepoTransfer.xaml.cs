@@ -158,7 +158,7 @@ public partial class PrinterSelectionPageDepoTransfer : ContentPage
             using (var client = new HttpClient(handler))
             {
                 var requestUrl = $"{ApiSettingsPage.APIURL}/api/DepoTransfer/SetEvrakYazdirildi?" +
-                                 $"kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+                                 $"kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
                 try
                 {
                     var response = await client.PostAsync(requestUrl, null);
@@ -196,7 +196,7 @@ public partial class PrinterSelectionPageDepoTransfer : ContentPage
 
                 // The company name is sent both as sirketKodu and as sirketAdi.
                 string requestUrl = $"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?" +
-                                    $"sirketKodu={sirketAdi}&kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}";
+                                    $"sirketKodu={sirketAdi}&kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}";
 
 
                 var response = await client.GetAsync(requestUrl);

@@ -114,7 +114,7 @@ public partial class PrinterSelectionPageFatura : ContentPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.PostAsync($"{ApiSettingsPage.APIURL}/api/Fatura/SetEvrakYazdirildi?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}" +
+            var response = await client.PostAsync($"{ApiSettingsPage.APIURL}/api/Fatura/SetEvrakYazdirildi?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                 $"&evrakSeri={_evrakSeri}&evrakSira={_evrakSira}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}", null);
             return response.IsSuccessStatusCode;
         }
@@ -131,7 +131,7 @@ public partial class PrinterSelectionPageFatura : ContentPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var json = await client.GetStringAsync($"{ApiSettingsPage.APIURL}/api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriDetay.MusteriKodu}");
+            var json = await client.GetStringAsync($"{ApiSettingsPage.APIURL}/api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriDetay.MusteriKodu}");
             return JsonSerializer.Deserialize<List<Dictionary<string, double>>>(json)?.FirstOrDefault()?.GetValueOrDefault("BAKIYE");
         }
         catch (Exception ex)
@@ -147,7 +147,7 @@ public partial class PrinterSelectionPageFatura : ContentPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}");
+            var response = await client.GetAsync($"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}");
             if (!response.IsSuccessStatusCode)
             {
                 throw new Exception("Şirket verileri alınamadı.");

@@ -204,7 +204,7 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
                 // The query values are put into the URL without escaping. A value holding '&', '#'
                 // or a space changes or breaks the query.
                 var apiUrl = $"{ApiSettingsPage.APIURL}/api/Irsaliye/SetEvrakYazdirildi?" +
-                    $"kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={SirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}" +
+                    $"kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(SirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}" +
                     $"&evrakTipi={evrakTipi}&normalIade={normalIade}";
 
                 try
@@ -248,8 +248,8 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                var apiUrl = $"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={kullaniciAdi}&" +
-                             $"lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}";
+                var apiUrl = $"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&" +
+                             $"lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}";
 
                 var response = await client.GetAsync(apiUrl);
                 if (response.IsSuccessStatusCode)

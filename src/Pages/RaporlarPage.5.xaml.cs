@@ -51,7 +51,7 @@ namespace MideTra.Pages
                 // because of the space and colons, but the user name, license number, company name
                 // and depot code go into the query string as they are.
                 var response = await client.GetAsync(
-   $"api/Rapor/GetAracYuklemeRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={this._lisansNumarasi}&sirketAdi={_sirketAdi}&depoKodu={DepoKodu ?? "0"}");
+   $"api/Rapor/GetAracYuklemeRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(this._lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&depoKodu={DepoKodu ?? "0"}");
 
 
                 if (response.IsSuccessStatusCode)
@@ -217,7 +217,7 @@ namespace MideTra.Pages
                 // The start date is sent as 00:00:00 and the end date as 23:59:00. Only the two
                 // dates are escaped; the other query values are inserted as they are.
                 var response = await client.GetAsync(
-   $"api/Rapor/GetAracBosaltmaRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={this._lisansNumarasi}&sirketAdi={this._sirketAdi}&depoKodu={DepoKodu ?? "0"}");
+   $"api/Rapor/GetAracBosaltmaRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(this._lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(this._sirketAdi ?? string.Empty)}&depoKodu={DepoKodu ?? "0"}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();

@@ -36,7 +36,7 @@ namespace MideTra.Pages
                 // Query values are put in without URL escaping, so a user name or company name
                 // containing & or spaces changes the query. The license number is also sent as a
                 // header.
-                var url = $"api/Rapor/GetDepoStokRaporu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&depoKodu={_depoKodu}";
+                var url = $"api/Rapor/GetDepoStokRaporu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&depoKodu={_depoKodu}";
                 HttpResponseMessage response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)

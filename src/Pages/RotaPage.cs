@@ -85,7 +85,7 @@ public class RotaPage : ContentPage
         return client;
     }
 
-    private string Kimlik => $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+    private string Kimlik => $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
     /// <summary>
     /// The route of the chosen day for the salesperson. With "TumMusteriler" (all customers), or

@@ -70,7 +70,7 @@ public partial class SayimPage : TabbedPage
             using HttpClient client = new HttpClient(handler);
             // The stock query is made for the selected warehouse, and the current device time is
             // sent as the date in yyyy-MM-dd HH:mm:ss format.
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
 
             if (response.IsSuccessStatusCode)
             {
@@ -108,7 +108,7 @@ public partial class SayimPage : TabbedPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                 $"&dovizTipi=TL&musteriKodu=0&ozelKod=&odemeTipi=ACIK&alisSatisTipi=1&depoKodu={secilenDepoNo}");
             return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
         }
@@ -495,7 +495,7 @@ public partial class SayimPage : TabbedPage
                 // Timeout değerini 15 saniye olarak ayarlıyoruz.
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                 // API'ye istek gönderme
                 var response = await client.GetAsync(url);

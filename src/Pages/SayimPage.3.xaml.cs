@@ -24,7 +24,7 @@ namespace MideTra.Pages
                     client.Timeout = TimeSpan.FromSeconds(15);
                     // Query values are inserted as they are, without URL encoding, so the server
                     // receives the stored user, licence and company strings verbatim.
-                    var url = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                    var url = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                     var response = await client.GetAsync(url);
                     if (response.IsSuccessStatusCode)
@@ -240,7 +240,7 @@ namespace MideTra.Pages
                 return;
             }
 
-            var url = $"{_apiUrl}/api/Sayim/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}";
+            var url = $"{_apiUrl}/api/Sayim/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}";
 
 
             try
@@ -284,7 +284,7 @@ namespace MideTra.Pages
 
             if (await DisplayAlert("Onay", "Bu Sayimi silmek istediğinize emin misiniz?", "Evet", "Hayır"))
             {
-                var url = $"{_apiUrl}/api/Sayim/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}";
+                var url = $"{_apiUrl}/api/Sayim/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}";
 
                 try
                 {

@@ -265,7 +265,7 @@ public partial class SayimPage : TabbedPage
                 // catch below reports it.
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSayimByEvrakSeriSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSayimByEvrakSeriSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -349,7 +349,7 @@ public partial class SayimPage : TabbedPage
             using (HttpClient client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSayimByEvrakSeriSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSayimByEvrakSeriSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -384,7 +384,7 @@ public partial class SayimPage : TabbedPage
             using (HttpClient client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); 
-                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -418,7 +418,7 @@ public partial class SayimPage : TabbedPage
             using (HttpClient client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -488,7 +488,7 @@ public partial class SayimPage : TabbedPage
             using (HttpClient client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // 15 saniye timeout
-                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Sayim/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -518,7 +518,7 @@ public partial class SayimPage : TabbedPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // 15 saniye timeout
                 // The stock code goes into the query string as it is.
-                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}");
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -77,7 +77,7 @@ namespace MideTra.Pages
                 using (var httpClient = new HttpClient(httpClientHandler))
                 {
                     // API'ye GET isteği at ve imzayı al
-                    HttpResponseMessage response = await httpClient.GetAsync($"{APIURL}/api/Imza/GetImza?evrakSeri={_evrakSeri}&evrakSira={_evrakSira}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                    HttpResponseMessage response = await httpClient.GetAsync($"{APIURL}/api/Imza/GetImza?evrakSeri={_evrakSeri}&evrakSira={_evrakSira}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -232,7 +232,7 @@ namespace MideTra.Pages
                 var content = new StringContent(JsonSerializer.Serialize(imzaModel), Encoding.UTF8, "application/json");
                 // User, licence and company go in the query string. The document, salesperson,
                 // customer and image go in the JSON body.
-                HttpResponseMessage response = await httpClient.PostAsync($"{APIURL}/api/Imza/AddImza?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                HttpResponseMessage response = await httpClient.PostAsync($"{APIURL}/api/Imza/AddImza?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
 
                 if (response.IsSuccessStatusCode)
                 {

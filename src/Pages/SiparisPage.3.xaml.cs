@@ -38,9 +38,9 @@ namespace MideTra.Pages
                     client.Timeout = TimeSpan.FromSeconds(15);
 
                     var apiUrl = $"{_apiUrl}/api/Kampanya/GetAktifKampanyalar" +
-                                 $"?kullaniciAdi={_kullaniciAdi}" +
-                                 $"&lisansNumarasi={_lisansNumarasi}" +
-                                 $"&sirketAdi={_sirketAdi}" +
+                                 $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                 $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                 $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                  $"&musteriKodu={_musteriDetay.MusteriKodu}" +
                                  $"&sektorKodu={_musteriDetay.SektorKodu}";
 
@@ -61,9 +61,9 @@ namespace MideTra.Pages
                             {
                                 // 2) Siparişte mevcut ise Durum'u "Kaldır", değilse "Uygula" yap
                                 var statusApiUrl = $"{_apiUrl}/api/Kampanya/KontrolKampanyaDurumuSiparis" +
-                                                   $"?kullaniciAdi={_kullaniciAdi}" +
-                                                   $"&lisansNumarasi={_lisansNumarasi}" +
-                                                   $"&sirketAdi={_sirketAdi}" +
+                                                   $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                                   $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                                   $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                                    $"&evrakSeri={EvrakSeriEntry.Text}" +
                                                    $"&evrakSira={EvrakSiraEntry.Text}" +
                                                    $"&tipi={_alisSatisTipi}" +
@@ -163,9 +163,9 @@ namespace MideTra.Pages
 
                                     // Kampanya kontrolü için yeni API çağrısı
                                     var kontrolApiUrl = $"{_apiUrl}/api/Kampanya/KontrolKampanyaUygunlukSiparis?" +
-                                                        $"kullaniciAdi={_kullaniciAdi}" +
-                                                        $"&lisansNumarasi={_lisansNumarasi}" +
-                                                        $"&sirketAdi={_sirketAdi}" +
+                                                        $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                                        $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                                        $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                                         $"&evrakSeri={EvrakSeriEntry.Text}" +
                                                         $"&evrakSira={EvrakSiraEntry.Text}" +
                                                         $"&tipi={_alisSatisTipi}" +
@@ -258,9 +258,9 @@ namespace MideTra.Pages
                                     client.Timeout = TimeSpan.FromSeconds(15);
 
                                     var apiUrl = $"{_apiUrl}/api/Kampanya/KampanyaKaldirSiparis?" +
-                                              $"kullaniciAdi={_kullaniciAdi}" +
-                                              $"&lisansNumarasi={_lisansNumarasi}" +
-                                              $"&sirketAdi={_sirketAdi}" +
+                                              $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                              $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                              $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                               $"&evrakSeri={EvrakSeriEntry.Text}" +
                                               $"&evrakSira={EvrakSiraEntry.Text}" +
                                               $"&tipi={_alisSatisTipi}" +
@@ -365,9 +365,9 @@ namespace MideTra.Pages
                 return;
             }
 
-            var apiUrl = $"{_apiUrl}/api/Siparis/DeleteEvrak?kullaniciAdi={_kullaniciAdi}" +
-                 $"&lisansNumarasi={_lisansNumarasi}" +
-                 $"&sirketAdi={_sirketAdi}" +
+            var apiUrl = $"{_apiUrl}/api/Siparis/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                 $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                 $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                  $"&evrakSeri={evrakSeri}" +
                  $"&evrakSira={evrakSira}" +
                  $"&alisSatisTipi={alisSatisTipi}" +
@@ -412,9 +412,9 @@ namespace MideTra.Pages
             var confirm = await DisplayAlert("Onay", "Bu Siparisi silmek istediğinize emin misiniz?", "Evet", "Hayır");
             if (confirm)
             {
-                var apiUrl = $"{_apiUrl}/api/Siparis/DeleteEvrak?kullaniciAdi={_kullaniciAdi}" +
-                                    $"&lisansNumarasi={_lisansNumarasi}" +
-                                    $"&sirketAdi={_sirketAdi}" +
+                var apiUrl = $"{_apiUrl}/api/Siparis/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                    $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                    $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                     $"&evrakSeri={EvrakSeriEntry.Text}" +
                                     $"&evrakSira={EvrakSiraEntry.Text}" +
                                     $"&alisSatisTipi={_alisSatisTipi}" +

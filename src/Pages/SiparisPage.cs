@@ -233,7 +233,7 @@ namespace MideTra.Pages
                     _client.Timeout = TimeSpan.FromSeconds(15);
                     // Query values are inserted without URL encoding, so characters such as & or
                     // spaces in the series, sequence or customer code change the query sent.
-                    var response = await _client.GetAsync($"{_apiUrl}/api/Siparis/GetEvrakMaster?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                    var response = await _client.GetAsync($"{_apiUrl}/api/Siparis/GetEvrakMaster?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -618,7 +618,7 @@ namespace MideTra.Pages
                        Encoding.UTF8,
                        "application/json");
                     var response = await _client.PostAsync(
-                        $"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}",
+                        $"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}",
                         content);
 
                     if (response.IsSuccessStatusCode)

@@ -73,7 +73,7 @@ public partial class SiparisPage : TabbedPage
             using var client = new HttpClient(handler);
             client.Timeout = TimeSpan.FromSeconds(15);
             //  Geçerli bir endpoint'ten birimleri çekin
-            string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}";
+            string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}";
 
             var response = await client.GetAsync(url);
             if (!response.IsSuccessStatusCode) return new();

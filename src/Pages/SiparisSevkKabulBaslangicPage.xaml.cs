@@ -89,7 +89,7 @@ namespace MideTra.Pages
                     client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
                     // None of these query values are escaped, so a customer or address code
                     // containing & or # would change the request.
-                    var response = await client.GetAsync($"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={musteriKodu}&adresKodu={adresKodu}");
+                    var response = await client.GetAsync($"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={musteriKodu}&adresKodu={adresKodu}");
 
                     if (response.IsSuccessStatusCode)
                     {

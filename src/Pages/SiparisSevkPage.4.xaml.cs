@@ -29,7 +29,7 @@ public partial class SiparisSevkPage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15); // 15 saniye 
                 // The query values are inserted without URL encoding, so a series or sequence
                 // containing '&' or spaces changes the request.
-                var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakMaster?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakMaster?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -355,7 +355,7 @@ public partial class SiparisSevkPage : TabbedPage
 
                 var jsonContent = new StringContent(System.Text.Json.JsonSerializer.Serialize(data, options), Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", jsonContent);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", jsonContent);
 
                 // When the call fails, the discount entries keep whatever they held before.
                 if (response.IsSuccessStatusCode)
@@ -411,7 +411,7 @@ public partial class SiparisSevkPage : TabbedPage
 
                 var jsonContent = new StringContent(System.Text.Json.JsonSerializer.Serialize(data, options), Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", jsonContent);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", jsonContent);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -538,7 +538,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // 15 saniye 
-                var url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                var url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
                 var response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)

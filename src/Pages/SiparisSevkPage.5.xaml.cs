@@ -29,7 +29,7 @@ public partial class SiparisSevkPage : TabbedPage
             // Each call creates and disposes its own client, with a 15-second limit. A timeout
             // surfaces as an exception and is reported by the catch below.
             httpClient.Timeout = TimeSpan.FromSeconds(15);
-            string url = $"{_apiUrl}/api/Stok/GetStokByBarkod" + $"?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+            string url = $"{_apiUrl}/api/Stok/GetStokByBarkod" + $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
             HttpResponseMessage response = await httpClient.GetAsync(url);
             if (response.IsSuccessStatusCode)
             {
@@ -112,7 +112,7 @@ public partial class SiparisSevkPage : TabbedPage
             using var handler = new HttpClientHandler();
             using var httpClient = new HttpClient(handler);
             httpClient.Timeout = TimeSpan.FromSeconds(15);
-            string url = $"{_apiUrl}/api/Depo/GetDepolarKaynak" + $"?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+            string url = $"{_apiUrl}/api/Depo/GetDepolarKaynak" + $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
             HttpResponseMessage response = await httpClient.GetAsync(url);
             if (response.IsSuccessStatusCode)
             {
@@ -379,9 +379,9 @@ public partial class SiparisSevkPage : TabbedPage
         else
         {
             string url = $"{_apiUrl}/api/Fatura/DeleteEvrak" +
-             $"?kullaniciAdi={_kullaniciAdi}" +
-             $"&lisansNumarasi={_lisansNumarasi}" +
-             $"&sirketAdi={_sirketAdi}" +
+             $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+             $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+             $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
              $"&evrakSeri={evrakSeri}" +
              $"&evrakSira={evrakSira}" +
              $"&alisSatisTipi={alisSatisTipi}" +
@@ -419,9 +419,9 @@ public partial class SiparisSevkPage : TabbedPage
         if (answer)
         {
             string url = $"{_apiUrl}/api/Fatura/DeleteEvrak" +
-             $"?kullaniciAdi={_kullaniciAdi}" +
-             $"&lisansNumarasi={_lisansNumarasi}" +
-             $"&sirketAdi={_sirketAdi}" +
+             $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+             $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+             $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
              $"&evrakSeri={EvrakSeriEntry.Text}" +
              $"&evrakSira={EvrakSiraEntry.Text}" +
              $"&alisSatisTipi={_alisSatisTipi}" +

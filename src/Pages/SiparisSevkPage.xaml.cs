@@ -591,7 +591,7 @@ public partial class SiparisSevkPage : TabbedPage
 
                 // The query values are inserted without URL encoding. A value containing '&', '#'
                 // or a space would change the request.
-                HttpResponseMessage response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                HttpResponseMessage response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -634,7 +634,7 @@ public partial class SiparisSevkPage : TabbedPage
                 // A 15-second timeout surfaces as an exception in the catch below.
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                string url = $"{_apiUrl}/api/Siparis/GetEvrakDetayOnayli?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={siparisEvrakSeri}&evrakSira={siparisEvrakSira}&musteriKodu={siparisMusteriKodu}&alisSatisTipi={siparisAlisSatisTipi}&evrakTipi={siparisEvrakTipi}&normalIade={siparisNormalIade}";
+                string url = $"{_apiUrl}/api/Siparis/GetEvrakDetayOnayli?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={siparisEvrakSeri}&evrakSira={siparisEvrakSira}&musteriKodu={siparisMusteriKodu}&alisSatisTipi={siparisAlisSatisTipi}&evrakTipi={siparisEvrakTipi}&normalIade={siparisNormalIade}";
 
                 HttpResponseMessage response = await client.GetAsync(url);
 

@@ -112,7 +112,7 @@ namespace MideTra.Pages
 
                 // Only the search term is URL-escaped. The other query values are inserted as they
                 // are.
-                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
+                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
                 var response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -177,7 +177,7 @@ namespace MideTra.Pages
             double depodakiMiktar = 0d;
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}";
+                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}";
 
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
@@ -205,7 +205,7 @@ namespace MideTra.Pages
             double fiyat = 0d;
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
+                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
 
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)

@@ -140,7 +140,7 @@ namespace MideTra.Pages
 
                 // An empty term becomes "%" so the server receives a wildcard. The term is
                 // escaped, but the credentials are sent as they stand.
-                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
+                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -220,9 +220,9 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}" +
-                    $"&lisansNumarasi={_lisansNumarasi}" +
-                    $"&sirketAdi={_sirketAdi}" +
+                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                    $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                    $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                     $"&stokKodu={stokKodu}" +
                     $"&depoKodu={_depoNo}" +
                     $"&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
@@ -250,7 +250,7 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
+                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -275,7 +275,7 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}";
+                string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}";
 
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
@@ -430,9 +430,9 @@ namespace MideTra.Pages
                 if (!string.IsNullOrWhiteSpace(_evrakSeri) && !string.IsNullOrWhiteSpace(_evrakSira))
                 {
                     string url = $"{_apiUrl}/api/Siparis/GetEvrakDetay?" +
-                                 $"kullaniciAdi={_kullaniciAdi}" +
-                                 $"&lisansNumarasi={_lisansNumarasi}" +
-                                 $"&sirketAdi={_sirketAdi}" +
+                                 $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                 $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                 $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                  $"&evrakSeri={_evrakSeri}" +
                                  $"&evrakSira={_evrakSira}" +
                                  $"&musteriKodu={_musteriKodu}" +

@@ -71,7 +71,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetKategoriler?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetKategoriler?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -147,23 +147,23 @@ namespace MideTra.Pages
                 // combination falls back to the plain search.
                 if (anaKategori == null && altKategori1 == null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}");
                 }
                 else if (anaKategori != null && altKategori1 == null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori2?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori2?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}");
                 }
                 else if (anaKategori != null && altKategori1 != null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori1?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori1?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}");
                 }
                 else if (anaKategori != null && altKategori1 != null && altKategori2 != null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}&altKategori2={altKategori2}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}&altKategori2={altKategori2}");
                 }
                 else
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}");
                 }
 
                 if (response.IsSuccessStatusCode)
@@ -218,7 +218,7 @@ namespace MideTra.Pages
                 {
                     // The quantity is asked for the page's warehouse at the current local time,
                     // formatted as "yyyy-MM-dd HH:mm:ss".
-                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -261,7 +261,7 @@ namespace MideTra.Pages
                 {
                     // The price depends on the item's unit, currency, customer, payment type,
                     // special code, warehouse and _tipi, all fixed when the page is built.
-                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -318,7 +318,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler1?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&anaKategoriKodu={kategoriKodu}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler1?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&anaKategoriKodu={kategoriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -346,7 +346,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler2?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&altKategoriKodu1={altKategoriKodu1}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler2?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&altKategoriKodu1={altKategoriKodu1}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();

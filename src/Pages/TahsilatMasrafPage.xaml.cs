@@ -310,7 +310,7 @@ public partial class TahsilatMasrafPage : ContentPage
                 client.BaseAddress = new Uri(settings.ApiUrl);
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
 
-                var response = await client.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await client.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -355,7 +355,7 @@ public partial class TahsilatMasrafPage : ContentPage
             HttpClientHandler handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -385,7 +385,7 @@ public partial class TahsilatMasrafPage : ContentPage
             HttpClientHandler handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -415,7 +415,7 @@ public partial class TahsilatMasrafPage : ContentPage
             HttpClientHandler handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleriTahsilat?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleriTahsilat?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -437,7 +437,7 @@ public partial class TahsilatMasrafPage : ContentPage
             HttpClientHandler handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -469,7 +469,7 @@ public partial class TahsilatMasrafPage : ContentPage
                 // register list is requested even before either is chosen.
                 string odemeTipi = OdemeTipiPicker.SelectedItem?.ToString() ?? string.Empty;
                 string dovizKodu = DovizTipiPicker.SelectedItem?.ToString() ?? string.Empty;
-                string url = $"{_apiUrl}/api/Tahsilat/GetKasalar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&odemeTipi={odemeTipi}&dovizKodu={dovizKodu}";
+                string url = $"{_apiUrl}/api/Tahsilat/GetKasalar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&odemeTipi={odemeTipi}&dovizKodu={dovizKodu}";
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
@@ -627,7 +627,7 @@ public partial class TahsilatMasrafPage : ContentPage
             {
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                string requestUri = $"{_apiUrl}/api/Tahsilat/DeleteTahsilatMasraf?id={tahsilatMasraf.ID}&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                string requestUri = $"{_apiUrl}/api/Tahsilat/DeleteTahsilatMasraf?id={tahsilatMasraf.ID}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                 var response = await client.DeleteAsync(requestUri);
 
@@ -658,7 +658,7 @@ public partial class TahsilatMasrafPage : ContentPage
             HttpClientHandler handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetTahsilatMasrafBySeriSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSiraNo={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetTahsilatMasrafBySeriSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSiraNo={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}");
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -248,7 +248,7 @@ public partial class TeklifPage : TabbedPage
         await EvrakUstBilgiKilitlemeIslemleri();
     }
 
-    private string Kimlik => $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+    private string Kimlik => $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
     private string EvrakAnahtari => $"evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
     /// <summary>GET with a 15-second timeout; null when the call fails or is refused.</summary>

@@ -130,7 +130,7 @@ public partial class YeniMusteriPage : ContentPage
 
 			// Values go into the query string exactly as stored, so they reach the server under
 			// the user's licence and company just as they were passed to the constructor.
-			string endpoint = $"{_apiUrl}/api/Musteri/KaydetMusteri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+			string endpoint = $"{_apiUrl}/api/Musteri/KaydetMusteri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
 			// İstek gönder
 			var response = await httpClient.PutAsync(endpoint, new StringContent(musteriJson, Encoding.UTF8, "application/json"));

@@ -94,7 +94,7 @@ public partial class Ziyaret : ContentPage
                 client.BaseAddress = new Uri(settings.ApiUrl);
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
 
-                string apiUrl = $"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}&adresKodu={_adresKodu}";
+                string apiUrl = $"api/Musteri/GetMusteriDetayByMusteriKoduAdresKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}&adresKodu={_adresKodu}";
                 var response = await client.GetAsync(apiUrl);
 
                 if (response.IsSuccessStatusCode)
@@ -215,7 +215,7 @@ public partial class Ziyaret : ContentPage
             {
                 client.BaseAddress = new Uri(settings.ApiUrl);
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
-                var apiUrl = $"api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}";
+                var apiUrl = $"api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}";
                 var response = await client.GetAsync(apiUrl);
 
                 if (response.IsSuccessStatusCode)
@@ -316,7 +316,7 @@ public partial class Ziyaret : ContentPage
             {
                 // Özel Kodları API'den almak için MODUL_KODU burada "ZİYARET" olarak filtreleniyor
 
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlarByModulKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&modulKodu=ZIYARET");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlarByModulKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&modulKodu=ZIYARET");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -443,7 +443,7 @@ public partial class Ziyaret : ContentPage
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
 
                 var jsonContent = new StringContent(JsonSerializer.Serialize(yeniZiyaret), System.Text.Encoding.UTF8, "application/json");
-                var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", jsonContent);
+                var response = await client.PostAsync($"api/Ziyaret/KaydetZiyaret?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", jsonContent);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -46,7 +46,7 @@ namespace MideTra.Services
                 using (var client = new HttpClient { BaseAddress = new Uri(ApiSettingsPage.APIURL) })
                 {
                     client.DefaultRequestHeaders.Add("LisansNumarasi", lisansNumarasi);
-                    var response = await client.GetAsync($"api/Ziyaret/GetMaxAracKm?kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}");
+                    var response = await client.GetAsync($"api/Ziyaret/GetMaxAracKm?kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}");
                     if (!response.IsSuccessStatusCode)
                         return null;
 

@@ -252,7 +252,7 @@ namespace MideTra.Pages.Fatura
                 using (var client = new HttpClient(handler))
                 {
                     var response = await client.GetAsync(
-                    $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={stokSeviyesiBirimi}&dovizTipi={dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={ozelKod}&odemeTipi={odemeTipi}&alisSatisTipi={alisSatisTipi}&depoKodu={secilenDepoNo}");
+                    $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={stokSeviyesiBirimi}&dovizTipi={dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={ozelKod}&odemeTipi={odemeTipi}&alisSatisTipi={alisSatisTipi}&depoKodu={secilenDepoNo}");
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -297,7 +297,7 @@ namespace MideTra.Pages.Fatura
                     // Lookups and deletes give up after 15 seconds and then report through the
                     // catch block.
                     client.Timeout = TimeSpan.FromSeconds(15);
-                    string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                    string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                     var response = await client.GetAsync(url);
 
@@ -559,7 +559,7 @@ namespace MideTra.Pages.Fatura
                 await Application.Current.MainPage.DisplayAlert("Hata", "Yazdırılmış Evrak Silinemez. Yöneticiniz ile görüşünüz.", "Tamam");
                 return;
             }
-            var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+            var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
             try
             {
                 var handler = new HttpClientHandler();
@@ -596,7 +596,7 @@ namespace MideTra.Pages.Fatura
             }
             if (await DisplayAlert("Onay", "Bu Faturai silmek istediğinize emin misiniz?", "Evet", "Hayır"))
             {
-                var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
+                var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
                 try
                 {

@@ -558,7 +558,7 @@ namespace MideTra.Pages.Fatura
                 // Query values are inserted without URL encoding, so characters like & or spaces
                 // in names or entries would alter the request. _musteriDetay must be non-null
                 // here.
-                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={_musteriDetay.MusteriKodu}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={_musteriDetay.MusteriKodu}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -599,7 +599,7 @@ namespace MideTra.Pages.Fatura
 
                 // Only user, license and company identify the request; the server decides which
                 // series is the latest.
-                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -637,7 +637,7 @@ namespace MideTra.Pages.Fatura
 
                 // The series from EvrakSeriEntry is sent, so this must run after LoadEvrakSeri has
                 // filled that entry, including its fallback value.
-                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await _client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
 
                 if (response.IsSuccessStatusCode)
                 {

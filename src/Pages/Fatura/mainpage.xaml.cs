@@ -17,7 +17,7 @@ namespace MideTra.Pages.Fatura {
 
                 // API'den birim bilgisi alma
                 string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?" +
-                             $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}";
+                             $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}";
 
                 var response = await client.GetAsync(url);
 
@@ -104,7 +104,7 @@ namespace MideTra.Pages.Fatura {
 
                 // API URL'si
                 string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?" +
-                           $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}" +
+                           $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}" +
                            $"&depoKodu={secilenDepoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
 
                 // API'ye GET isteği gönder
@@ -317,7 +317,7 @@ namespace MideTra.Pages.Fatura {
                 // API URL'si
                 string url =
                     $"{_apiUrl}/api/Kampanya/GetEvraktakiMiktarFatura?" +
-                    $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}" +
+                    $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                     $"&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}" +
                     $"&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
 
@@ -388,7 +388,7 @@ namespace MideTra.Pages.Fatura {
                 // API URL'si
                 string url =
                     $"{_apiUrl}/api/Kampanya/GetEvraktakiAraToplamFatura?" +
-                    $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}" +
+                    $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                     $"&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}" +
                     $"&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
 
@@ -600,7 +600,7 @@ namespace MideTra.Pages.Fatura {
                 client.Timeout = TimeSpan.FromSeconds(15);
 
                 string url =
-                    $"{_apiUrl}/api/Fatura/GetEvrakMaster?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}" +
+                    $"{_apiUrl}/api/Fatura/GetEvrakMaster?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}" +
                     $"&evrakSira={EvrakSiraEntry.Text}&musteriKodu={_musteriDetay.MusteriKodu}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
                 var response = await client.GetAsync(url);

@@ -42,7 +42,7 @@ public partial class YeniStokPage : ContentPage
 
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetAnaBirimler?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetAnaBirimler?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -76,7 +76,7 @@ public partial class YeniStokPage : ContentPage
 
             using (var client = new HttpClient(handler))
             {
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -151,7 +151,7 @@ public partial class YeniStokPage : ContentPage
         try
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
-            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
+            var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                 $"&dovizTipi={SatisDovizPicker.SelectedItem ?? "TL"}&musteriKodu=&ozelKod=&odemeTipi=ACIK&alisSatisTipi=1&depoKodu=0");
             return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
         }
@@ -173,7 +173,7 @@ public partial class YeniStokPage : ContentPage
                 // When the 15-second timeout expires, HttpClient throws TaskCanceledException. The
                 // catch below reports it and returns null.
                 client.Timeout = TimeSpan.FromSeconds(15);
-                var url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                var url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
                 var response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -288,7 +288,7 @@ public partial class YeniStokPage : ContentPage
                 client.Timeout = TimeSpan.FromSeconds(15);
                 // Only the sales currency is sent as dovizKodu. The purchase price, purchase VAT
                 // and purchase currency are not part of this request.
-                var url = $"{_apiUrl}/api/Stok/KaydetStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkodu={BarkodEntry.Text}&dovizKodu={SatisDovizPicker.SelectedItem}";
+                var url = $"{_apiUrl}/api/Stok/KaydetStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkodu={BarkodEntry.Text}&dovizKodu={SatisDovizPicker.SelectedItem}";
                 var content = new StringContent(
                     JsonSerializer.Serialize(stokData, new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase }),
                     Encoding.UTF8,
