@@ -89,7 +89,7 @@ public partial class FaturaPage : TabbedPage
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
             var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                 $"&dovizTipi={DovizTipiPicker.SelectedItem ?? "TL"}&musteriKodu={_musteriKodu}&ozelKod={OzelKodPicker.SelectedItem}&odemeTipi={OdemeTipiPicker.SelectedItem ?? "ACIK"}&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
-            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var fiyat) ? fiyat : 0;
         }
         catch (Exception ex)
         {
@@ -168,7 +168,7 @@ public partial class FaturaPage : TabbedPage
     private async void OnEvrakSilButtonClicked(object sender, EventArgs e)
     {
         if (await DisplayAlert("Uyarı", "Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır")
-            && await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade))
+            && long.TryParse(EvrakSiraEntry.Text, out long evrakSira) && await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade))
         {
             await DisplayAlert("Başarılı", "Fatura başarıyla silindi.", "Tamam");
             await LoadSatirlarAsync();

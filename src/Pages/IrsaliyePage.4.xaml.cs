@@ -336,8 +336,11 @@ namespace MideTra.Pages
                     {
                         // Leaving an unsaved note deletes it on the server first. DeleteEvrak can
                         // refuse because of permissions or printing, but the page is popped
-                        // anyway.
-                        await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                        // anyway, also when the sequence entry holds no number to delete.
+                        if (long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                        {
+                            await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                        }
                         // Geri gitme işlemi, Navigation.PopAsync
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
@@ -495,7 +498,12 @@ namespace MideTra.Pages
 
                 if (answer)
                 {
-                    await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                    if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                    {
+                        await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                        return;
+                    }
+                    await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
                 }
             });
 

@@ -364,7 +364,12 @@ namespace MideTra.Pages
                 {
                     // The sequence text is parsed when the user confirms, not when the button is
                     // pressed.
-                    await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text));
+                    if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                    {
+                        await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                        return;
+                    }
+                    await DeleteEvrak(EvrakSeriEntry.Text, evrakSira);
                 }
             });
         }

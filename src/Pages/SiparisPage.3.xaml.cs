@@ -328,7 +328,10 @@ namespace MideTra.Pages
                     bool answer = await DisplayAlert("Uyarı", "Evrak kaydedilmedi. Kaydedilmediği için silinecektir. Çıkmak istediğinize emin misiniz?", "Evet", "Hayır");
                     if (answer)
                     {
-                        await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                        if (long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                        {
+                            await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                        }
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
                 });
@@ -484,7 +487,12 @@ namespace MideTra.Pages
                 bool answer = await DisplayAlert("Uyarı", "Evrak silmek istediğinizden emin misiniz?", "Evet", "Hayır");
                 if (answer)
                 {
-                    await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                    if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                    {
+                        await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                        return;
+                    }
+                    await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
                 }
             });
         }

@@ -498,7 +498,12 @@ public partial class SiparisSevkPage : TabbedPage
             bool answer = await DisplayAlert("Uyarı", $"Evrak Silmek İstediğinizden Emin misiniz?", "Evet", "Hayır");
             if (answer)
             {
-                await DeleteEvrak(EvrakSeriEntry.Text, Int64.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                {
+                    await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                    return;
+                }
+                await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
             }
         });
     }

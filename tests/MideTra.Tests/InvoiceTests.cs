@@ -132,6 +132,13 @@ public class InvoiceTests(AppFixture app)
         await app.Do("answer Tamam");
         await app.Do("back");
         await app.Do("tap Yeni");
+        // Evrak Sil with the number cleared says so instead of throwing.
+        var sira = (await app.Do("show")).Split("EvrakSiraEntry: \"")[1].Split('"')[0];
+        await app.Do("type EvrakSiraEntry ");
+        await app.Do("tap Evrak Sil");
+        Assert.Contains("Kaydedilmeden evrak silinemez!", await app.Do("answer Evet"));
+        await app.Do("answer Tamam");
+        await app.Do("type EvrakSiraEntry " + sira);
         await app.Do("type StokAramaBar " + Kasar);
         await app.Do("tap Satır Ekle");
         var m = SonEvrak("PA");

@@ -95,9 +95,12 @@ public partial class HizliSatisFaturaPage : ContentPage
 
             if (Sure)
             {
-                // EvrakSiraEntry must hold a whole number here, since long.Parse throws on empty
-                // or non-numeric text.
-                await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade); // Aynı thread üzerinde çağrı yapıyor
+                if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                {
+                    await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                    return;
+                }
+                await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade); // Aynı thread üzerinde çağrı yapıyor
             }
         });
     }
