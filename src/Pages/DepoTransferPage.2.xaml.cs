@@ -262,7 +262,7 @@ public partial class DepoTransferPage : TabbedPage
                 var jsonResponse = await response.Content.ReadAsStringAsync();
 
                 // JSON string'i double'a çevir
-                if (double.TryParse(jsonResponse.Replace(".", ","), out double result))
+                if (double.TryParse(jsonResponse.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out double result))
                 {
                     bakiyeDeger = result;
                 }

@@ -577,13 +577,12 @@ namespace MideTra.Pages
                         // as 12500; dividing by 10000 sets the quantity to 1.25.
                         var miktarInt = double.Parse(barkod.Substring(7, 6), System.Globalization.CultureInfo.InvariantCulture);
 
-                        // The quantity is first written with the device culture and then any '.'
-                        // is swapped for ','. The entry therefore always shows a comma decimal,
-                        // e.g. "1,25".
+                        // The quantity is written with the device culture, the same culture that
+                        // reads the entry back, e.g. "1,25" on a Turkish device.
                         var miktarVirgullu = miktarInt / 10000.0;
 
                         // İlgili Entry'ye yazdır
-                        MiktarEntry.Text = miktarVirgullu.ToString().Replace(".", ",");
+                        MiktarEntry.Text = miktarVirgullu.ToString();
                     }
                     catch (FormatException ex)
                     {
@@ -626,7 +625,7 @@ namespace MideTra.Pages
                 using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
                 var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                     $"&dovizTipi={DovizTipiPicker.SelectedItem ?? "TL"}&musteriKodu={_musteriKodu}&ozelKod=&odemeTipi=ACIK&alisSatisTipi={(_alisSatisTipi == "SATIS" ? 1 : 0)}&depoKodu={secilenDepoNo}");
-                return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+                return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var fiyat) ? fiyat : 0;
             }
             catch (Exception ex)
             {

@@ -76,15 +76,14 @@ public partial class FaturaPage : TabbedPage
                 {
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    // The response text is parsed with the device's current culture after dots are
-                    // turned into commas. "12.5" becomes "12,5" and parses as 12.5 only where a
-                    // comma is the decimal separator.
+                    // Dots are turned into commas and the text is parsed with a comma as the
+                    // decimal separator, so "12.5" becomes "12,5" and parses as 12.5 on any device.
                     var normalized = responseString.Replace(".", ",");
 
                     // An unparsable body, a failed status code or an exception all yield 0.
                     // Because the result never tells "no stock" apart from "could not read stock",
                     // a sale checked against it is then refused for lack of stock.
-                    if (double.TryParse(normalized, out var depodakiMiktar))
+                    if (double.TryParse(normalized, System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var depodakiMiktar))
                     {
                         sonuc = depodakiMiktar;
                     }

@@ -137,10 +137,9 @@ public partial class FaturaPage : TabbedPage
                     // / 10000 = 1.2345.
                     double cal2 = double.Parse(barkod.Substring(7, 6), CultureInfo.InvariantCulture) / 10000;
 
-                    // The value is formatted with the current culture, and any "." is then turned
-                    // into ",". This means the quantity entry always shows a comma decimal
-                    // separator, whatever the device culture.
-                    MiktarEntry.Text = cal2.ToString().Replace(".", ",");
+                    // The value is formatted with the current culture, the same culture that
+                    // reads the quantity entry back.
+                    MiktarEntry.Text = cal2.ToString();
                 }
                 catch (FormatException ex)
                 {

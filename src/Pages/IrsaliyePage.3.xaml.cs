@@ -150,10 +150,9 @@ public partial class IrsaliyePage : TabbedPage
                     // non-digit character throws FormatException, and the handler below falls back
                     // to a quantity of 1.
                     double miktar1 = double.Parse(miktarStr1, CultureInfo.InvariantCulture) / 10000.0;
-                    // The value is formatted with the device culture and any dot is then swapped
-                    // for a comma, so the entry always shows a comma decimal separator, e.g.
-                    // "1,25".
-                    MiktarEntry.Text = miktar1.ToString().Replace(".", ",");
+                    // The value is formatted with the device culture, the same culture that reads
+                    // the entry back, e.g. "1,25" on a Turkish device.
+                    MiktarEntry.Text = miktar1.ToString();
 
                 }
                 catch (FormatException ex)

@@ -494,10 +494,9 @@ public partial class SiparisSevkPage : TabbedPage
                     // parses to 12500 and becomes 1.25. The invariant culture is used because the
                     // slice contains digits only.
                     double miktar = double.Parse(miktarStr, CultureInfo.InvariantCulture) / 10000;
-                    // ToString() here uses the current culture, and any '.' is then turned into
-                    // ',' so the entry always shows a comma decimal separator. For example, 1.25
-                    // is shown as "1,25".
-                    MiktarEntry.Text = miktar.ToString().Replace(".", ",");
+                    // ToString() here uses the current culture, the same culture that reads the
+                    // entry back. For example, 1.25 is shown as "1,25" on a Turkish device.
+                    MiktarEntry.Text = miktar.ToString();
                 }
                 catch (FormatException fe)
                 {

@@ -189,10 +189,10 @@ namespace MideTra.Pages
                 if (response.IsSuccessStatusCode)
                 {
                     var responseData = await response.Content.ReadAsStringAsync();
-                    // Dots are swapped for commas before parsing, and TryParse uses the current
-                    // culture, so the result depends on the device's decimal separator. A body
+                    // Dots are swapped for commas before parsing with a comma as the decimal
+                    // separator, so the result does not depend on the device's culture. A body
                     // that fails to parse leaves the value at 0.
-                    if (double.TryParse(responseData.Replace(".", ","), out double miktar))
+                    if (double.TryParse(responseData.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out double miktar))
                     {
                         sonuc = miktar;
                     }
@@ -224,7 +224,7 @@ namespace MideTra.Pages
                     var responseData = await response.Content.ReadAsStringAsync();
                     // A missing or unparsable price shows as 0.00 TL, the same as a real zero
                     // price.
-                    if (double.TryParse(responseData.Replace(".", ","), out double fiyat))
+                    if (double.TryParse(responseData.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out double fiyat))
                     {
                         sonuc = fiyat; // Stoğun özel fiyatlarını al
                     }

@@ -184,9 +184,9 @@ namespace MideTra.Pages.Fatura
                         // Barkodun belirli bir bölümünden miktar bilgisini çıkar
                         string gramajStr = barkod.Substring(7, 6);  // Örneğin "123456"
                         double miktar = double.Parse(gramajStr, CultureInfo.InvariantCulture) / 10000.0;  // Barkoda göre bölme işlemi
-                        // The quantity is written with a comma decimal separator so the entry
-                        // reads the same way as the prices shown on this page.
-                        MiktarEntry.Text = miktar.ToString().Replace(".", ",");  // Miktarı set et
+                        // The quantity is written with the device culture, the same culture that
+                        // reads the entry back when the line is added.
+                        MiktarEntry.Text = miktar.ToString();  // Miktarı set et
                     }
                     catch (FormatException ex)
                     {

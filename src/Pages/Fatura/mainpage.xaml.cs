@@ -116,7 +116,7 @@ namespace MideTra.Pages.Fatura {
                     string yanit = await response.Content.ReadAsStringAsync();
 
                     // Noktaları virgüle çevirip double'a çevirme
-                    if (double.TryParse(yanit.Replace(".", ","), out var miktar))
+                    if (double.TryParse(yanit.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var miktar))
                     {
                         donenDeger = miktar;
                     }

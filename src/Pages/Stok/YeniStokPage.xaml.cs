@@ -153,7 +153,7 @@ public partial class YeniStokPage : ContentPage
             using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
             var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}" +
                 $"&dovizTipi={SatisDovizPicker.SelectedItem ?? "TL"}&musteriKodu=&ozelKod=&odemeTipi=ACIK&alisSatisTipi=1&depoKodu=0");
-            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), out var fiyat) ? fiyat : 0;
+            return response.IsSuccessStatusCode && double.TryParse((await response.Content.ReadAsStringAsync()).Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var fiyat) ? fiyat : 0;
         }
         catch (Exception ex)
         {
