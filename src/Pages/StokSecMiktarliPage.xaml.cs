@@ -77,6 +77,10 @@ namespace MideTra.Pages
             // Eğer arama terimi boşsa, varsayılan olarak '%' kullanılacak
             _currentSearchTerm = string.IsNullOrEmpty(searchTerm) ? "%" : searchTerm;
 
+            // Waits for a page load that is still in flight, so its items land before the list is
+            // cleared.
+            while (_isLoading) await Task.Delay(50);
+
             // Stok listesini temizle ve yeni veri yükle
             _currentPage = 1;  // Yeni arama yaparken her seferinde ilk sayfadan başlayalım
             // The list is cleared before the reload and the page number reset to 1, so results
