@@ -644,7 +644,7 @@ namespace MideTra.Pages
                     if (response.IsSuccessStatusCode)
                     {
                         var json = await response.Content.ReadAsStringAsync();
-                        var satirlar = JsonConvert.DeserializeObject<List<DepoTransferDetayModel>>(json);
+                        var satirlar = JsonConvert.DeserializeObject<List<DepoTransferDetayModel>>(json) ?? new List<DepoTransferDetayModel>();
 
                         // ObservableCollection changes raise bound UI updates, so the list is
                         // changed on the main thread. This call is queued rather than awaited, so
@@ -652,8 +652,6 @@ namespace MideTra.Pages
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             EklenenSatirlar.Clear();
-                            // Newtonsoft returns null for a JSON body of "null"; the loop would
-                            // then throw on the main thread, outside the try block.
                             foreach (var satir in satirlar)
                             {
                                 EklenenSatirlar.Add(satir);

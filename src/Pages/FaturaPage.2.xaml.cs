@@ -161,7 +161,7 @@ namespace MideTra.Pages
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
-                    var satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(jsonResponse);
+                    var satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(jsonResponse) ?? new List<FaturaDetayModel>();
 
                     // The row collection is changed on the main thread. The whole list is cleared
                     // and then refilled, so server rows replace any rows already shown. If the
@@ -419,10 +419,11 @@ namespace MideTra.Pages
 
                     var jsonDoc = JsonDocument.Parse(jsonResponse);
                     // The selection is set on the main thread, using SONUC from the first element
-                    // of the array.
+                    // of the array, read here inside the try.
+                    var ozelKod = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        OzelKodPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        OzelKodPicker.SelectedItem = ozelKod;
 
                     });
 
@@ -530,10 +531,11 @@ namespace MideTra.Pages
 
                     var jsonDoc = JsonDocument.Parse(jsonResponse);
                     // The selection is set on the main thread, using SONUC from the first element
-                    // of the array.
+                    // of the array, read here inside the try.
+                    var dovizTuru = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DovizTipiPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        DovizTipiPicker.SelectedItem = dovizTuru;
 
                     });
 

@@ -353,9 +353,8 @@ public partial class SayimPage : TabbedPage
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    // Deserializing here assumes an array body. A null result would throw inside
-                    // the UI callback, outside this try.
-                    var satirlar = JsonConvert.DeserializeObject<List<SayimModel>>(content);
+                    // Deserializing here assumes an array body; a body of "null" gives an empty list.
+                    var satirlar = JsonConvert.DeserializeObject<List<SayimModel>>(content) ?? new List<SayimModel>();
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         EklenenSatirlar.Clear();

@@ -564,9 +564,8 @@ namespace MideTra.Pages.Fatura
                 {
                     var content = await response.Content.ReadAsStringAsync();
 
-                    // A body of "null" deserialises to null and the loop below would throw inside
-                    // the main-thread callback, outside this try block.
-                    satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(content);
+                    // A body of "null" gives an empty list.
+                    satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(content) ?? new List<FaturaDetayModel>();
 
                     // The collection is bound to the UI, so it is refilled on the main thread; the
                     // callback is queued and may run after this method returns.
