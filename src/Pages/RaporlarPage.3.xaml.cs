@@ -339,6 +339,8 @@ namespace MideTra.Pages
 
         private async Task LoadMusteriDetails(string musteriKodu, string adresKodu)
         {
+            try
+            {
             var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();
             if (settings != null && !string.IsNullOrEmpty(settings.ApiUrl))
             {
@@ -373,6 +375,11 @@ namespace MideTra.Pages
                         await DisplayAlert("Hata", "Müşteri detayları alınamadı.", "Tamam");
                     }
                 }
+            }
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Hata", "Müşteri detayları alınamadı.", "Tamam");
             }
         }
     }
