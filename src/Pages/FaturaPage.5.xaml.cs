@@ -431,15 +431,15 @@ public partial class FaturaPage : TabbedPage
 
                 StokKoduLabel.Text = detay.StokKodu;
                 StokAdiLabel.Text = detay.StokAdi;
-                // Null numeric fields on the line are shown as "0". Discounts and VAT are shown
-                // with no decimals, while quantity and price use two.
+                // Null numeric fields on the line are shown as "0". VAT is shown with no decimals,
+                // while discounts, quantity and price use two.
                 MiktarEntry.Text = detay.Miktar?.ToString("N2") ?? "0";
                 FiyatLabel.Text = detay.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = detay.KdvOrani?.ToString("N0") ?? "0";
-                Iskonto1.Text = detay.Iskonto1?.ToString("N0") ?? "0";
-                Iskonto2.Text = detay.Iskonto2?.ToString("N0") ?? "0";
-                Iskonto3.Text = detay.Iskonto3?.ToString("N0") ?? "0";
-                Iskonto4.Text = detay.Iskonto4?.ToString("N0") ?? "0";
+                Iskonto1.Text = detay.Iskonto1?.ToString("N2") ?? "0";
+                Iskonto2.Text = detay.Iskonto2?.ToString("N2") ?? "0";
+                Iskonto3.Text = detay.Iskonto3?.ToString("N2") ?? "0";
+                Iskonto4.Text = detay.Iskonto4?.ToString("N2") ?? "0";
                 AciklamaEntry.Text = detay.Aciklama;
 
                 await LoadStokBirimleri(detay.StokKodu); // Stok birimlerini yükle

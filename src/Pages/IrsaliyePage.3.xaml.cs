@@ -482,15 +482,15 @@ public partial class IrsaliyePage : TabbedPage
 
                 StokKoduLabel.Text = selectedDetay.StokKodu;
                 StokAdiLabel.Text = selectedDetay.StokAdi;
-                // The quantity and price are shown with two decimals, while tax and discount rates
-                // are rounded to whole numbers by "N0", so fractional rates display rounded.
+                // The quantity, price and discount rates are shown with two decimals, while the tax
+                // rate is rounded to a whole number by "N0".
                 MiktarEntry.Text = selectedDetay.Miktar?.ToString("N2") ?? "0";
                 FiyatLabel.Text = selectedDetay.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = selectedDetay.KdvOrani?.ToString("N0") ?? "0";
-                Iskonto1.Text = selectedDetay.Iskonto1?.ToString("N0") ?? "0";
-                Iskonto2.Text = selectedDetay.Iskonto2?.ToString("N0") ?? "0";
-                Iskonto3.Text = selectedDetay.Iskonto3?.ToString("N0") ?? "0";
-                Iskonto4.Text = selectedDetay.Iskonto4?.ToString("N0") ?? "0";
+                Iskonto1.Text = selectedDetay.Iskonto1?.ToString("N2") ?? "0";
+                Iskonto2.Text = selectedDetay.Iskonto2?.ToString("N2") ?? "0";
+                Iskonto3.Text = selectedDetay.Iskonto3?.ToString("N2") ?? "0";
+                Iskonto4.Text = selectedDetay.Iskonto4?.ToString("N2") ?? "0";
                 AciklamaEntry.Text = selectedDetay.Aciklama;
 
                 // The units list is reloaded so the unit choices match the stock of the line being

@@ -384,10 +384,10 @@ public partial class SiparisPage : TabbedPage
         MiktarEntry.Text = satir.Miktar?.ToString("N2") ?? "0";
         FiyatLabel.Text = satir.Fiyat?.ToString("N2") ?? "0";
         KdvEntry.Text = satir.KdvOrani?.ToString("N0") ?? "0";
-        Iskonto1.Text = satir.Iskonto1?.ToString("N0") ?? "0";
-        Iskonto2.Text = satir.Iskonto2?.ToString("N0") ?? "0";
-        Iskonto3.Text = satir.Iskonto3?.ToString("N0") ?? "0";
-        Iskonto4.Text = satir.Iskonto4?.ToString("N0") ?? "0";
+        Iskonto1.Text = satir.Iskonto1?.ToString("N2") ?? "0";
+        Iskonto2.Text = satir.Iskonto2?.ToString("N2") ?? "0";
+        Iskonto3.Text = satir.Iskonto3?.ToString("N2") ?? "0";
+        Iskonto4.Text = satir.Iskonto4?.ToString("N2") ?? "0";
         AciklamaEntry.Text = satir.Aciklama;
         await LoadStokBirimleri(satir.StokKodu);
     }
