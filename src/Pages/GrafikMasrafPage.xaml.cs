@@ -74,7 +74,7 @@ public partial class GrafikMasrafPage : TabbedPage
                     {
                         // API'den gelen verileri grupla ve gerekli alanları çıkartıyoruz.
                         List<TashilatMasrafRaporVerisi> processedData = islemler
-                        .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                        .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                         .GroupBy(d => d.Tarih.Date)
                         .Select(g => new TashilatMasrafRaporVerisi
                         {

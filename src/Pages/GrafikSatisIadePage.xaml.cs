@@ -81,7 +81,7 @@ namespace MideTra.Pages
                     {
                         // **API'den gelen veriyi grupla**
                         var combinedData = apiModelList
-                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {

@@ -121,7 +121,7 @@ namespace MideTra.Pages
                         {
                             // Gruplama ve verileri dönüştürme
                             var combinedData = tempData
-    .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi) // Tarih filtresi
+    .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1)) // Tarih filtresi
     .GroupBy(d => d.Tarih.Date) // Tarihe göre gruplama
     .Select(g => new TashilatMasrafRaporVerisi // Yeniden oluşturuyoruz
     {
