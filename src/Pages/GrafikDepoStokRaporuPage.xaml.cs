@@ -213,14 +213,15 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
             float x = (float)(pageHeight - 180d); // Alt kenara yakın konum
             float barX = graphWidth; // Sol kenara yakın konum
 
-            float scaleFactor1 = 1f; // Ölçekleme faktörü
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+            float scaleFactor1 = maxValue > 0 ? (x - 50) / maxValue : 1f; // Ölçekleme faktörü
 
             // Sütunları çiz      
             foreach (var entry in combinedEntries)
             {
-                // The scale is fixed at 1, so one unit of quantity equals one point of height. For
-                // example, on a landscape A4 page (height about 595), x is about 415. A quantity
-                // of 500 then draws above the top of the page.
+                // The scale makes the largest quantity reach 50 points below the top of the page.
+                // For example, on a landscape A4 page (height about 595), x is about 415, so the
+                // tallest bar is about 365 points.
                 float barHeight = (float)(entry.Value * scaleFactor1); // Yüksekliği ölçeklendir
 
                 // Etiket rengi ayarı

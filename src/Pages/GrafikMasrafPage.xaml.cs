@@ -256,13 +256,14 @@ public partial class GrafikMasrafPage : TabbedPage
 
             // Grafik çubukları çizimi.
             float yStart = x;
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
             // The chart starts at x = 30 and each bar moves x along by 20. So 40 bars end at x =
             // 830, which is wider than a landscape page.
             foreach (var entry in combinedEntries)
             {
-                // The bar height is the raw amount in points, with no scaling. For example, an
-                // amount of 500 gives a bar 500 points tall, which is taller than the page.
-                float barHeight = (float)(entry.Value * 1);
+                // The bar height is scaled so the largest amount reaches y points below the top
+                // of the page.
+                float barHeight = maxValue > 0 ? (float)(entry.Value / maxValue * (maxHeight - y)) : 0f;
                 XBrush barBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
                 gfx.DrawRectangle(barBrush, x, (float)(maxHeight - barHeight), barWidth, barHeight);
                 gfx.DrawString(entry.Label, fontRegular, XBrushes.Black, new XPoint(x, maxHeight + 10));

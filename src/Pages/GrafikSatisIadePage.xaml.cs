@@ -210,12 +210,13 @@ namespace MideTra.Pages
 
                 // **Grafiği çiz**
                 float maxX = startX;
+                float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
 
                 foreach (var entry in combinedEntries)
                 {
-                    // Bar height in points equals the raw value, so a value of 120.5 gives a 120.5
-                    // point bar.
-                    float height = entry.Value.Value * 1;
+                    // Bar height is scaled so the largest value reaches startY points below the
+                    // top of the page.
+                    float height = maxValue > 0 ? entry.Value.Value / maxValue * (axisY - startY) : 0f;
                     var brush = new PdfSharpCore.Drawing.XSolidBrush(PdfSharpCore.Drawing.XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                     // **Çubuğu bar yüksekliğine göre büyüt**

@@ -328,12 +328,12 @@ namespace MideTra.Pages
 
                 // Draw each bar in the chart and adjust width if needed
                 float totalBarWidth = xOffset;
+                float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
                 foreach (var entry in combinedEntries)
                 {
-                    // One amount unit equals one point of height, with no scaling. A value of 300
-                    // gives a bar 300 points tall, and large amounts rise above the top of the
-                    // page.
-                    float barHeight = (float)(entry.Value * 1);
+                    // Bar heights are scaled so the largest amount reaches yOffset points below
+                    // the top of the page.
+                    float barHeight = maxValue > 0 ? (float)(entry.Value / maxValue * (maxBarHeight - yOffset)) : 0f;
                     XBrush barBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                     // Draw the bar
