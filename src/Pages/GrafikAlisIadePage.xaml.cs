@@ -201,8 +201,17 @@ public partial class GrafikAlisIadePage : TabbedPage
             // The bar baseline sits 180 points above the bottom of the landscape page, leaving
             // room for the date labels and the first table rows.
             float maxBarHeightf = (float)(pageHeight - 180);
-            float totalWidth = x;
+            float totalWidth = x + combinedEntries.Count * (barWidth + barSpacing);
             float maxValue = combinedEntries.Count > 0 ? (float)combinedEntries.Max(en => en.Value) : 0;
+            var chartState = gfx.Save();
+            if (totalWidth > pageWidth)
+            {
+                // The scale is set before the bars are drawn and undone after them, so only the
+                // chart is squeezed. Example: totalWidth 1000 on an 842-point page gives a
+                // scale of (842-50)/1000 = 0.792.
+                float scale = (float)(pageWidth - 50) / totalWidth;
+                gfx.ScaleTransform(scale, 1);
+            }
             foreach (var entry in combinedEntries)
             {
                 // Bar height is scaled so the largest total reaches y points below the top of
@@ -217,15 +226,7 @@ public partial class GrafikAlisIadePage : TabbedPage
                 x += barWidth + barSpacing;
                 totalWidth = x;
             }
-
-            if (totalWidth > pageWidth)
-            {
-                // The scale applies only to drawing done after this call, so the bars already
-                // drawn keep their size. Example: totalWidth 1000 on an 842-point page gives a
-                // scale of (842-50)/1000 = 0.792.
-                float scale = (float)(pageWidth - 50) / totalWidth;
-                gfx.ScaleTransform(scale, 1);
-            }
+            gfx.Restore(chartState);
 
             y = maxBarHeightf + 40;
             foreach (var row in CombinedData)

@@ -211,10 +211,21 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
 
             // Grafik pozisyonunu ayarlayarak PDF sayfası kenarlarına yakın hale getirme
             float x = (float)(pageHeight - 180d); // Alt kenara yakın konum
-            float barX = graphWidth; // Sol kenara yakın konum
+            float barX = graphWidth + combinedEntries.Count * (barWidth + barGap); // Sol kenara yakın konum
 
             float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
             float scaleFactor1 = maxValue > 0 ? (x - 50) / maxValue : 1f; // Ölçekleme faktörü
+
+            // Eğer tüm çubuklar sığmıyorsa, ölçekleme yapmak gerekir
+            var chartState = gfx.Save();
+            if (barX > pageWidth)
+            {
+                // Genişliği geçmeyen bir ölçek faktörü hesaplayın
+                float adjustedScaleFactor = ((float)pageWidth - 50) / (barX);
+
+                // Ölçeği uygulayın
+                gfx.ScaleTransform(adjustedScaleFactor, 1);
+            }
 
             // Sütunları çiz      
             foreach (var entry in combinedEntries)
@@ -240,16 +251,7 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
                 barX = graphWidth;
 
             }
-
-            // Eğer tüm çubuklar sığmıyorsa, ölçekleme yapmak gerekir
-            if (barX > pageWidth)
-            {
-                // Genişliği geçmeyen bir ölçek faktörü hesaplayın
-                float adjustedScaleFactor = ((float)pageWidth - 50) / (barX);
-
-                // Ölçeği uygulayın
-                gfx.ScaleTransform(adjustedScaleFactor, 1);
-            }
+            gfx.Restore(chartState);
 
             // Tablo başlıkları için koordinatlar
             float tableTopY = x + 40; // Grafiğin hemen altına başlanacak

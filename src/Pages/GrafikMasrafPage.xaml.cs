@@ -255,8 +255,15 @@ public partial class GrafikMasrafPage : TabbedPage
             float maxHeight = (float)(pageHeight - 180); // Maksimum grafik yüksekliği.
 
             // Grafik çubukları çizimi.
-            float yStart = x;
+            float yStart = x + combinedEntries.Count * (barWidth + barSpacing);
             float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+            // İçeriğin sayfa genişliğini geçmemesi için ölçekleme yapıyoruz.
+            var chartState = gfx.Save();
+            if (yStart > pageWidth)
+            {
+                float scaleX = (float)(pageWidth - 50) / yStart;
+                gfx.ScaleTransform(scaleX, 1);
+            }
             // The chart starts at x = 30 and each bar moves x along by 20. So 40 bars end at x =
             // 830, which is wider than a landscape page.
             foreach (var entry in combinedEntries)
@@ -271,12 +278,7 @@ public partial class GrafikMasrafPage : TabbedPage
                 x += barWidth + barSpacing;
                 yStart = x;
             }
-            // İçeriğin sayfa genişliğini geçmemesi için ölçekleme yapıyoruz.
-            if (yStart > pageWidth)
-            {
-                float scaleX = (float)(pageWidth - 50) / yStart;
-                gfx.ScaleTransform(scaleX, 1);
-            }
+            gfx.Restore(chartState);
 
             // Grafiğin altındaki veri tablosunu yazdırmaya devam et.
             y = maxHeight + 40; // Grafiğin altında boşluk bırak.

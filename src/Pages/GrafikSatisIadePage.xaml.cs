@@ -209,8 +209,18 @@ namespace MideTra.Pages
                 float axisY = (float)maxHeight - 180; // Grafiğin taban çizgisi
 
                 // **Grafiği çiz**
-                float maxX = startX;
+                float maxX = startX + combinedEntries.Count * (rectWidth + barSpacing);
                 float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+
+                // **Eğer grafik genişliği maxWidth'i aşarsa otomatik ölçeklendir**
+                var chartState = gfx.Save();
+                if (maxX > maxWidth)
+                {
+                    // Example: a page 842 wide with maxX 1000 gives (842 - 50) / 1000 = 0.792
+                    // horizontally.
+                    float scaleFactor = (float)(maxWidth - 50) / maxX;
+                    gfx.ScaleTransform(scaleFactor, 1);
+                }
 
                 foreach (var entry in combinedEntries)
                 {
@@ -230,15 +240,7 @@ namespace MideTra.Pages
                     startX += rectWidth + barSpacing;
                     maxX = startX; // **Grafik genişlemesini dinamik olarak hesapla**
                 }
-
-                // **Eğer grafik genişliği maxWidth'i aşarsa otomatik ölçeklendir**
-                if (maxX > maxWidth)
-                {
-                    // Example: a page 842 wide with maxX 1000 gives (842 - 50) / 1000 = 0.792
-                    // horizontally.
-                    float scaleFactor = (float)(maxWidth - 50) / maxX;
-                    gfx.ScaleTransform(scaleFactor, 1);
-                }
+                gfx.Restore(chartState);
 
                 // **Alt Tablo**
                 startY = axisY + 40; // Tablonun başlangıç konumu

@@ -327,8 +327,19 @@ namespace MideTra.Pages
                 float maxBarHeight = (float)(pageHeight - 180); // Yükseklik alt kısmı için yer bırakıyoruz
 
                 // Draw each bar in the chart and adjust width if needed
-                float totalBarWidth = xOffset;
+                float totalBarWidth = xOffset + combinedEntries.Count * (barWidth + barSpacing);
                 float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+
+                // Check if the total width exceeds the page width and adjust
+                var chartState = gfx.Save();
+                if (totalBarWidth > pageWidth)
+                {
+                    // This shrinks horizontally only, and only the bars drawn before the restore
+                    // below are affected. For example, with a page width of 842 and a total of
+                    // 860, the factor is 792 / 860 ≈ 0.92.
+                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth; // Adjust to fit the page
+                    gfx.ScaleTransform(scaleFactor, 1);
+                }
                 foreach (var entry in combinedEntries)
                 {
                     // Bar heights are scaled so the largest amount reaches yOffset points below
@@ -351,16 +362,7 @@ namespace MideTra.Pages
                     // + 40 × 20 = 830.
                     totalBarWidth = xOffset; // Keep track of total width of all bars
                 }
-
-                // Check if the total width exceeds the page width and adjust
-                if (totalBarWidth > pageWidth)
-                {
-                    // This shrinks horizontally only, and only drawing done after this call is
-                    // affected. For example, with a page width of 842 and a total of 860, the
-                    // factor is 792 / 860 ≈ 0.92.
-                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth; // Adjust to fit the page
-                    gfx.ScaleTransform(scaleFactor, 1);
-                }
+                gfx.Restore(chartState);
 
                 // Add the detailed list below the chart
                 yOffset = maxBarHeight + 40;  // Move below the chart

@@ -206,9 +206,20 @@ namespace MideTra.Pages
 
                 // Grafiğin combinedEntries'e göre dinamik çizilebilmesi
                 float yPos = (float)(pageHeight - 180);  // Dinamik y pozisyonu hesaplanacak
-                float totalWidth = barAreaWidth;
+                float totalWidth = barAreaWidth + combinedEntries.Count * (barWidth + barSpacing);
                 float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(c => c.Value ?? 0f) : 0f;
                 float maxBarHeight = yPos - 50;
+
+                // Eğer grafik genişleyecekse, grafiği sayfaya sığdırmak için ölçeklendirme yapın
+                var chartState = gfx.Save();
+                if (totalWidth > pageWidth)
+                {
+                    // The transform is set before the bars are drawn and undone after them, so
+                    // the table rows are not squeezed. Example: a page width of 842 and a
+                    // totalWidth of 1030 give (842-50)/1030 ≈ 0.77.
+                    float scaleFactor = (float)(pageWidth - 50) / totalWidth;  // Ölçekleme faktörü
+                    gfx.ScaleTransform(scaleFactor, 1);  // X ekseninde ölçekleme
+                }
 
                 foreach (var entry in combinedEntries)
                 {
@@ -232,16 +243,7 @@ namespace MideTra.Pages
                     // bars, totalWidth ends at 230.
                     totalWidth = barAreaWidth;
                 }
-
-                // Eğer grafik genişleyecekse, grafiği sayfaya sığdırmak için ölçeklendirme yapın
-                if (totalWidth > pageWidth)
-                {
-                    // The transform only affects drawing done after this call on this XGraphics,
-                    // which here means the table rows on the first page. Example: a page width of
-                    // 842 and a totalWidth of 1030 give (842-50)/1030 ≈ 0.77.
-                    float scaleFactor = (float)(pageWidth - 50) / totalWidth;  // Ölçekleme faktörü
-                    gfx.ScaleTransform(scaleFactor, 1);  // X ekseninde ölçekleme
-                }
+                gfx.Restore(chartState);
 
                 // Raporu ekleyin
                 yPos += 40;  // Grafiğin altına rapor için boşluk bırakıyoruz
