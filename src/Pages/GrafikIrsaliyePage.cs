@@ -96,6 +96,8 @@ public partial class GrafikIrsaliyePage : TabbedPage
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "IRSALIYE",
+                                NormalIade = "NORMAL",
                                 AraToplam = g.Where(d => d.EvrakTipi == "IRSALIYE" && d.NormalIade == "NORMAL").Sum(d => d.AraToplam)
                             })
                             .ToList();

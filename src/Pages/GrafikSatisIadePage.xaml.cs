@@ -86,6 +86,8 @@ namespace MideTra.Pages
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "FATURA",
+                                NormalIade = "IADE",
                                 AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "IADE").Sum(d => d.AraToplam)
                             }).ToList();
 

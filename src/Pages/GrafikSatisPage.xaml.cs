@@ -105,6 +105,8 @@ public partial class GrafikSatisPage : TabbedPage
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "FATURA",
+                                NormalIade = "NORMAL",
                                 AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "NORMAL")
                                              .Sum(d => d.AraToplam)
                             })
