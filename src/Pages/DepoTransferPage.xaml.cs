@@ -640,11 +640,11 @@ namespace MideTra.Pages
                     // series or number entry sends an empty parameter.
                     var response =
                         await client.GetAsync(
-                            $"{_apiUrl}/api/DepoTransfer/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                            $"{_apiUrl}/api/DepoTransfer/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
                     if (response.IsSuccessStatusCode)
                     {
                         var json = await response.Content.ReadAsStringAsync();
-                        var satirlar = JsonConvert.DeserializeObject<List<DepoTransferDetayModel>>(json);
+                        var satirlar = JsonConvert.DeserializeObject<List<DepoTransferDetayModel>>(json) ?? new List<DepoTransferDetayModel>();
 
                         // ObservableCollection changes raise bound UI updates, so the list is
                         // changed on the main thread. This call is queued rather than awaited, so
@@ -652,8 +652,6 @@ namespace MideTra.Pages
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             EklenenSatirlar.Clear();
-                            // Newtonsoft returns null for a JSON body of "null"; the loop would
-                            // then throw on the main thread, outside the try block.
                             foreach (var satir in satirlar)
                             {
                                 EklenenSatirlar.Add(satir);

@@ -157,11 +157,11 @@ namespace MideTra.Pages
 
                 // Query values are inserted into the address exactly as they are. A series, number
                 // or customer code read from the screen is sent as typed.
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
-                    var satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(jsonResponse);
+                    var satirlar = JsonConvert.DeserializeObject<List<FaturaDetayModel>>(jsonResponse) ?? new List<FaturaDetayModel>();
 
                     // The row collection is changed on the main thread. The whole list is cleared
                     // and then refilled, so server rows replace any rows already shown. If the
@@ -176,8 +176,9 @@ namespace MideTra.Pages
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Hata", $"Satırlar yüklenemedi: {ex.Message}", "Tamam");
             }
         }
 
@@ -206,7 +207,7 @@ namespace MideTra.Pages
                 httpClient.BaseAddress = new Uri(settings.ApiUrl); // API URL'si ayarlama
                 httpClient.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -257,7 +258,7 @@ namespace MideTra.Pages
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
 
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -292,7 +293,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -323,7 +324,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -356,7 +357,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -378,7 +379,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -411,17 +412,18 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
 
                     var jsonDoc = JsonDocument.Parse(jsonResponse);
                     // The selection is set on the main thread, using SONUC from the first element
-                    // of the array.
+                    // of the array, read here inside the try.
+                    var ozelKod = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        OzelKodPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        OzelKodPicker.SelectedItem = ozelKod;
 
                     });
 
@@ -439,7 +441,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -467,7 +469,7 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -522,17 +524,18 @@ namespace MideTra.Pages
             {
                 using var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(15); // 15 saniye bekleme ayarı
-                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await httpClient.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
 
                     var jsonDoc = JsonDocument.Parse(jsonResponse);
                     // The selection is set on the main thread, using SONUC from the first element
-                    // of the array.
+                    // of the array, read here inside the try.
+                    var dovizTuru = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DovizTipiPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        DovizTipiPicker.SelectedItem = dovizTuru;
 
                     });
 

@@ -70,21 +70,20 @@ public partial class FaturaPage : TabbedPage
             {
                 // The warehouse comes from secilenDepoNo and the time from the local clock. Query
                 // values are put into the URL as they are, without escaping.
-                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
+                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
                 HttpResponseMessage response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    // The response text is parsed with the device's current culture after dots are
-                    // turned into commas. "12.5" becomes "12,5" and parses as 12.5 only where a
-                    // comma is the decimal separator.
+                    // Dots are turned into commas and the text is parsed with a comma as the
+                    // decimal separator, so "12.5" becomes "12,5" and parses as 12.5 on any device.
                     var normalized = responseString.Replace(".", ",");
 
                     // An unparsable body, a failed status code or an exception all yield 0.
                     // Because the result never tells "no stock" apart from "could not read stock",
                     // a sale checked against it is then refused for lack of stock.
-                    if (double.TryParse(normalized, out var depodakiMiktar))
+                    if (double.TryParse(normalized, System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out var depodakiMiktar))
                     {
                         sonuc = depodakiMiktar;
                     }
@@ -617,7 +616,7 @@ public partial class FaturaPage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15);
 
                 var url = $"{_apiUrl}/api/Kampanya/GetEvraktakiMiktarFatura?" +
-                          $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}" +
+                          $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                           $"&evrakSeri={evrakSeri}&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
 
                 var response = await client.GetAsync(url);

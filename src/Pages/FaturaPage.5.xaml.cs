@@ -53,7 +53,7 @@ public partial class FaturaPage : TabbedPage
                     Encoding.UTF8,
                     "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -137,10 +137,9 @@ public partial class FaturaPage : TabbedPage
                     // / 10000 = 1.2345.
                     double cal2 = double.Parse(barkod.Substring(7, 6), CultureInfo.InvariantCulture) / 10000;
 
-                    // The value is formatted with the current culture, and any "." is then turned
-                    // into ",". This means the quantity entry always shows a comma decimal
-                    // separator, whatever the device culture.
-                    MiktarEntry.Text = cal2.ToString().Replace(".", ",");
+                    // The value is formatted with the current culture, the same culture that
+                    // reads the quantity entry back.
+                    MiktarEntry.Text = cal2.ToString();
                 }
                 catch (FormatException ex)
                 {
@@ -180,7 +179,7 @@ public partial class FaturaPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                 var response = await client.GetAsync(url);
 
@@ -262,7 +261,7 @@ public partial class FaturaPage : TabbedPage
 
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                 var response = await client.GetAsync(url);
 
@@ -347,7 +346,7 @@ public partial class FaturaPage : TabbedPage
 
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
-                string apiUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+                string apiUrl = $"{_apiUrl}/api/Depo/GetDepolarKaynak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 HttpResponseMessage response = await client.GetAsync(apiUrl);
 
                 if (response.IsSuccessStatusCode)
@@ -432,15 +431,15 @@ public partial class FaturaPage : TabbedPage
 
                 StokKoduLabel.Text = detay.StokKodu;
                 StokAdiLabel.Text = detay.StokAdi;
-                // Null numeric fields on the line are shown as "0". Discounts and VAT are shown
-                // with no decimals, while quantity and price use two.
+                // Null numeric fields on the line are shown as "0". VAT is shown with no decimals,
+                // while discounts, quantity and price use two.
                 MiktarEntry.Text = detay.Miktar?.ToString("N2") ?? "0";
                 FiyatLabel.Text = detay.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = detay.KdvOrani?.ToString("N0") ?? "0";
-                Iskonto1.Text = detay.Iskonto1?.ToString("N0") ?? "0";
-                Iskonto2.Text = detay.Iskonto2?.ToString("N0") ?? "0";
-                Iskonto3.Text = detay.Iskonto3?.ToString("N0") ?? "0";
-                Iskonto4.Text = detay.Iskonto4?.ToString("N0") ?? "0";
+                Iskonto1.Text = detay.Iskonto1?.ToString("N2") ?? "0";
+                Iskonto2.Text = detay.Iskonto2?.ToString("N2") ?? "0";
+                Iskonto3.Text = detay.Iskonto3?.ToString("N2") ?? "0";
+                Iskonto4.Text = detay.Iskonto4?.ToString("N2") ?? "0";
                 AciklamaEntry.Text = detay.Aciklama;
 
                 await LoadStokBirimleri(detay.StokKodu); // Stok birimlerini yükle

@@ -66,8 +66,8 @@ public partial class GrafikAlisIadePage : TabbedPage
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                 client.DefaultRequestHeaders.Add("GpsTakipKodu", _gpsTakipKodu);
                 // The end date is sent as 23:59:00, so the request covers the whole chosen day up
-                // to that minute. The local filter above compares against the picker's midnight
-                // value.
+                // to that minute. The local filter keeps every row before the day after the end
+                // date.
                 string endpoint = $"api/Rapor/GetAlisIadeFaturaRaporu?baslangicTarihi={Uri.EscapeDataString(baslangicTarihi.ToString("yyyy-MM-dd 00:00:00"))}&bitisTarihi={Uri.EscapeDataString(bitisTarihi.ToString("yyyy-MM-dd 23:59:00"))}&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 var response = await client.GetAsync(endpoint);
 
@@ -83,11 +83,13 @@ public partial class GrafikAlisIadePage : TabbedPage
                         // Tarih drop out here, so the later Tarih.Value in the grouping never sees
                         // null. Days that have no returns get no group at all.
                         var combinedData = raporData
-     .                       Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+     .                       Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "FATURA",
+                                NormalIade = "IADE",
                                 AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "IADE").Sum(d => d.AraToplam)
                             }).ToList();
 
@@ -115,9 +117,8 @@ public partial class GrafikAlisIadePage : TabbedPage
                             BackgroundColor = SKColor.Parse("#FFFFFF"),
                         };
 
-                        // The label sums Toplam while the chart sums AraToplam, and the objects
-                        // built above set only Tarih and AraToplam.
-                        ToplamLabel.Text = $"Toplam: {combinedData.Sum(d => d.Toplam):N2}";
+                        // The label sums AraToplam, the same value the chart uses.
+                        ToplamLabel.Text = $"Toplam: {combinedData.Sum(d => d.AraToplam):N2}";
                         UpdateRaporListesi(combinedData.Cast<EvrakRaporVerisi>().ToList());
 
                     }
@@ -200,13 +201,22 @@ public partial class GrafikAlisIadePage : TabbedPage
             // The bar baseline sits 180 points above the bottom of the landscape page, leaving
             // room for the date labels and the first table rows.
             float maxBarHeightf = (float)(pageHeight - 180);
-            float totalWidth = x;
+            float totalWidth = x + combinedEntries.Count * (barWidth + barSpacing);
+            float maxValue = combinedEntries.Count > 0 ? (float)combinedEntries.Max(en => en.Value) : 0;
+            var chartState = gfx.Save();
+            if (totalWidth > pageWidth)
+            {
+                // The scale is set before the bars are drawn and undone after them, so only the
+                // chart is squeezed. Example: totalWidth 1000 on an 842-point page gives a
+                // scale of (842-50)/1000 = 0.792.
+                float scale = (float)(pageWidth - 50) / totalWidth;
+                gfx.ScaleTransform(scale, 1);
+            }
             foreach (var entry in combinedEntries)
             {
-                // Bar height is the raw value in points, with no scaling. A total of 250.00 draws
-                // 250 points tall, and values larger than maxBarHeightf run above the top of the
-                // page.
-                float height = (float)(entry.Value * 1);
+                // Bar height is scaled so the largest total reaches y points below the top of
+                // the page.
+                float height = (float)(entry.Value / maxValue * (maxBarHeightf - y));
                 var xColor = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
 
                 gfx.DrawRectangle(xColor, x, maxBarHeightf - height, barWidth, height);
@@ -216,15 +226,7 @@ public partial class GrafikAlisIadePage : TabbedPage
                 x += barWidth + barSpacing;
                 totalWidth = x;
             }
-
-            if (totalWidth > pageWidth)
-            {
-                // The scale applies only to drawing done after this call, so the bars already
-                // drawn keep their size. Example: totalWidth 1000 on an 842-point page gives a
-                // scale of (842-50)/1000 = 0.792.
-                float scale = (float)(pageWidth - 50) / totalWidth;
-                gfx.ScaleTransform(scale, 1);
-            }
+            gfx.Restore(chartState);
 
             y = maxBarHeightf + 40;
             foreach (var row in CombinedData)
@@ -239,7 +241,7 @@ public partial class GrafikAlisIadePage : TabbedPage
                     gfx = XGraphics.FromPdfPage(page);
                     y = 50;
                 }
-                gfx.DrawString($"{row.Tarih:dd.MM.yyyy} - {row.EvrakTipi} - {row.NormalIade} - {row.Toplam:N2}", font, XBrushes.Black, new XPoint(30, y));
+                gfx.DrawString($"{row.Tarih:dd.MM.yyyy} - {row.EvrakTipi} - {row.NormalIade} - {row.AraToplam:N2}", font, XBrushes.Black, new XPoint(30, y));
                 y += 15;
             }
 

@@ -62,7 +62,7 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
                 // Values go into the query string without URL encoding, so a user or company name
                 // containing '&', '#' or a space changes the request. The license number is sent
                 // both here and as a header.
-                string apiUrl = $"api/Rapor/GetDepoStokRaporu?&kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&depoKodu={plasiyerCikisDepo}";
+                string apiUrl = $"api/Rapor/GetDepoStokRaporu?&kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&depoKodu={plasiyerCikisDepo}";
 
                 // API çağrısı
                 var response = await client.GetAsync(apiUrl);
@@ -211,16 +211,28 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
 
             // Grafik pozisyonunu ayarlayarak PDF sayfası kenarlarına yakın hale getirme
             float x = (float)(pageHeight - 180d); // Alt kenara yakın konum
-            float barX = graphWidth; // Sol kenara yakın konum
+            float barX = graphWidth + combinedEntries.Count * (barWidth + barGap); // Sol kenara yakın konum
 
-            float scaleFactor1 = 1f; // Ölçekleme faktörü
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+            float scaleFactor1 = maxValue > 0 ? (x - 50) / maxValue : 1f; // Ölçekleme faktörü
+
+            // Eğer tüm çubuklar sığmıyorsa, ölçekleme yapmak gerekir
+            var chartState = gfx.Save();
+            if (barX > pageWidth)
+            {
+                // Genişliği geçmeyen bir ölçek faktörü hesaplayın
+                float adjustedScaleFactor = ((float)pageWidth - 50) / (barX);
+
+                // Ölçeği uygulayın
+                gfx.ScaleTransform(adjustedScaleFactor, 1);
+            }
 
             // Sütunları çiz      
             foreach (var entry in combinedEntries)
             {
-                // The scale is fixed at 1, so one unit of quantity equals one point of height. For
-                // example, on a landscape A4 page (height about 595), x is about 415. A quantity
-                // of 500 then draws above the top of the page.
+                // The scale makes the largest quantity reach 50 points below the top of the page.
+                // For example, on a landscape A4 page (height about 595), x is about 415, so the
+                // tallest bar is about 365 points.
                 float barHeight = (float)(entry.Value * scaleFactor1); // Yüksekliği ölçeklendir
 
                 // Etiket rengi ayarı
@@ -239,16 +251,7 @@ public partial class GrafikDepoStokRaporuPage : TabbedPage
                 barX = graphWidth;
 
             }
-
-            // Eğer tüm çubuklar sığmıyorsa, ölçekleme yapmak gerekir
-            if (barX > pageWidth)
-            {
-                // Genişliği geçmeyen bir ölçek faktörü hesaplayın
-                float adjustedScaleFactor = ((float)pageWidth - 50) / (barX);
-
-                // Ölçeği uygulayın
-                gfx.ScaleTransform(adjustedScaleFactor, 1);
-            }
+            gfx.Restore(chartState);
 
             // Tablo başlıkları için koordinatlar
             float tableTopY = x + 40; // Grafiğin hemen altına başlanacak

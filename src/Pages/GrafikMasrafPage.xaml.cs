@@ -74,7 +74,7 @@ public partial class GrafikMasrafPage : TabbedPage
                     {
                         // API'den gelen verileri grupla ve gerekli alanları çıkartıyoruz.
                         List<TashilatMasrafRaporVerisi> processedData = islemler
-                        .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                        .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                         .GroupBy(d => d.Tarih.Date)
                         .Select(g => new TashilatMasrafRaporVerisi
                         {
@@ -255,14 +255,22 @@ public partial class GrafikMasrafPage : TabbedPage
             float maxHeight = (float)(pageHeight - 180); // Maksimum grafik yüksekliği.
 
             // Grafik çubukları çizimi.
-            float yStart = x;
+            float yStart = x + combinedEntries.Count * (barWidth + barSpacing);
+            float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+            // İçeriğin sayfa genişliğini geçmemesi için ölçekleme yapıyoruz.
+            var chartState = gfx.Save();
+            if (yStart > pageWidth)
+            {
+                float scaleX = (float)(pageWidth - 50) / yStart;
+                gfx.ScaleTransform(scaleX, 1);
+            }
             // The chart starts at x = 30 and each bar moves x along by 20. So 40 bars end at x =
             // 830, which is wider than a landscape page.
             foreach (var entry in combinedEntries)
             {
-                // The bar height is the raw amount in points, with no scaling. For example, an
-                // amount of 500 gives a bar 500 points tall, which is taller than the page.
-                float barHeight = (float)(entry.Value * 1);
+                // The bar height is scaled so the largest amount reaches y points below the top
+                // of the page.
+                float barHeight = maxValue > 0 ? (float)(entry.Value / maxValue * (maxHeight - y)) : 0f;
                 XBrush barBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
                 gfx.DrawRectangle(barBrush, x, (float)(maxHeight - barHeight), barWidth, barHeight);
                 gfx.DrawString(entry.Label, fontRegular, XBrushes.Black, new XPoint(x, maxHeight + 10));
@@ -270,12 +278,7 @@ public partial class GrafikMasrafPage : TabbedPage
                 x += barWidth + barSpacing;
                 yStart = x;
             }
-            // İçeriğin sayfa genişliğini geçmemesi için ölçekleme yapıyoruz.
-            if (yStart > pageWidth)
-            {
-                float scaleX = (float)(pageWidth - 50) / yStart;
-                gfx.ScaleTransform(scaleX, 1);
-            }
+            gfx.Restore(chartState);
 
             // Grafiğin altındaki veri tablosunu yazdırmaya devam et.
             y = maxHeight + 40; // Grafiğin altında boşluk bırak.

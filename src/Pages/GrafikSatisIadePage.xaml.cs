@@ -81,11 +81,13 @@ namespace MideTra.Pages
                     {
                         // **API'den gelen veriyi grupla**
                         var combinedData = apiModelList
-                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi)
+                            .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1))
                             .GroupBy(d => d.Tarih.Value)
                             .Select(g => new EvrakRaporVerisi
                             {
                                 Tarih = g.Key,
+                                EvrakTipi = "FATURA",
+                                NormalIade = "IADE",
                                 AraToplam = g.Where(d => d.EvrakTipi == "FATURA" && d.NormalIade == "IADE").Sum(d => d.AraToplam)
                             }).ToList();
 
@@ -209,13 +211,24 @@ namespace MideTra.Pages
                 float axisY = (float)maxHeight - 180; // Grafiğin taban çizgisi
 
                 // **Grafiği çiz**
-                float maxX = startX;
+                float maxX = startX + combinedEntries.Count * (rectWidth + barSpacing);
+                float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+
+                // **Eğer grafik genişliği maxWidth'i aşarsa otomatik ölçeklendir**
+                var chartState = gfx.Save();
+                if (maxX > maxWidth)
+                {
+                    // Example: a page 842 wide with maxX 1000 gives (842 - 50) / 1000 = 0.792
+                    // horizontally.
+                    float scaleFactor = (float)(maxWidth - 50) / maxX;
+                    gfx.ScaleTransform(scaleFactor, 1);
+                }
 
                 foreach (var entry in combinedEntries)
                 {
-                    // Bar height in points equals the raw value, so a value of 120.5 gives a 120.5
-                    // point bar.
-                    float height = entry.Value.Value * 1;
+                    // Bar height is scaled so the largest value reaches startY points below the
+                    // top of the page.
+                    float height = maxValue > 0 ? entry.Value.Value / maxValue * (axisY - startY) : 0f;
                     var brush = new PdfSharpCore.Drawing.XSolidBrush(PdfSharpCore.Drawing.XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                     // **Çubuğu bar yüksekliğine göre büyüt**
@@ -229,15 +242,7 @@ namespace MideTra.Pages
                     startX += rectWidth + barSpacing;
                     maxX = startX; // **Grafik genişlemesini dinamik olarak hesapla**
                 }
-
-                // **Eğer grafik genişliği maxWidth'i aşarsa otomatik ölçeklendir**
-                if (maxX > maxWidth)
-                {
-                    // Example: a page 842 wide with maxX 1000 gives (842 - 50) / 1000 = 0.792
-                    // horizontally.
-                    float scaleFactor = (float)(maxWidth - 50) / maxX;
-                    gfx.ScaleTransform(scaleFactor, 1);
-                }
+                gfx.Restore(chartState);
 
                 // **Alt Tablo**
                 startY = axisY + 40; // Tablonun başlangıç konumu

@@ -121,7 +121,7 @@ namespace MideTra.Pages
                         {
                             // Gruplama ve verileri dönüştürme
                             var combinedData = tempData
-    .Where(d => d.Tarih >= baslangicTarihi && d.Tarih <= bitisTarihi) // Tarih filtresi
+    .Where(d => d.Tarih >= baslangicTarihi && d.Tarih < bitisTarihi.AddDays(1)) // Tarih filtresi
     .GroupBy(d => d.Tarih.Date) // Tarihe göre gruplama
     .Select(g => new TashilatMasrafRaporVerisi // Yeniden oluşturuyoruz
     {
@@ -327,13 +327,24 @@ namespace MideTra.Pages
                 float maxBarHeight = (float)(pageHeight - 180); // Yükseklik alt kısmı için yer bırakıyoruz
 
                 // Draw each bar in the chart and adjust width if needed
-                float totalBarWidth = xOffset;
+                float totalBarWidth = xOffset + combinedEntries.Count * (barWidth + barSpacing);
+                float maxValue = combinedEntries.Count > 0 ? combinedEntries.Max(en => en.Value ?? 0f) : 0f;
+
+                // Check if the total width exceeds the page width and adjust
+                var chartState = gfx.Save();
+                if (totalBarWidth > pageWidth)
+                {
+                    // This shrinks horizontally only, and only the bars drawn before the restore
+                    // below are affected. For example, with a page width of 842 and a total of
+                    // 860, the factor is 792 / 860 ≈ 0.92.
+                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth; // Adjust to fit the page
+                    gfx.ScaleTransform(scaleFactor, 1);
+                }
                 foreach (var entry in combinedEntries)
                 {
-                    // One amount unit equals one point of height, with no scaling. A value of 300
-                    // gives a bar 300 points tall, and large amounts rise above the top of the
-                    // page.
-                    float barHeight = (float)(entry.Value * 1);
+                    // Bar heights are scaled so the largest amount reaches yOffset points below
+                    // the top of the page.
+                    float barHeight = maxValue > 0 ? (float)(entry.Value / maxValue * (maxBarHeight - yOffset)) : 0f;
                     XBrush barBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                     // Draw the bar
@@ -351,16 +362,7 @@ namespace MideTra.Pages
                     // + 40 × 20 = 830.
                     totalBarWidth = xOffset; // Keep track of total width of all bars
                 }
-
-                // Check if the total width exceeds the page width and adjust
-                if (totalBarWidth > pageWidth)
-                {
-                    // This shrinks horizontally only, and only drawing done after this call is
-                    // affected. For example, with a page width of 842 and a total of 860, the
-                    // factor is 792 / 860 ≈ 0.92.
-                    float scaleFactor = (float)(pageWidth - 50) / totalBarWidth; // Adjust to fit the page
-                    gfx.ScaleTransform(scaleFactor, 1);
-                }
+                gfx.Restore(chartState);
 
                 // Add the detailed list below the chart
                 yOffset = maxBarHeight + 40;  // Move below the chart

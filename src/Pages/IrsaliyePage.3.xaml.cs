@@ -55,7 +55,7 @@ public partial class IrsaliyePage : TabbedPage
                 var content = new StringContent(System.Text.Json.JsonSerializer.Serialize(iskontoKontrolDatas, jsonOptions), Encoding.UTF8, "application/json");
                 // Credentials and the company name are added to the query string without escaping,
                 // so characters such as '&' or spaces in them would change the query.
-                string url = $"api/IskontoKontrol/Kontrol" + $"?kullaniciAdi={_kullaniciAdi}" + $"&lisansNumarasi={_lisansNumarasi}" + $"&sirketAdi={_sirketAdi}";
+                string url = $"api/IskontoKontrol/Kontrol" + $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" + $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" + $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
                 var response1 = await client.PostAsync(url, content);
 
                 if (response1.IsSuccessStatusCode)
@@ -150,10 +150,9 @@ public partial class IrsaliyePage : TabbedPage
                     // non-digit character throws FormatException, and the handler below falls back
                     // to a quantity of 1.
                     double miktar1 = double.Parse(miktarStr1, CultureInfo.InvariantCulture) / 10000.0;
-                    // The value is formatted with the device culture and any dot is then swapped
-                    // for a comma, so the entry always shows a comma decimal separator, e.g.
-                    // "1,25".
-                    MiktarEntry.Text = miktar1.ToString().Replace(".", ",");
+                    // The value is formatted with the device culture, the same culture that reads
+                    // the entry back, e.g. "1,25" on a Turkish device.
+                    MiktarEntry.Text = miktar1.ToString();
 
                 }
                 catch (FormatException ex)
@@ -204,9 +203,9 @@ public partial class IrsaliyePage : TabbedPage
                 // The barcode is added to the URL unescaped, which only works for barcodes without
                 // reserved URL characters.
                 string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?" +
-                     $"kullaniciAdi={_kullaniciAdi}&" +
-                     $"lisansNumarasi={_lisansNumarasi}&" +
-                     $"sirketAdi={_sirketAdi}&" +
+                     $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&" +
+                     $"lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&" +
+                     $"sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&" +
                      $"barkod={barkod}";
 
                 var response = await client.GetAsync(url);
@@ -287,9 +286,9 @@ public partial class IrsaliyePage : TabbedPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
                 string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?" +
-                     $"kullaniciAdi={_kullaniciAdi}&" +
-                     $"lisansNumarasi={_lisansNumarasi}&" +
-                     $"sirketAdi={_sirketAdi}&" +
+                     $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&" +
+                     $"lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&" +
+                     $"sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&" +
                      $"barkod={barkod}";
 
                 var response = await client.GetAsync(url);
@@ -384,9 +383,9 @@ public partial class IrsaliyePage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15);
                 // 🔹 GET isteğine parametreleri ekliyoruz
                 string url = $"{_apiUrl}/api/Depo/GetDepolarKaynak" +
-                             $"?kullaniciAdi={_kullaniciAdi}" +
-                             $"&lisansNumarasi={_lisansNumarasi}" +
-                             $"&sirketAdi={_sirketAdi}";
+                             $"?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                             $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                             $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
@@ -483,15 +482,15 @@ public partial class IrsaliyePage : TabbedPage
 
                 StokKoduLabel.Text = selectedDetay.StokKodu;
                 StokAdiLabel.Text = selectedDetay.StokAdi;
-                // The quantity and price are shown with two decimals, while tax and discount rates
-                // are rounded to whole numbers by "N0", so fractional rates display rounded.
+                // The quantity, price and discount rates are shown with two decimals, while the tax
+                // rate is rounded to a whole number by "N0".
                 MiktarEntry.Text = selectedDetay.Miktar?.ToString("N2") ?? "0";
                 FiyatLabel.Text = selectedDetay.Fiyat?.ToString("N2") ?? "0";
                 KdvEntry.Text = selectedDetay.KdvOrani?.ToString("N0") ?? "0";
-                Iskonto1.Text = selectedDetay.Iskonto1?.ToString("N0") ?? "0";
-                Iskonto2.Text = selectedDetay.Iskonto2?.ToString("N0") ?? "0";
-                Iskonto3.Text = selectedDetay.Iskonto3?.ToString("N0") ?? "0";
-                Iskonto4.Text = selectedDetay.Iskonto4?.ToString("N0") ?? "0";
+                Iskonto1.Text = selectedDetay.Iskonto1?.ToString("N2") ?? "0";
+                Iskonto2.Text = selectedDetay.Iskonto2?.ToString("N2") ?? "0";
+                Iskonto3.Text = selectedDetay.Iskonto3?.ToString("N2") ?? "0";
+                Iskonto4.Text = selectedDetay.Iskonto4?.ToString("N2") ?? "0";
                 AciklamaEntry.Text = selectedDetay.Aciklama;
 
                 // The units list is reloaded so the unit choices match the stock of the line being
@@ -638,7 +637,7 @@ public partial class IrsaliyePage : TabbedPage
                 client.Timeout = TimeSpan.FromSeconds(15);
                 
                 string requestUrl = $"{_apiUrl}/api/Kampanya/GetEvraktakiAraToplamIrsaliye?" +
-                                   $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}" +
+                                   $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}" +
                                    $"&evrakSira={evrakSira}&tipi={tipi}&evrakTipi={evrakTipi}&kampanyaKodu={kampanyaKodu}" +
                                    $"&musteriKodu={musteriKodu}&stokKodu={stokKodu}";
                 
@@ -832,7 +831,7 @@ public partial class IrsaliyePage : TabbedPage
 
                 // The document is identified by series, sequence, customer, sales/purchase type,
                 // document type and normal/return flag, all taken from current page state.
-                var response = await client.GetAsync($"{_apiUrl}/api/Irsaliye/GetEvrakMaster?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Irsaliye/GetEvrakMaster?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
@@ -1189,7 +1188,7 @@ public partial class IrsaliyePage : TabbedPage
                 var jsonString = System.Text.Json.JsonSerializer.Serialize(iskontoData, options);
                 var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}", content);
+                var response = await client.PostAsync($"api/IskontoKontrol/Kontrol?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
                 // On a non-success status the discount fields keep whatever they held before.
                 if (response.IsSuccessStatusCode)
                 {

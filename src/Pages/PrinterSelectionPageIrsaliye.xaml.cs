@@ -36,6 +36,7 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
     private string _sirketAdi;
     private ObservableCollection<IrsaliyeDetayModel> _eklenenSatirlar;
     private SirketModel sirketModel;
+    private Task _sirketYukleme;
     public PrinterSelectionPageIrsaliye(string kullaniciAdi, string lisansNumarasi, string sirketAdi, string evrakSeri,long evrakSira,
        string alisSatisTpi, string evrakTipi, string normalIade, MusteriDetayModel musteriDetay,
      double iskontosuzAraToplam, double araToplam, double iskontoToplami, double kdvToplami, double genelToplam, DateTime evrakTarihi,
@@ -60,9 +61,9 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
         _evrakTarihi = evrakTarihi;
         _eklenenSatirlar = eklenenSatirlar;
         // This call is not awaited, so the company model loads in the background.
-        // GenerateReceiptContent reads sirketModel, and if a print starts before the load ends, or
-        // after it failed and returned null, building the slip throws a NullReferenceException.
-        InitiliazeSirket();
+        // GenerateReceiptContent reads sirketModel, so OnPrintClicked waits for this load first and
+        // loads again when the result is null.
+        _sirketYukleme = InitiliazeSirket();
         _bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
 
         // With Bluetooth off or absent, the constructor stops here and the printer list stays
@@ -146,6 +147,18 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
             return;
         }
 
+        if (sirketModel == null)
+        {
+            if (_sirketYukleme.IsCompleted)
+                _sirketYukleme = InitiliazeSirket();
+            await _sirketYukleme;
+        }
+        if (sirketModel == null)
+        {
+            await DisplayAlert("Hata", "Şirket bilgileri yüklenemedi.", "Tamam");
+            return;
+        }
+
         // Fiş içeriğini oluştur
         var receiptContent = GenerateReceiptContent(satirlarSiparisEkle, selectedTemplate);
         // Yazdırma işlemini gerçekleştir
@@ -191,7 +204,7 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
                 // The query values are put into the URL without escaping. A value holding '&', '#'
                 // or a space changes or breaks the query.
                 var apiUrl = $"{ApiSettingsPage.APIURL}/api/Irsaliye/SetEvrakYazdirildi?" +
-                    $"kullaniciAdi={kullaniciAdi}&lisansNumarasi={lisansNumarasi}&sirketAdi={SirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}" +
+                    $"kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(SirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}" +
                     $"&evrakTipi={evrakTipi}&normalIade={normalIade}";
 
                 try
@@ -235,8 +248,8 @@ public partial class PrinterSelectionPageIrsaliye : ContentPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                var apiUrl = $"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={kullaniciAdi}&" +
-                             $"lisansNumarasi={lisansNumarasi}&sirketAdi={sirketAdi}";
+                var apiUrl = $"{ApiSettingsPage.APIURL}/api/Sirket/GetSirketBySirketKodu?sirketKodu={sirketAdi}&kullaniciAdi={Uri.EscapeDataString(kullaniciAdi ?? string.Empty)}&" +
+                             $"lisansNumarasi={Uri.EscapeDataString(lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(sirketAdi ?? string.Empty)}";
 
                 var response = await client.GetAsync(apiUrl);
                 if (response.IsSuccessStatusCode)

@@ -137,7 +137,7 @@ public partial class SiparisPage : TabbedPage
         return response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : null;
     }
 
-    private string Kimlik => $"kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}";
+    private string Kimlik => $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}";
 
     /// <summary>The order's lines as stored on the server for the series and number shown.</summary>
     private async Task LoadSatirlarAsync()
@@ -384,10 +384,10 @@ public partial class SiparisPage : TabbedPage
         MiktarEntry.Text = satir.Miktar?.ToString("N2") ?? "0";
         FiyatLabel.Text = satir.Fiyat?.ToString("N2") ?? "0";
         KdvEntry.Text = satir.KdvOrani?.ToString("N0") ?? "0";
-        Iskonto1.Text = satir.Iskonto1?.ToString("N0") ?? "0";
-        Iskonto2.Text = satir.Iskonto2?.ToString("N0") ?? "0";
-        Iskonto3.Text = satir.Iskonto3?.ToString("N0") ?? "0";
-        Iskonto4.Text = satir.Iskonto4?.ToString("N0") ?? "0";
+        Iskonto1.Text = satir.Iskonto1?.ToString("N2") ?? "0";
+        Iskonto2.Text = satir.Iskonto2?.ToString("N2") ?? "0";
+        Iskonto3.Text = satir.Iskonto3?.ToString("N2") ?? "0";
+        Iskonto4.Text = satir.Iskonto4?.ToString("N2") ?? "0";
         AciklamaEntry.Text = satir.Aciklama;
         await LoadStokBirimleri(satir.StokKodu);
     }

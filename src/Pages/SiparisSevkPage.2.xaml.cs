@@ -2,6 +2,7 @@ using MideTra.Models;
 using Microsoft.Maui.Controls;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -90,6 +91,8 @@ public partial class SiparisSevkPage : TabbedPage
         var settings = await App.Database.Table<Settings>().FirstOrDefaultAsync();
         if (settings != null && !string.IsNullOrEmpty(settings.ApiUrl))
         {
+            try
+            {
             var handler = new HttpClientHandler();
             using (var client = new HttpClient(handler))// Use your API base URL
             {
@@ -98,7 +101,7 @@ public partial class SiparisSevkPage : TabbedPage
                 // from the same field.
                 client.DefaultRequestHeaders.Add("LisansNumarasi", _lisansNumarasi);
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye              
-                var response = await client.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await client.GetAsync($"api/Musteri/GetMusteriBakiye?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     string json = await response.Content.ReadAsStringAsync();
@@ -133,6 +136,11 @@ public partial class SiparisSevkPage : TabbedPage
                     await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı.", "Tamam");
                 }
             }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "Müşteri bakiyesi alınamadı: " + ex.Message, "Tamam");
+            }
         }
     }
     /// <summary>
@@ -147,7 +155,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSeri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonDoc = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
@@ -179,7 +187,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                    var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetSonEvrakSira?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}");
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonDoc = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
@@ -206,7 +214,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
@@ -238,7 +246,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetOdemeTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
@@ -267,7 +275,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/OzelKod/GetOzelKodlar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
@@ -306,17 +314,18 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye                    
-                    var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriOzelKodu?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
                     var jsonDoc = JsonDocument.Parse(json);
-                    // Reading SONUC happens inside the posted delegate, outside the try. A missing
-                    // property or an empty array therefore throws on the UI thread, not in the
+                    // Reading SONUC happens before the delegate is posted, inside the try. A missing
+                    // property or an empty array therefore throws here and reaches the
                     // catch below.
+                    var ozelKod = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        OzelKodPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        OzelKodPicker.SelectedItem = ozelKod;
                     });
                 }
             }
@@ -339,7 +348,7 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Tahsilat/GetDovizTipleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
@@ -371,7 +380,7 @@ public partial class SiparisSevkPage : TabbedPage
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
                 // API'den stok birimlerini al
-                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     // JSON'dan gelen veriyi BirimModel'e çevir
@@ -402,8 +411,8 @@ public partial class SiparisSevkPage : TabbedPage
     }
 
     /// <summary>
-    /// Like LoadMusteriOzelKoduAPI, the SONUC value is read in a posted delegate, so parse errors
-    /// there escape this try.
+    /// Like LoadMusteriOzelKoduAPI, the SONUC value is read before the delegate is posted, so parse
+    /// errors there reach this catch.
     /// </summary>
     private async Task LoadMusteriDovizTuruAPI()
     {
@@ -414,14 +423,15 @@ public partial class SiparisSevkPage : TabbedPage
             using (var client = new HttpClient(handler))
             {
                 client.Timeout = TimeSpan.FromSeconds(15); // Zaman aşımı 15 saniye
-                var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&musteriKodu={_musteriKodu}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Musteri/GetMusteriDovizTuru?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&musteriKodu={_musteriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
                     var jsonDoc = JsonDocument.Parse(json);
+                    var dovizTuru = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DovizTipiPicker.SelectedItem=jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                        DovizTipiPicker.SelectedItem=dovizTuru;
                     });
                 }
 
@@ -485,15 +495,15 @@ public partial class SiparisSevkPage : TabbedPage
             {
                 // No timeout is set here, unlike the other requests, so the HttpClient default
                 // applies.
-                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}");
+                var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&depoKodu={secilenDepoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}");
                 if (response.IsSuccessStatusCode)
                 {
                     var sonucStr = await response.Content.ReadAsStringAsync();
-                    // Turns the decimal point into a comma before parsing with the current
-                    // culture, e.g. "12.5" becomes "12,5". That parses as 12.5 only under a
-                    // culture that uses a comma decimal separator.
+                    // Turns the decimal point into a comma before parsing with a comma as the
+                    // decimal separator, e.g. "12.5" becomes "12,5", which parses as 12.5 under
+                    // any device culture.
                     sonucStr = sonucStr.Replace(".", ",");
-                    if (double.TryParse(sonucStr, out double v))
+                    if (double.TryParse(sonucStr, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double v))
                     {
                         sonuc = v;
                     }

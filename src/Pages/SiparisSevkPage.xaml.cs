@@ -591,14 +591,13 @@ public partial class SiparisSevkPage : TabbedPage
 
                 // The query values are inserted without URL encoding. A value containing '&', '#'
                 // or a space would change the request.
-                HttpResponseMessage response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
+                HttpResponseMessage response = await client.GetAsync($"{_apiUrl}/api/Fatura/GetEvrakDetay?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&musteriKodu={MusteriKoduLabel.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}");
 
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    // If the body is the JSON literal null, this yields null and the loop inside
-                    // the callback throws on the UI thread.
-                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<FaturaDetayModel>>(result);
+                    // If the body is the JSON literal null, an empty list is used instead.
+                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<FaturaDetayModel>>(result) ?? new List<FaturaDetayModel>();
                     // The collection is bound to the UI, so it is updated on the main thread. The
                     // clear and refill are queued and may finish after this method has returned.
                     Device.BeginInvokeOnMainThread(() =>
@@ -635,14 +634,14 @@ public partial class SiparisSevkPage : TabbedPage
                 // A 15-second timeout surfaces as an exception in the catch below.
                 client.Timeout = TimeSpan.FromSeconds(15);
 
-                string url = $"{_apiUrl}/api/Siparis/GetEvrakDetayOnayli?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={siparisEvrakSeri}&evrakSira={siparisEvrakSira}&musteriKodu={siparisMusteriKodu}&alisSatisTipi={siparisAlisSatisTipi}&evrakTipi={siparisEvrakTipi}&normalIade={siparisNormalIade}";
+                string url = $"{_apiUrl}/api/Siparis/GetEvrakDetayOnayli?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={siparisEvrakSeri}&evrakSira={siparisEvrakSira}&musteriKodu={siparisMusteriKodu}&alisSatisTipi={siparisAlisSatisTipi}&evrakTipi={siparisEvrakTipi}&normalIade={siparisNormalIade}";
 
                 HttpResponseMessage response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SiparisDetayModel>>(result);
+                    var satirlar = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SiparisDetayModel>>(result) ?? new List<SiparisDetayModel>();
 
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -4,6 +4,7 @@ using MideTra.Models;
 using Microsoft.Maui.Controls;
 using System.Text.Json;
 using System.Linq;
+using System.Globalization;
 
 namespace MideTra.Pages
 {
@@ -38,6 +39,7 @@ namespace MideTra.Pages
         private string _currentSearchTerm = "%";
         private bool _isLoading = false;
         private bool _isSearching = false;
+        private Task _loadTask = Task.CompletedTask;
 
         public StokSecKategorisizPage(string lisansNumarasi, string kullaniciAdi, string sirketAdi, string musteriKodu, string dovizTipi, int depoNo, int tipi, string alisSatisTipi, string evrakTipi, string odemeTipi, string ozelKod)
         {
@@ -74,6 +76,7 @@ namespace MideTra.Pages
             // cleared and paging restarts at page 1 before loading.
             if (_isSearching) return;
             _isSearching = true;
+            while (_isLoading) await _loadTask;
 
             string searchTerm = StokAramaBar.Text;
             // An empty box searches with "%", the same term used before any search, so every item
@@ -109,7 +112,7 @@ namespace MideTra.Pages
 
                 // Only the search term is URL-escaped. The other query values are inserted as they
                 // are.
-                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
+                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
                 var response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -174,17 +177,16 @@ namespace MideTra.Pages
             double depodakiMiktar = 0d;
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}";
+                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}";
 
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    // Dots are swapped for commas before parsing with the current culture. The
-                    // parse therefore expects a culture whose decimal separator is a comma: "12.5"
-                    // becomes "12,5", which such a culture reads as 12.5. Unparsable text leaves
-                    // the result at 0.
-                    if (double.TryParse(json.Replace(".", ","), out double result))
+                    // Dots are swapped for commas before parsing with a comma as the decimal
+                    // separator: "12.5" becomes "12,5", which is read as 12.5. Unparsable text
+                    // leaves the result at 0.
+                    if (double.TryParse(json.Replace(".", ","), NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double result))
                     {
                         depodakiMiktar = result;
                     }
@@ -203,13 +205,13 @@ namespace MideTra.Pages
             double fiyat = 0d;
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
+                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
 
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    if (double.TryParse(json.Replace(".", ","), out double result))
+                    if (double.TryParse(json.Replace(".", ","), NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out double result))
                     {
                         
                         fiyat = result;
@@ -248,7 +250,8 @@ namespace MideTra.Pages
         private async void OnRemainingItemsThresholdReached(object sender, EventArgs e)
         {
             if (_isLoading) return;
-            await LoadData(_currentSearchTerm);
+            _loadTask = LoadData(_currentSearchTerm);
+            await _loadTask;
         }
     }
 }

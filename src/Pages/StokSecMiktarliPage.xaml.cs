@@ -77,6 +77,10 @@ namespace MideTra.Pages
             // Eğer arama terimi boşsa, varsayılan olarak '%' kullanılacak
             _currentSearchTerm = string.IsNullOrEmpty(searchTerm) ? "%" : searchTerm;
 
+            // Waits for a page load that is still in flight, so its items land before the list is
+            // cleared.
+            while (_isLoading) await Task.Delay(50);
+
             // Stok listesini temizle ve yeni veri yükle
             _currentPage = 1;  // Yeni arama yaparken her seferinde ilk sayfadan başlayalım
             // The list is cleared before the reload and the page number reset to 1, so results
@@ -113,7 +117,7 @@ namespace MideTra.Pages
                 }
 
                 // API URL'si oluştur
-                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
+                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
 
                 // API isteği gönder
                 var response = await _httpClient.GetAsync(url);
@@ -182,17 +186,17 @@ namespace MideTra.Pages
             {
                 // The date is sent with the current local time, so the stock quantity reflects the
                 // moment each item is loaded.
-                var url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
+                var url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
 
                 var response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
                 {
                     var responseData = await response.Content.ReadAsStringAsync();
-                    // Dots are swapped for commas before parsing, and TryParse uses the current
-                    // culture, so the result depends on the device's decimal separator. A body
+                    // Dots are swapped for commas before parsing with a comma as the decimal
+                    // separator, so the result does not depend on the device's culture. A body
                     // that fails to parse leaves the value at 0.
-                    if (double.TryParse(responseData.Replace(".", ","), out double miktar))
+                    if (double.TryParse(responseData.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out double miktar))
                     {
                         sonuc = miktar;
                     }
@@ -215,7 +219,7 @@ namespace MideTra.Pages
             try
             {
                 // The alisSatisTipi parameter is filled from _tipi, not from _alisSatisTipi.
-                var url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
+                var url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
 
                 var response = await _httpClient.GetAsync(url);
 
@@ -224,7 +228,7 @@ namespace MideTra.Pages
                     var responseData = await response.Content.ReadAsStringAsync();
                     // A missing or unparsable price shows as 0.00 TL, the same as a real zero
                     // price.
-                    if (double.TryParse(responseData.Replace(".", ","), out double fiyat))
+                    if (double.TryParse(responseData.Replace(".", ","), System.Globalization.NumberStyles.Float, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," }, out double fiyat))
                     {
                         sonuc = fiyat; // Stoğun özel fiyatlarını al
                     }

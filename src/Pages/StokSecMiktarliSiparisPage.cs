@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -106,6 +107,10 @@ namespace MideTra.Pages
             // Empty search text is treated as "%", the wildcard for all products.
             _currentSearchTerm = string.IsNullOrEmpty(searchText) ? "%" : searchText;
 
+            // Waits for a page load that is still in flight, so its items land before the list is
+            // cleared.
+            while (_isLoading) await Task.Delay(50);
+
             _currentPage = 1;
             StokListesi.Clear();
 
@@ -135,7 +140,7 @@ namespace MideTra.Pages
 
                 // An empty term becomes "%" so the server receives a wildcard. The term is
                 // escaped, but the credentials are sent as they stand.
-                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
+                string url = $"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={Uri.EscapeDataString(searchTerm)}&page={_currentPage}&pageSize={_pageSize}";
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
@@ -215,9 +220,9 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}" +
-                    $"&lisansNumarasi={_lisansNumarasi}" +
-                    $"&sirketAdi={_sirketAdi}" +
+                string url = $"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                    $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                    $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                     $"&stokKodu={stokKodu}" +
                     $"&depoKodu={_depoNo}" +
                     $"&tarih={DateTime.Now:yyyy-MM-dd HH:mm:ss}";
@@ -225,11 +230,10 @@ namespace MideTra.Pages
                 var response = await _httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
-                    // Replacing the dot with a comma means TryParse succeeds only under a culture
-                    // whose decimal separator is a comma. For example, "12.5" becomes "12,5",
-                    // which reads as 12.5.
-                    string miktarText = (await response.Content.ReadAsStringAsync()).Replace(".", ",");
-                    if (double.TryParse(miktarText, out double miktar))
+                    // Any comma is turned into a dot and the text is parsed with the invariant
+                    // culture. For example, "12.5" reads as 12.5 on every device.
+                    string miktarText = (await response.Content.ReadAsStringAsync()).Replace(",", ".");
+                    if (double.TryParse(miktarText, NumberStyles.Float, CultureInfo.InvariantCulture, out double miktar))
                     {
                         return miktar;
                     }
@@ -246,15 +250,15 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={birimKodu}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
+                string url = $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={birimKodu}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}";
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    // Uses the same dot-to-comma conversion as the stock amount, so the price also
-                    // depends on the device culture.
-                    string priceText = (await response.Content.ReadAsStringAsync()).Replace(".", ",");
-                    if (double.TryParse(priceText, out double price))
+                    // Uses the same invariant-culture parsing as the stock amount, so the price
+                    // does not depend on the device culture.
+                    string priceText = (await response.Content.ReadAsStringAsync()).Replace(",", ".");
+                    if (double.TryParse(priceText, NumberStyles.Float, CultureInfo.InvariantCulture, out double price))
                     {
                         return price;
                     }
@@ -271,7 +275,7 @@ namespace MideTra.Pages
         {
             try
             {
-                string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}";
+                string url = $"{_apiUrl}/api/Stok/GetStokBirimleri?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}";
 
                 HttpResponseMessage response = await _httpClient.GetAsync(url);
 
@@ -426,9 +430,9 @@ namespace MideTra.Pages
                 if (!string.IsNullOrWhiteSpace(_evrakSeri) && !string.IsNullOrWhiteSpace(_evrakSira))
                 {
                     string url = $"{_apiUrl}/api/Siparis/GetEvrakDetay?" +
-                                 $"kullaniciAdi={_kullaniciAdi}" +
-                                 $"&lisansNumarasi={_lisansNumarasi}" +
-                                 $"&sirketAdi={_sirketAdi}" +
+                                 $"kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}" +
+                                 $"&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}" +
+                                 $"&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}" +
                                  $"&evrakSeri={_evrakSeri}" +
                                  $"&evrakSira={_evrakSira}" +
                                  $"&musteriKodu={_musteriKodu}" +

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text.Json;
 using MideTra.Models;
 using Microsoft.Maui.Controls;
@@ -70,7 +71,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetKategoriler?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetKategoriler?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -126,10 +127,9 @@ namespace MideTra.Pages
             var selectedAltKategori2 = AltKategori2Spinner.SelectedItem as AltKategoriModel2;
             if (selectedAltKategori2 != null)
             {
-                // selectedKategori and selectedAltKategori1 are dereferenced without checks; the
-                // third picker is reached through the first two, which are expected to hold a
-                // selection.
-                await SearchStokByKategori(StokAramaBar.Text, selectedKategori.KategoriKodu, selectedAltKategori1.KategoriKodu, selectedAltKategori2.KategoriKodu);
+                // An unselected first or second picker passes null, which picks the less
+                // filtered endpoint.
+                await SearchStokByKategori(StokAramaBar.Text, selectedKategori?.KategoriKodu, selectedAltKategori1?.KategoriKodu, selectedAltKategori2.KategoriKodu);
             }
         }
         private async Task SearchStokByKategori(string searchTerm, string anaKategori, string altKategori1, string altKategori2)
@@ -147,23 +147,23 @@ namespace MideTra.Pages
                 // combination falls back to the plain search.
                 if (anaKategori == null && altKategori1 == null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}");
                 }
                 else if (anaKategori != null && altKategori1 == null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori2?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori2?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}");
                 }
                 else if (anaKategori != null && altKategori1 != null && altKategori2 == null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori1?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori1?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}");
                 }
                 else if (anaKategori != null && altKategori1 != null && altKategori2 != null)
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}&altKategori2={altKategori2}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStokByKategori?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}&anaKategori={anaKategori}&altKategori1={altKategori1}&altKategori2={altKategori2}");
                 }
                 else
                 {
-                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&searchTerm={searchTerm}");
+                    response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/SearchStok?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&searchTerm={searchTerm}");
                 }
 
                 if (response.IsSuccessStatusCode)
@@ -218,15 +218,14 @@ namespace MideTra.Pages
                 {
                     // The quantity is asked for the page's warehouse at the current local time,
                     // formatted as "yyyy-MM-dd HH:mm:ss".
-                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetDepodakiMiktar?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&depoKodu={_depoNo}&tarih={DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
 
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // Dots are turned into commas before parsing with the current culture, so
-                        // "12.5" reads as 12,5 where comma is the decimal separator; unparseable
-                        // or non-success replies give 0.
-                        if (double.TryParse(content.Replace(".", ","), out var result))
+                        // The reply is parsed with the invariant culture, so "12.5" reads as
+                        // 12.5 on any device; unparseable or non-success replies give 0.
+                        if (double.TryParse(content, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         {
                             sonuc = result;
                         }
@@ -262,14 +261,14 @@ namespace MideTra.Pages
                 {
                     // The price depends on the item's unit, currency, customer, payment type,
                     // special code, warehouse and _tipi, all fixed when the page is built.
-                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}");
+                    var response = await client.GetAsync($"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stok.StokKodu}&birimKodu={stok.StokSeviyesiBirimi}&dovizTipi={_dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={_ozelKod}&odemeTipi={_odemeTipi}&alisSatisTipi={_tipi}&depoKodu={_depoNo}");
 
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // Same decimal handling as the quantity: "99.90" becomes "99,90" before
-                        // parsing, and failure yields a price of 0.
-                        if (double.TryParse(content.Replace(".", ","), out var result))
+                        // Same decimal handling as the quantity: "99.90" is parsed with the
+                        // invariant culture, and failure yields a price of 0.
+                        if (double.TryParse(content, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         {
                             sonuc = result;
                         }
@@ -319,7 +318,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler1?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&anaKategoriKodu={kategoriKodu}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler1?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&anaKategoriKodu={kategoriKodu}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -347,7 +346,7 @@ namespace MideTra.Pages
         {
             try
             {
-                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler2?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&altKategoriKodu1={altKategoriKodu1}");
+                var response = await _httpClient.GetAsync($"{_apiUrl}/api/Stok/GetAltKategoriler2?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&altKategoriKodu1={altKategoriKodu1}");
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();

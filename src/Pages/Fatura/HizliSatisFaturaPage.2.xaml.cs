@@ -184,9 +184,9 @@ namespace MideTra.Pages.Fatura
                         // Barkodun belirli bir bölümünden miktar bilgisini çıkar
                         string gramajStr = barkod.Substring(7, 6);  // Örneğin "123456"
                         double miktar = double.Parse(gramajStr, CultureInfo.InvariantCulture) / 10000.0;  // Barkoda göre bölme işlemi
-                        // The quantity is written with a comma decimal separator so the entry
-                        // reads the same way as the prices shown on this page.
-                        MiktarEntry.Text = miktar.ToString().Replace(".", ",");  // Miktarı set et
+                        // The quantity is written with the device culture, the same culture that
+                        // reads the entry back when the line is added.
+                        MiktarEntry.Text = miktar.ToString();  // Miktarı set et
                     }
                     catch (FormatException ex)
                     {
@@ -252,19 +252,19 @@ namespace MideTra.Pages.Fatura
                 using (var client = new HttpClient(handler))
                 {
                     var response = await client.GetAsync(
-                    $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&stokKodu={stokKodu}&birimKodu={stokSeviyesiBirimi}&dovizTipi={dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={ozelKod}&odemeTipi={odemeTipi}&alisSatisTipi={alisSatisTipi}&depoKodu={secilenDepoNo}");
+                    $"{_apiUrl}/api/Stok/GetPrice?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&stokKodu={stokKodu}&birimKodu={stokSeviyesiBirimi}&dovizTipi={dovizTipi}&musteriKodu={_musteriKodu}&ozelKod={ozelKod}&odemeTipi={odemeTipi}&alisSatisTipi={alisSatisTipi}&depoKodu={secilenDepoNo}");
 
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        // The server body is turned into comma-decimal form before the
-                        // culture-dependent TryParse. "12.50" becomes "12,50" and parses as 12.5
-                        // under a culture whose decimal separator is a comma.
+                        // The server body is turned into comma-decimal form before TryParse,
+                        // which reads a comma as the decimal separator. "12.50" becomes "12,50"
+                        // and parses as 12.5.
                         content = content.Replace(".", ",");
 
                         // An unparsable body, a non-success status or an exception all produce a
                         // price of 0. Only the exception path shows an alert.
-                        if (double.TryParse(content, out var parsedFiyat))
+                        if (double.TryParse(content, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out var parsedFiyat))
                         {
                             fiyat = parsedFiyat;
                         }
@@ -297,7 +297,7 @@ namespace MideTra.Pages.Fatura
                     // Lookups and deletes give up after 15 seconds and then report through the
                     // catch block.
                     client.Timeout = TimeSpan.FromSeconds(15);
-                    string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&barkod={barkod}";
+                    string url = $"{_apiUrl}/api/Stok/GetStokByBarkod?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&barkod={barkod}";
 
                     var response = await client.GetAsync(url);
 
@@ -527,7 +527,10 @@ namespace MideTra.Pages.Fatura
                         // Leaving an unsaved document deletes it on the server first. DeleteEvrak
                         // may refuse for permission or print count, and the page is still popped
                         // afterwards.
-                        await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade);
+                        if (long.TryParse(EvrakSiraEntry.Text, out var evrakSira))
+                        {
+                            await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade);
+                        }
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
                 });
@@ -556,7 +559,7 @@ namespace MideTra.Pages.Fatura
                 await Application.Current.MainPage.DisplayAlert("Hata", "Yazdırılmış Evrak Silinemez. Yöneticiniz ile görüşünüz.", "Tamam");
                 return;
             }
-            var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
+            var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={evrakSeri}&evrakSira={evrakSira}&alisSatisTipi={alisSatisTipi}&evrakTipi={evrakTipi}&normalIade={normalIade}";
             try
             {
                 var handler = new HttpClientHandler();
@@ -593,7 +596,7 @@ namespace MideTra.Pages.Fatura
             }
             if (await DisplayAlert("Onay", "Bu Faturai silmek istediğinize emin misiniz?", "Evet", "Hayır"))
             {
-                var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={_kullaniciAdi}&lisansNumarasi={_lisansNumarasi}&sirketAdi={_sirketAdi}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
+                var apiUrl = $"{_apiUrl}/api/Fatura/DeleteEvrak?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}&evrakSeri={EvrakSeriEntry.Text}&evrakSira={EvrakSiraEntry.Text}&alisSatisTipi={_alisSatisTipi}&evrakTipi={_evrakTipi}&normalIade={_normalIade}";
 
                 try
                 {

@@ -24,11 +24,17 @@ public partial class HizliSatisFaturaPage : ContentPage
             return;
         }
 
+        if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+        {
+            await DisplayAlert("Uyarı", "Evrak sıra numarası geçersiz!", "Tamam");
+            return;
+        }
+
         // `FaturaKaydetRequest` modelini oluşturuyoruz ve alanları dolduruyoruz
         FaturaKaydetRequest faturaRequest = new FaturaKaydetRequest
         {
             EvrakSeri = EvrakSeriEntry.Text,
-            EvrakSira = long.Parse(EvrakSiraEntry.Text),
+            EvrakSira = evrakSira,
             EvrakTarihi = BugunTarihi
         };
 
@@ -38,7 +44,7 @@ public partial class HizliSatisFaturaPage : ContentPage
                                                                                          _lisansNumarasi,
                                                                                          _sirketAdi,
                                                                                          EvrakSeriEntry.Text,
-                                                                                         long.Parse(EvrakSiraEntry.Text),
+                                                                                         evrakSira,
                                                                                          _alisSatisTipi,
                                                                                           _evrakTipi,
                                                                                           _normalIade,
@@ -89,9 +95,12 @@ public partial class HizliSatisFaturaPage : ContentPage
 
             if (Sure)
             {
-                // EvrakSiraEntry must hold a whole number here, since long.Parse throws on empty
-                // or non-numeric text.
-                await DeleteEvrak(EvrakSeriEntry.Text, long.Parse(EvrakSiraEntry.Text), _alisSatisTipi, _evrakTipi, _normalIade); // Aynı thread üzerinde çağrı yapıyor
+                if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+                {
+                    await DisplayAlert("Uyarı", "Kaydedilmeden evrak silinemez!", "Tamam");
+                    return;
+                }
+                await DeleteEvrak(EvrakSeriEntry.Text, evrakSira, _alisSatisTipi, _evrakTipi, _normalIade); // Aynı thread üzerinde çağrı yapıyor
             }
         });
     }
