@@ -2,7 +2,7 @@ using Microsoft.Maui.Controls.Internals;
 
 namespace MideTra.Pages;
 
-// Control fields and the row-template loader that DepoTransferPage.6.xaml.cs (generator-style
+// Control fields and the row-template loader that DepoTransferPage.Layout.cs (generator-style
 // InitializeComponent standing in for the missing DepoTransferPage.xaml) assigns and calls.
 public partial class DepoTransferPage
 {
