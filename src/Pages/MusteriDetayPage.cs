@@ -1,4 +1,4 @@
-// The customer card's constructor, fields and loaders (the pieces MusteriDetay.xaml.cs, .2, .3 use them;
+// The customer card's constructor, fields and loaders (the pieces MusteriDetayPage.Menu.cs, .2, .3 use them;
 // the layout is in MusteriDetayPage.Layout.cs).
 using System.Collections.ObjectModel;
 using System.Text.Json;
