@@ -5,8 +5,8 @@ using MideTra.Models;
 namespace MideTra.Pages;
 
 /// <summary>
-/// Header lock, campaign list and the Toplamlar tab's buttons of the invoice page, written after
-/// IrsaliyePage.4/.6 and SiparisPage.3, against api/Fatura/....
+/// Header lock, campaign list and the Toplamlar tab's buttons of the invoice page, against
+/// api/Fatura/....
 /// </summary>
 public partial class FaturaPage : TabbedPage
 {

@@ -9,8 +9,8 @@ using JsonSerializer = System.Text.Json.JsonSerializer;
 namespace MideTra.Pages;
 
 /// <summary>
-/// The controls built by the hand-written InitializeComponent (IrsaliyePage.5), the header loads and
-/// the line entry of the delivery note. Written after FaturaPage.2/.3, against api/Irsaliye/....
+/// The controls built by the hand-written InitializeComponent (IrsaliyePage.Layout.cs), the header
+/// loads and the line entry of the delivery note, against api/Irsaliye/....
 /// </summary>
 public partial class IrsaliyePage : TabbedPage
 {

@@ -1,5 +1,5 @@
-// The customer card's constructor, fields and loaders (the pieces MusteriDetayPage.Menu.cs, .2, .3 use them;
-// the layout is in MusteriDetayPage.Layout.cs).
+// The customer card's constructor, fields and loaders (the pieces MusteriDetayPage.Menu.cs,
+// .VisitsAndReturns.cs and .ReminderDelete.cs use them; the layout is in MusteriDetayPage.Layout.cs).
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using Microsoft.Maui.Controls.Maps;

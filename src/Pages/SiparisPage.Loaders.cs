@@ -5,8 +5,8 @@ using MideTra.Models;
 
 namespace MideTra.Pages;
 
-// Order page members that the kept pieces and the hand-written UI call, written after their
-// SiparisSevkPage/FaturaPage siblings with the order endpoints (api/Siparis/...).
+// Order page members that the other pieces and the hand-written UI call, on the order endpoints
+// (api/Siparis/...).
 public partial class SiparisPage : TabbedPage
 {
     /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the ERP back end: reports (api/Rapor/*), rows taken from the stored documents, payments, visits and
-// stock over the asked dates. One row shape per endpoint that every reader of it can read (api.md §3.2, §4.16).
+// stock over the asked dates. One row shape per endpoint that every reader of it can read.
 using System.Text.Json.Nodes;
 
 namespace ApiServer;

@@ -271,7 +271,7 @@ public class InvoiceTests(AppFixture app)
         Assert.Contains("EvrakSeriEntry: \"TAH-ahmet\"", screen);
     }
 
-    // The direction rule (api.md §7.2/§7.3): stock and balance follow sale/purchase × normal/return,
+    // The direction rule: stock and balance follow sale/purchase × normal/return,
     // never GirisCikisTipi, which the app does not flip for returns.
     [Fact]
     public async Task StockAndBalanceFollowSaleOrPurchaseAndNormalOrReturn()
