@@ -391,7 +391,7 @@ namespace MideTra.Pages
                 OnPropertyChanged("FiyatLabel");
                 OnPropertyChanged("KdvEntry");
             };
-            await Navigation.PushAsync((Page)stokSecKategorisizPage);
+            await Navigation.PushAsync(stokSecKategorisizPage);
         }
 
         private async void StokSecKategorisizPageAc()
@@ -434,7 +434,7 @@ namespace MideTra.Pages
                 OnPropertyChanged("FiyatLabel");
                 OnPropertyChanged("KdvEntry");
             };
-            await Navigation.PushAsync((Page)stokSecKategorisizPage);
+            await Navigation.PushAsync(stokSecKategorisizPage);
         }
 
         private async void StokSecKategoriliPageAc()
@@ -477,7 +477,7 @@ namespace MideTra.Pages
                 OnPropertyChanged("FiyatLabel");
                 OnPropertyChanged("KdvEntry");
             };
-            await Navigation.PushAsync((Page)stokSecPage);
+            await Navigation.PushAsync(stokSecPage);
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace MideTra.Pages
                     // and null properties are left out of the request body.
                     var options = new JsonSerializerOptions()
                     {
-                        PropertyNamingPolicy = (JsonNamingPolicy)null,
+                        PropertyNamingPolicy = null,
                         DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull
                     };
                     StringContent content = new StringContent(System.Text.Json.JsonSerializer.Serialize(data, options), Encoding.UTF8, "application/json");

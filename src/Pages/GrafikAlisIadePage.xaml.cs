@@ -217,7 +217,7 @@ public partial class GrafikAlisIadePage : TabbedPage
                 // Bar height is scaled so the largest total reaches y points below the top of
                 // the page.
                 float height = (float)(entry.Value / maxValue * (maxBarHeightf - y));
-                var xColor = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
+                var xColor = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                 gfx.DrawRectangle(xColor, x, maxBarHeightf - height, barWidth, height);
                 gfx.DrawString(entry.Label, font, XBrushes.Black, new XPoint(x, maxBarHeightf + 10));

@@ -47,7 +47,7 @@ public partial class GrafikSatisPage : TabbedPage
     private async void OnGosterButtonClicked(object sender, EventArgs e)
     {
         // Rapor sayfasına geçiş
-        CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor") as Page;
+        CurrentPage = Children.FirstOrDefault(page => page.Title == "Rapor");
 
         DateTime baslangicTarihi = BaslangicTarihiPicker.Date.Value;
         DateTime bitisTarihi = BitisTarihiPicker.Date.Value;

@@ -306,9 +306,9 @@ namespace MideTra.Pages
                     float barHeight = (float)(entry.Value * heightScale);
                     var brush = new PdfSharpCore.Drawing.XSolidBrush(
                         PdfSharpCore.Drawing.XColor.FromArgb(
-                            (int)entry.Color.Red,
-                            (int)entry.Color.Green,
-                            (int)entry.Color.Blue
+                            entry.Color.Red,
+                            entry.Color.Green,
+                            entry.Color.Blue
                         )
                     );
                     gfx.DrawRectangle(brush, currentX, baseLineY - barHeight, barWidth, barHeight);

@@ -303,7 +303,7 @@ public partial class GrafikTahsilatPage : TabbedPage
                 float barHeight = (float)(entry.Value * heightScale).Value;
 
                 // Only the RGB channels of the chart colour are used, so the bar is drawn opaque.
-                XBrush brush = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
+                XBrush brush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
                 gfx.DrawRectangle(brush, x, startY - barHeight, barWidth, barHeight);
                 gfx.DrawString(entry.Label, fontTitle, XBrushes.Black, new XPoint(x, startY + 10));
                 gfx.DrawString(entry.ValueLabel, fontData, XBrushes.Black, new XPoint(x, startY - barHeight - 10));

@@ -228,7 +228,7 @@ namespace MideTra.Pages
 
                     // Only RGB is copied from the chart color, so the PDF bars are always fully
                     // opaque.
-                    XBrush barBrush = new XSolidBrush(XColor.FromArgb((int)entry.Color.Red, (int)entry.Color.Green, (int)entry.Color.Blue));
+                    XBrush barBrush = new XSolidBrush(XColor.FromArgb(entry.Color.Red, entry.Color.Green, entry.Color.Blue));
 
                     // Grafik çubuğunu çiz
                     gfx.DrawRectangle(barBrush, barAreaWidth, yPos - barHeight, barWidth, barHeight);
