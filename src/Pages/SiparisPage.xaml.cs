@@ -296,7 +296,6 @@ public partial class SiparisPage : TabbedPage
             return;
         }
 
-        var sGonderilenStokKodu = StokKoduLabel.Text;
         await HizliEkle();
     }
     /// <summary>
