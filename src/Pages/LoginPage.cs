@@ -835,7 +835,7 @@ public class LoginPage : ContentPage
             Preferences.Set("LisansNumarasi", lisansNumarasi);
             Preferences.Set("GpsTakipKodu", gpsTakipKodu);
             Preferences.Set("PlasiyerKodu", plasiyerKodu);
-            Preferences.Set("PlasiyerSifre", plasiyerSifre);
+            await SecureStorage.Default.SetAsync("PlasiyerSifre", plasiyerSifre ?? string.Empty);
             Preferences.Set("Aktif", aktif);
             Preferences.Set("KullaniciAdi", kullaniciAdii);
             Preferences.Set("PlasiyerAdi", plasiyerAdi);
@@ -846,7 +846,7 @@ public class LoginPage : ContentPage
             Preferences.Set("CekKasaKodu", cekKasaKodu);
             Preferences.Set("SenetKasaKodu", senetKasaKodu);
             Preferences.Set("DigerKasaKodu", digerKasaKodu);
-            Preferences.Set("YoneticiSifre", yoneticiSifre);
+            await SecureStorage.Default.SetAsync("YoneticiSifre", yoneticiSifre ?? string.Empty);
             Preferences.Set("Satis", satis);
             Preferences.Set("Alis", response.Alis);
             Preferences.Set("Siparis", siparis);

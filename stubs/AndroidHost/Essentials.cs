@@ -95,6 +95,16 @@ sealed class JsonPreferences(string file) : IPreferences
     }
 }
 
+/// <summary>Android's SecureStorage (values encrypted with a Keystore key): the host keeps them in the process's memory.</summary>
+sealed class HostSecureStorage : ISecureStorage
+{
+    readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> _values = new();
+    public Task<string> GetAsync(string key) => Task.FromResult(_values.TryGetValue(key, out var v) ? v : null);
+    public Task SetAsync(string key, string value) { _values[key] = value; return Task.CompletedTask; }
+    public bool Remove(string key) => _values.TryRemove(key, out _);
+    public void RemoveAll() => _values.Clear();
+}
+
 sealed class HostFileSystem(string data) : IFileSystem
 {
     public string AppDataDirectory => Directory.CreateDirectory(Path.Combine(data, "files")).FullName;

@@ -49,6 +49,7 @@ public sealed class Phone
         InstallOnce();
         Install(typeof(Preferences), "SetDefault", new JsonPreferences(Path.Combine(dataDir, "preferences.json")));
         Install(typeof(FileSystem), "SetCurrent", new HostFileSystem(dataDir));
+        Install(typeof(SecureStorage), "SetDefault", new HostSecureStorage());
         Install(typeof(Geolocation), "SetDefault", p._gps = new HostGps(p));
         Install(typeof(Share), "SetDefault", new HostShare(p));
         Install(typeof(Launcher), "SetDefault", new HostLauncher(p));

@@ -37,5 +37,8 @@ public class StartTests(AppFixture app)
         var screen = await app.Login("ahmet", "1234");
         Assert.Contains("(RotaPage)", screen);
         Assert.Equal("ahmet", Microsoft.Maui.Storage.Preferences.Default.Get("KullaniciAdi", ""));
+        // The salesperson's password goes to the secure storage, not to the plain preferences file.
+        Assert.Equal("1234", await Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("PlasiyerSifre"));
+        Assert.DoesNotContain("PlasiyerSifre", File.ReadAllText(Path.Combine(app.DataDir, "preferences.json")));
     }
 }
