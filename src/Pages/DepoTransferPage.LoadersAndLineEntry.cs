@@ -339,11 +339,16 @@ public partial class DepoTransferPage : TabbedPage
             }
         }
 
+        if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira) || !double.TryParse(FiyatLabel.Text, out double satirFiyati) || !double.TryParse(KdvEntry.Text, out double satirKdvOrani))
+        {
+            await DisplayAlert("Uyarı", "Evrak sıra, fiyat ve KDV sayı olmalıdır.", "Tamam");
+            return;
+        }
         var depoTransferRequest = new DepoTransferKaydetRequest
         {
             StokKodu = StokKoduLabel.Text,
-            Fiyat = Convert.ToDouble(FiyatLabel.Text),
-            SatirKdvOrani = Convert.ToDouble(KdvEntry.Text),
+            Fiyat = satirFiyati,
+            SatirKdvOrani = satirKdvOrani,
             Iskonto1 = 0,
             Iskonto2 = 0,
             Iskonto3 = 0,
@@ -359,7 +364,7 @@ public partial class DepoTransferPage : TabbedPage
             Miktar = eklenecekAnaBirimMiktar,
             BirimKodu = StokAnaBirimi.Text,
             EvrakSeri = EvrakSeriEntry.Text,
-            EvrakSira = long.Parse(EvrakSiraEntry.Text),
+            EvrakSira = evrakSira,
             EvrakTarihi = EvrakTarihiPicker.Date.Value,
             Teslimtarihi = TeslimTarihiPicker.Date.Value,
             OdemeTarihi = EvrakTarihiPicker.Date.Value,

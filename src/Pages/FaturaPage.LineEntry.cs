@@ -336,13 +336,18 @@ public partial class FaturaPage : TabbedPage
             }
         }
 
+        if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira) || !double.TryParse(FiyatLabel.Text, out double satirFiyati) || !double.TryParse(KdvEntry.Text, out double satirKdvOrani))
+        {
+            await DisplayAlert("Uyarı", "Evrak sıra, fiyat ve KDV sayı olmalıdır.", "Tamam");
+            return;
+        }
         // Two new GUIDs are made for every line, so no two saved lines share a DetayGuid or
         // MasterGuid. SiraNo is the count of lines saved so far, which makes it zero-based.
         var satir = new FaturaKaydetRequest
         {
             StokKodu = StokKoduLabel.Text,
-            Fiyat = Convert.ToDouble(FiyatLabel.Text),
-            SatirKdvOrani = Convert.ToDouble(KdvEntry.Text),
+            Fiyat = satirFiyati,
+            SatirKdvOrani = satirKdvOrani,
             Iskonto1 = string.IsNullOrEmpty(Iskonto1.Text) ? 0 : Convert.ToDouble(Iskonto1.Text),
             Iskonto2 = string.IsNullOrEmpty(Iskonto2.Text) ? 0 : Convert.ToDouble(Iskonto2.Text),
             Iskonto3 = string.IsNullOrEmpty(Iskonto3.Text) ? 0 : Convert.ToDouble(Iskonto3.Text),
@@ -357,7 +362,7 @@ public partial class FaturaPage : TabbedPage
             Miktar = girilenMiktar,
             BirimKodu = StokAnaBirimi.Text, // var olan haliyle gönder
             EvrakSeri = EvrakSeriEntry.Text,
-            EvrakSira = long.Parse(EvrakSiraEntry.Text),
+            EvrakSira = evrakSira,
             EvrakTarihi = EvrakTarihiPicker.Date ?? DateTime.Today,
             Teslimtarihi = TeslimTarihiPicker.Date ?? DateTime.Today,
             OdemeTarihi = OdemeTarihiPicker.Date ?? DateTime.Today,

@@ -405,7 +405,12 @@ public partial class IrsaliyePage : TabbedPage
             }
         }
 
-        var satir = YeniIrsaliyeSatiri(StokKoduLabel.Text, Convert.ToDouble(FiyatLabel.Text), Convert.ToDouble(KdvEntry.Text),
+        if (!long.TryParse(EvrakSiraEntry.Text, out _) || !double.TryParse(FiyatLabel.Text, out double satirFiyati) || !double.TryParse(KdvEntry.Text, out double satirKdvOrani))
+        {
+            await DisplayAlert("Uyarı", "Evrak sıra, fiyat ve KDV sayı olmalıdır.", "Tamam");
+            return;
+        }
+        var satir = YeniIrsaliyeSatiri(StokKoduLabel.Text, satirFiyati, satirKdvOrani,
             iskontoAlanlari.Select(e => Sayi(e.Text)).ToArray(), girilenMiktar, StokAnaBirimi.Text, "");
         await KaydetIrsaliye(satir);
     }

@@ -227,11 +227,16 @@ namespace MideTra.Pages
                 }
             }
 
+            if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira) || !double.TryParse(FiyatLabel.Text, out double satirFiyati) || !double.TryParse(KdvEntry.Text, out double satirKdvOrani))
+            {
+                await DisplayAlert("Uyarı", "Evrak sıra, fiyat ve KDV sayı olmalıdır.", "Tamam");
+                return;
+            }
             var yeniSatir = new SiparisKaydetRequest
             {
                 StokKodu = StokKoduLabel.Text,
-                Fiyat = Convert.ToDouble(FiyatLabel.Text),
-                SatirKdvOrani = Convert.ToDouble(KdvEntry.Text),
+                Fiyat = satirFiyati,
+                SatirKdvOrani = satirKdvOrani,
                 Iskonto1 = string.IsNullOrEmpty(Iskonto1.Text) ? 0 : Convert.ToDouble(Iskonto1.Text),
                 Iskonto2 = string.IsNullOrEmpty(Iskonto2.Text) ? 0 : Convert.ToDouble(Iskonto2.Text),
                 Iskonto3 = string.IsNullOrEmpty(Iskonto3.Text) ? 0 : Convert.ToDouble(Iskonto3.Text),
@@ -248,7 +253,7 @@ namespace MideTra.Pages
                 BirimKodu = StokAnaBirimi.Text,
 
                 EvrakSeri = EvrakSeriEntry.Text,
-                EvrakSira = long.Parse(EvrakSiraEntry.Text),
+                EvrakSira = evrakSira,
                 EvrakTarihi = EvrakTarihiPicker.Date.Value,
                 Teslimtarihi = TeslimTarihiPicker.Date.Value,
                 OdemeTarihi = OdemeTarihiPicker.Date.Value,

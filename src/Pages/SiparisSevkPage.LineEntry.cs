@@ -288,6 +288,11 @@ public partial class SiparisSevkPage : TabbedPage
             Iskonto4.Text = ilgiliSiparisDetay.Iskonto4.ToString();
             FiyatLabel.Text = ilgiliSiparisDetay.Fiyat.ToString();
             KdvEntry.Text = ilgiliSiparisDetay.KdvOrani.ToString();
+            if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+            {
+                await DisplayAlert("Uyarı", "Evrak sıra numarası geçersiz!", "Tamam");
+                return;
+            }
             // Yeni bir fatura satırı request nesnesi oluştur
             var saveEvrakInvoiceRequest = new FaturaKaydetSiparisSevkRequest
             {
@@ -310,7 +315,7 @@ public partial class SiparisSevkPage : TabbedPage
                 Miktar = eklenecekAnaBirimMiktar,  // Eklenen stok miktarı buradan alınıyor.
                 BirimKodu = StokAnaBirimi.Text,  // Stok birim kodu buradan alınıyor.
                 EvrakSeri = EvrakSeriEntry.Text,  // Evrak seri numarası buradan alınıyor.
-                EvrakSira = long.Parse(EvrakSiraEntry.Text),  // Evrak sıra numarası buradan alınıyor.
+                EvrakSira = evrakSira,  // Evrak sıra numarası buradan alınıyor.
                 EvrakTarihi = EvrakTarihiPicker.Date.Value,  // Evrak tarihi buradan alınıyor.
                 Teslimtarihi = TeslimTarihiPicker.Date.Value,  // Teslim tarihi buradan alınıyor.
                 OdemeTarihi = OdemeTarihiPicker.Date.Value,  // Ödeme tarihi buradan alınıyor.

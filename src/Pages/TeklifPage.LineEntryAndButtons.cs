@@ -45,6 +45,11 @@ namespace MideTra.Pages
                     }
                 }
             }
+            if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira))
+            {
+                await DisplayAlert("Uyarı", "Evrak sıra numarası geçersiz!", "Tamam");
+                return;
+            }
             var satir = new TeklifKaydetRequest
             {
                 StokKodu = StokKoduLabel.Text,
@@ -59,7 +64,7 @@ namespace MideTra.Pages
                 Miktar = girilenMiktar * payda / pay,
                 BirimKodu = StokAnaBirimi.Text,
                 EvrakSeri = EvrakSeriEntry.Text,
-                EvrakSira = long.Parse(EvrakSiraEntry.Text),
+                EvrakSira = evrakSira,
                 EvrakTarihi = EvrakTarihiPicker.Date.Value,
                 Teslimtarihi = TeslimTarihiPicker.Date.Value,
                 OdemeTarihi = OdemeTarihiPicker.Date.Value,

@@ -140,6 +140,14 @@ public class CountShipmentTests(AppFixture app)
     {
         var siparis = Order("SVK-IRS", "SATIS", "M002", ("3101", 12, 8), ("3002", 6, 5));
         await Ship("ahmet", "1234", "Sevk", "SVK-IRS", "İrsaliye");
+        // With the number emptied the line is refused with a message; typed again, the shipment goes on.
+        await app.Do("tap Evrak");
+        var no = System.Text.RegularExpressions.Regex.Match(await app.Do("show"), "EvrakSiraEntry: \"(\\d+)\"").Groups[1].Value;
+        await app.Do("type EvrakSiraEntry ");
+        await app.Do("tap Satırlar");
+        Assert.Contains("Evrak sıra numarası geçersiz", await Line("8691234000908", "6"));
+        await app.Do("tap Evrak");
+        await app.Do("type EvrakSiraEntry " + no);
         await app.Do("tap Sipariş Evrağı");
         var lines = await app.Do("show");
         Assert.Contains("3101 | Doğal Kaynak Suyu 0,5 L | 12,00 | 0,00 | ADET | 8,00", lines);

@@ -182,6 +182,13 @@ public class InvoiceTests(AppFixture app)
 
         // Quick sale: two documents, then back and forth between them.
         Assert.Contains("(HizliSatisFaturaPage)", await app.Login("kasa", "1111"));
+        var no = System.Text.RegularExpressions.Regex.Match(await app.Do("show"), "EvrakSiraEntry: \"(\\d+)\"").Groups[1].Value;
+        // With the number emptied the line is refused with a message, and the sale goes on once it is typed again.
+        await app.Do("type EvrakSiraEntry ");
+        await app.Do("type StokAramaBar " + Kasar);
+        Assert.Contains("Evrak sıra, fiyat ve KDV sayı olmalıdır", await app.Do("tap Satır Ekle"));
+        await app.Do("answer Tamam");
+        await app.Do("type EvrakSiraEntry " + no);
         await app.Do("type StokAramaBar " + Kasar);
         await app.Do("tap Satır Ekle");
         var ilk = SonEvrak("PA");

@@ -49,6 +49,16 @@ public class OrderTests(AppFixture app)
         var sira = await Ac("ahmet", "1234", 1);
         Assert.Equal((onceki + 1).ToString(), sira);
 
+        // With the number emptied the line is refused with a message, and the page goes on once it is typed again.
+        await app.Do("tap Evrak");
+        await app.Do("type EvrakSiraEntry ");
+        await app.Do("tap Satirlar");
+        Assert.Contains("Evrak sıra, fiyat ve KDV sayı olmalıdır", await Ekle("kola", "1"));
+        await app.Do("answer Tamam");
+        await app.Do("tap Evrak");
+        await app.Do("type EvrakSiraEntry " + sira);
+        await app.Do("tap Satirlar");
+
         await app.Do("tap Stok Seç");
         Assert.Contains($"Depo: {Eldeki("3001").ToString("N2", Tr)}", await app.Do("type StokAramaBar kola"));
         await app.Do("row StokListView 1");

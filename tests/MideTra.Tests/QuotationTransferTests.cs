@@ -239,6 +239,15 @@ public class QuotationTransferTests(AppFixture app)
         await app.Do("answer Tamam");
         Assert.Null(Evrak("DEPOTRANSFER", seri, sira));
 
+        // With the depots apart but the number emptied, the line is refused with a message.
+        await app.Do("tap Evrak");
+        await app.Do("type EvrakSiraEntry ");
+        await app.Do("pick DepoPicker Merkez Depo (Ümraniye)");
+        await app.Do("pick HedefDepoPicker Araç 34 ABC 123 (Ahmet)");
+        await app.Do("tap Satırlar");
+        Assert.Contains("Evrak sıra, fiyat ve KDV sayı olmalıdır", await app.Do("tap Satır Ekle"));
+        await app.Do("answer Tamam");
+
         using var http = new HttpClient();
         var r = await http.PostAsJsonAsync($"{app.Url}/api/DepoTransfer/EvrakKaydet", new
         {

@@ -185,12 +185,17 @@ namespace MideTra.Pages.Fatura {
                 return;
             }
 
+            if (!long.TryParse(EvrakSiraEntry.Text, out long evrakSira) || !double.TryParse(FiyatLabel.Text, out double satirFiyati) || !double.TryParse(KdvEntry.Text, out double satirKdvOrani))
+            {
+                await DisplayAlert("Uyarı", "Evrak sıra, fiyat ve KDV sayı olmalıdır.", "Tamam");
+                return;
+            }
             //YENİ KAYIT OLUŞTURMA İŞLEMLERİ
             var newSatir = new FaturaKaydetRequest
             {
                 StokKodu = StokKoduLabel.Text,
-                Fiyat = Convert.ToDouble(FiyatLabel.Text),
-                SatirKdvOrani = Convert.ToDouble(KdvEntry.Text),
+                Fiyat = satirFiyati,
+                SatirKdvOrani = satirKdvOrani,
                 Iskonto1 = 0,
                 Iskonto2 = 0,
                 Iskonto3 = 0,
@@ -205,7 +210,7 @@ namespace MideTra.Pages.Fatura {
                 Miktar = girilenMiktar,  // Miktar Entry'den alınacak
                 BirimKodu = StokAnaBirimi.Text,
                 EvrakSeri = EvrakSeriEntry.Text, // Değiştirilebilir
-                EvrakSira = long.Parse(EvrakSiraEntry.Text), // Değiştirilebilir
+                EvrakSira = evrakSira, // Değiştirilebilir
                 EvrakTarihi = BugunTarihi, // Değiştirilebilir
                 Teslimtarihi = BugunTarihi, // Değiştirilebilir
                 OdemeTarihi = BugunTarihi, // Değiştirilebilir
