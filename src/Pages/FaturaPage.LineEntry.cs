@@ -233,7 +233,7 @@ public partial class FaturaPage : TabbedPage
         // and the last one that fires wins. Each rule applies only to normal sales where the
         // customer balance is at or below its limit. A null BAKIYE makes the comparison false, so
         // the rule is skipped.
-        if (IskontoSarti == OdemeTipiPicker.SelectedItem.ToString())
+        if (IskontoSarti == OdemeTipiPicker.SelectedItem?.ToString())
         {
             if (_musteriDetay.BAKIYE <= IskontoBakiyeLimiti && _alisSatisTipi == "SATIS" && _normalIade == "NORMAL")
             {
@@ -252,7 +252,7 @@ public partial class FaturaPage : TabbedPage
             }
         }
 
-        if (IskontoSarti2 == OdemeTipiPicker.SelectedItem.ToString())
+        if (IskontoSarti2 == OdemeTipiPicker.SelectedItem?.ToString())
         {
             if (_musteriDetay.BAKIYE <= IskontoBakiyeLimiti2 && _alisSatisTipi == "SATIS" && _normalIade == "NORMAL")
             {
@@ -269,7 +269,7 @@ public partial class FaturaPage : TabbedPage
         }
 
         // The third rule also fires for the "ACIK" payment type whatever IskontoSarti3 holds.
-        if (IskontoSarti3 == OdemeTipiPicker.SelectedItem.ToString() || OdemeTipiPicker.SelectedItem.ToString() == "ACIK")
+        if (IskontoSarti3 == OdemeTipiPicker.SelectedItem?.ToString() || OdemeTipiPicker.SelectedItem?.ToString() == "ACIK")
         {
             if (_musteriDetay.BAKIYE <= IskontoBakiyeLimiti3 && _alisSatisTipi == "SATIS" && _normalIade == "NORMAL")
             {

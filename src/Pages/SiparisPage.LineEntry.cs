@@ -119,7 +119,7 @@ namespace MideTra.Pages
             // limit and the rule is marked mandatory. When it fires, the other three discounts are
             // cleared. The rules run in order, so a later matching rule overwrites the earlier
             // one's cap.
-            if (_iskontosarti == OdemeTipiPicker.SelectedItem.ToString())
+            if (_iskontosarti == OdemeTipiPicker.SelectedItem?.ToString())
             {
                 // A null BAKIYE makes this comparison false, so the cap is skipped for customers
                 // without a balance.
@@ -139,7 +139,7 @@ namespace MideTra.Pages
 
 
 
-            if (_iskontosarti2 == OdemeTipiPicker.SelectedItem.ToString())
+            if (_iskontosarti2 == OdemeTipiPicker.SelectedItem?.ToString())
             {
                 if (_musteriDetay.BAKIYE <= _iskontolimit2 && _alisSatisTipi == "SATIS" && _normalIade == "NORMAL")
                 {
@@ -156,7 +156,7 @@ namespace MideTra.Pages
             }
 
             // The third rule also matches every "ACIK" payment, whatever IskontoSarti3 is set to.
-            if (_iskontosarti3 == OdemeTipiPicker.SelectedItem.ToString() || OdemeTipiPicker.SelectedItem.ToString() == "ACIK")
+            if (_iskontosarti3 == OdemeTipiPicker.SelectedItem?.ToString() || OdemeTipiPicker.SelectedItem?.ToString() == "ACIK")
             {
                 if (_musteriDetay.BAKIYE <= _iskontolimit3 && _alisSatisTipi == "SATIS" && _normalIade == "NORMAL")
                 {
