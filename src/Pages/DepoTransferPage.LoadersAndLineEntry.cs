@@ -182,13 +182,15 @@ public partial class DepoTransferPage : TabbedPage
             {
                 string jsonResponse = await response.Content.ReadAsStringAsync();
                 var jsonDoc = JsonDocument.Parse(jsonResponse);
+                // Read here, inside the try, so a reply without SONUC is reported by the catch.
+                string dovizTuru = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
 
                 // UI Thread yerine MainThread kullanımı
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // The selection is posted to the main thread because it changes a UI control
                     // after the await.
-                    DovizTipiPicker.SelectedItem = jsonDoc.RootElement[0].GetProperty("SONUC").GetString();
+                    DovizTipiPicker.SelectedItem = dovizTuru;
                 });
             }
         }
