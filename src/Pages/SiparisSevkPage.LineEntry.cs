@@ -57,7 +57,10 @@ public partial class SiparisSevkPage : TabbedPage
         }
 
         // Geçerli stok kodu ile eşleşen sipariş detayını kullan
-        MiktarEntry.Text = kalanSevkEdilebilirMiktar.ToString("N2"); ;
+        // The remaining quantity is in the base unit; it is shown in the selected unit, which
+        // MiktarEntry_TextChanged converts back to the base unit.
+        var secilenBirim = BirimKoduPicker.SelectedItem as BirimModel;
+        MiktarEntry.Text = (secilenBirim?.Pay > 0 && secilenBirim.Payda > 0 ? kalanSevkEdilebilirMiktar * secilenBirim.Pay.Value / secilenBirim.Payda.Value : kalanSevkEdilebilirMiktar).ToString("N2"); ;
         AciklamaEntry.Text = ilgiliSiparisDetay.Aciklama;
         FiyatLabel.Text = ilgiliSiparisDetay.Fiyat.ToString();
         KdvEntry.Text = ilgiliSiparisDetay.KdvOrani.ToString();
