@@ -152,10 +152,10 @@ namespace MideTra.Pages
                         // same page.
                         _currentPage++;
                     }
-                    else
+                    else if (_currentPage == 1)
                     {
-                        // The same message appears for an empty first search and for running past
-                        // the last page while scrolling.
+                        // Only an empty first page means nothing was found; an empty later page is the end
+                        // of the list reached while scrolling, and the page number stays where it is.
                         await DisplayAlert("Bilgi", "Yaptığınız arama sonucu bulunanamıştır.", "Tamam");
                     }
                 }

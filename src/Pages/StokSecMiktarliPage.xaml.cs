@@ -159,11 +159,10 @@ namespace MideTra.Pages
                         // Bir sonraki sayfa için sayfa numarasını artır
                         _currentPage++;
                     }
-                    else
+                    else if (_currentPage == 1)
                     {
-                        // An empty page shows this message and leaves the page number unchanged.
-                        // Scrolling to the end of the list raises it again on every later
-                        // threshold hit.
+                        // Only an empty first page means nothing was found; an empty later page is the end
+                        // of the list reached while scrolling, and the page number stays where it is.
                         await DisplayAlert("Bilgi", "Yaptığınız arama sonucu bulunanamıştır.", "Tamam");
                     }
                 }

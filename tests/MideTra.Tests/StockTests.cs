@@ -28,6 +28,10 @@ public class StockTests(AppFixture app)
         var screen = await app.Do("show");
         Assert.Contains("list StokListView: 1 rows", screen);
         Assert.Contains("Kırmızı Mercimek", screen);
+        // Scrolling to the end of the results asks for the next page without a "nothing found" note.
+        await app.Phone.RunAsync(() => { ((CollectionView)app.Phone.Window.Page.Navigation.NavigationStack.Last().FindByName("StokListView")).SendRemainingItemsThresholdReached(); return Task.CompletedTask; });
+        await app.Phone.WaitIdleAsync();
+        Assert.Equal(0, app.Phone.PendingDialogs);
 
         Assert.Contains("Kırmızı Mercimek", await app.Do("row StokListView 1"));
         await app.Do("answer Evet");
