@@ -145,7 +145,7 @@ public partial class FaturaPage : TabbedPage
                 SatirToplami = decimal.Parse(
                     (decimal.Parse(MiktarEntry.Text) * decimal.Parse(FiyatLabel.Text)).ToString("F2")),
                 IskontoToplami = decimal.Parse(
-                    (decimal.Parse((decimal.Parse(MiktarEntry.Text) * decimal.Parse(FiyatLabel.Text)).ToString("F2")) * (decimal.Parse(Iskonto1.Text) / 100)).ToString("F2")),
+                    (decimal.Parse((decimal.Parse(MiktarEntry.Text) * decimal.Parse(FiyatLabel.Text)).ToString("F2")) * (1 - (1 - decimal.Parse(Iskonto1.Text) / 100) * (1 - decimal.Parse(Iskonto2.Text) / 100) * (1 - decimal.Parse(Iskonto3.Text) / 100) * (1 - decimal.Parse(Iskonto4.Text) / 100))).ToString("F2")),
                 AraToplam = decimal.Parse(
                     (decimal.Parse(MiktarEntry.Text) * decimal.Parse(FiyatLabel.Text)).ToString("F2")),
                 Aciklama = AciklamaEntry.Text,
@@ -584,7 +584,7 @@ public partial class FaturaPage : TabbedPage
             ktarih = myStokObject.BirimFiyat1 * Convert.ToDouble(a) / 100;
             gfx.DrawString($"1", detayFont, XBrushes.Black, new XRect(220, lineNumber, page.Width - 64, page.Height));
 
-            gfx.DrawString($"2", detayFont, XBrushes.Black, new XRect(268, lineNumber, page.Width, page.Height));
+            gfx.DrawString($"{myStokObject.BirimFiyat1.ToString("#,##0.00")}", detayFont, XBrushes.Black, new XRect(268, lineNumber, page.Width, page.Height));
 
             gfx.DrawString($"%{a}", detayFont, XBrushes.Black, new XRect(306, lineNumber, page.Width - 64, page.Height));
 
