@@ -272,8 +272,8 @@ namespace MideTra.Pages
                     var boldFont = new PdfSharpCore.Drawing.XFont("OpenSans", 10, PdfSharpCore.Drawing.XFontStyle.Bold);
 
                     // The vertical layout is fixed: the title is at 20, the headers at 60, and
-                    // item k (zero-based) at 80 + 20·k. Everything is drawn on the single page
-                    // added above.
+                    // items 20 apart from 80. An item that would pass the page's bottom starts a
+                    // new page of the same orientation, from 20.
                     int yPos = 20;
 
                     // Başlık
@@ -297,6 +297,13 @@ namespace MideTra.Pages
 
                     foreach (var item in cariHesapEkstresi)
                     {
+                        if (yPos + 20 > pdfPage.Height)
+                        {
+                            pdfPage = pdfDocument.AddPage();
+                            pdfPage.Orientation = PdfSharpCore.PageOrientation.Landscape;
+                            gfx = PdfSharpCore.Drawing.XGraphics.FromPdfPage(pdfPage);
+                            yPos = 20;
+                        }
                         gfx.DrawString(item.Tarih.ToString("dd.MM.yyyy"), regularFont, XBrushes.Black,
                             new XRect(10, yPos, pdfPage.Width, 0));
                         gfx.DrawString(item.VadeTarihi.ToString("dd.MM.yyyy"), regularFont, XBrushes.Black,

@@ -168,13 +168,14 @@ public class RouteTests(AppFixture app)
     [Fact]
     public async Task StatementListsDocumentsWithRunningBalanceAndItsPdfShowsThem()
     {
-        EvrakMaster fatura; EvrakDetay satir; TahsilatMasraf tahsilat;
+        EvrakMaster fatura; EvrakDetay satir; TahsilatMasraf tahsilat; List<TahsilatMasraf> ekler;   // 30 more rows: the PDF runs onto a second page
         lock (app.Store.Lock)
         {
             fatura = new EvrakMaster { ID = app.Store.YeniId(), EvrakSeri = "F-EKS", EvrakSira = 7, EvrakTipi = "FATURA", Tipi = "SATIS", MusteriKodu = "M004", PlasiyerKodu = "ahmet", Tarih = DateTime.Today.AddDays(-1), OdemeTarihi = DateTime.Today.AddDays(29) };
             satir = new EvrakDetay { ID = app.Store.YeniId(), MasterID = fatura.ID, StokKodu = "3001", BirimKodu = "ADET", Miktar = 10, Fiyat = 35, KdvOrani = 20 };
             tahsilat = new TahsilatMasraf { ID = app.Store.YeniId(), MUSTERIKODU = "M004", TARIH = DateTime.Today, EVRAKSERI = "TAH-EKS", EVRAKSIRANO = 3, ACIKLAMA = "NAKIT", ALACAK = 1000, PLASIYERKODU = "ahmet" };
-            Veri.Evraklar.Add(fatura); Veri.EvrakSatirlari.Add(satir); Veri.Tahsilatlar.Add(tahsilat);
+            ekler = Enumerable.Range(1, 30).Select(i => new TahsilatMasraf { ID = app.Store.YeniId(), MUSTERIKODU = "M004", TARIH = DateTime.Today.AddDays(-2), EVRAKSERI = "TAH-SAY", EVRAKSIRANO = i, ALACAK = 10, PLASIYERKODU = "ahmet" }).ToList();
+            Veri.Evraklar.Add(fatura); Veri.EvrakSatirlari.Add(satir); Veri.Tahsilatlar.Add(tahsilat); Veri.Tahsilatlar.AddRange(ekler);
         }
         try
         {
@@ -195,7 +196,7 @@ public class RouteTests(AppFixture app)
             Assert.Matches(@"F-EKS\s+7\s+FATURA\s+0,00 TL\s+420,00 TL\s+TL\s+", text);
             Assert.Matches($@"TAH-EKS\s+3\s+TAHSILAT\s+1\.000,00 TL\s+0,00 TL\s+TL\s+{bakiye.ToString("N2", Tr).Replace(".", "\\.")} TL", text);
         }
-        finally { lock (app.Store.Lock) { Veri.Evraklar.Remove(fatura); Veri.EvrakSatirlari.Remove(satir); Veri.Tahsilatlar.Remove(tahsilat); } }
+        finally { lock (app.Store.Lock) { Veri.Evraklar.Remove(fatura); Veri.EvrakSatirlari.Remove(satir); Veri.Tahsilatlar.Remove(tahsilat); Veri.Tahsilatlar.RemoveAll(ekler.Contains); } }
     }
 
     static string PdfText(string path)
