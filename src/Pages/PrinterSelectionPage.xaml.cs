@@ -212,6 +212,12 @@ namespace MideTra.Pages
                 }
             }
         }
+        private string ConvertTurkishCharacters(string input)
+        {
+            return input.Replace("ç", "c").Replace("Ç", "C").Replace("ğ", "g").Replace("Ğ", "G").Replace("ı", "i").Replace("İ", "I")
+                        .Replace("ö", "o").Replace("Ö", "O").Replace("ş", "s").Replace("Ş", "S").Replace("ü", "u").Replace("Ü", "U");
+        }
+
         private async void PrintReceipt(string printerName, string content)
         {
             try
@@ -230,10 +236,10 @@ namespace MideTra.Pages
                 await _bluetoothSocket.ConnectAsync();
 
                 var outputStream = _bluetoothSocket.OutputStream;
-                // Encoding.ASCII turns every non-ASCII character into '?', so Turkish letters in
-                // the header, names and addresses (İ, ı, ş, ğ, ç, ö, ü) never reach the printer as
-                // written.
-                byte[] data = Encoding.ASCII.GetBytes(content);
+                // The text is sent as ASCII bytes, so Turkish letters are folded to Latin ones
+                // first. Any character still outside ASCII, such as a currency sign, reaches the
+                // printer as '?'.
+                byte[] data = Encoding.ASCII.GetBytes(ConvertTurkishCharacters(content));
                 await outputStream.WriteAsync(data, 0, data.Length);
                 outputStream.Close();
 

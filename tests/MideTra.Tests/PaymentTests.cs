@@ -122,9 +122,11 @@ public class PaymentTests(AppFixture app)
         var (seri, sira, printer) = await SaveAndPrint("430");
         var fis = File.ReadAllText(printer);
         Assert.Contains($"Evrak Seri: {seri}", fis);
-        Assert.Contains($"Evrak S?ra: {sira}", fis);
+        Assert.Contains($"Evrak Sira: {sira}", fis);
         Assert.Contains("NAKIT ?430,00", fis);
-        Assert.Contains("Tahsilat? Yapan: ahmet", fis);
+        Assert.Contains("Tahsilati Yapan: ahmet", fis);
+        Assert.Contains("TAHSILAT MAKBUZU", fis);
+        Assert.Contains("Unvan: Gunes Bakkaliyesi", fis);
         Assert.All(Fis(seri, sira), t => Assert.Equal(1, t.YAZDIRMASAYISI));
         Assert.Contains("(SignaturePage)", await app.Do("show"));
         Assert.Contains("İmza başarıyla gönderildi", await app.Do("tap Kaydet ve Gönder"));  // nothing drawn
