@@ -32,9 +32,16 @@ namespace MideTra.Platforms.Android
                 throw new Exception("Yazıcıya bağlanılmadı.");
             }
 
-            // ASCII encoding turns any non-ASCII character, such as Turkish letters, into '?'.
-            byte[] buffer = Encoding.ASCII.GetBytes(data);
+            // The text is sent as ASCII bytes, so Turkish letters are folded to Latin ones first.
+            // Any character still outside ASCII reaches the printer as '?'.
+            byte[] buffer = Encoding.ASCII.GetBytes(ConvertTurkishCharacters(data));
             await _socket.OutputStream.WriteAsync(buffer, 0, buffer.Length);
+        }
+
+        private string ConvertTurkishCharacters(string input)
+        {
+            return input.Replace("ç", "c").Replace("Ç", "C").Replace("ğ", "g").Replace("Ğ", "G").Replace("ı", "i").Replace("İ", "I")
+                        .Replace("ö", "o").Replace("Ö", "O").Replace("ş", "s").Replace("Ş", "S").Replace("ü", "u").Replace("Ü", "U");
         }
 
         public void Disconnect()
