@@ -389,6 +389,7 @@ public class OrderTests(AppFixture app)
         Assert.Contains("SIPARIS BELGESI", fis);
         Assert.Contains($"Evrak Sira    : {sira}", fis);
         Assert.Contains("Kola 1 L", fis);
+        Assert.Contains($"Tarih         : {Siparis("S-ahmet", sira).Tarih:dd.MM.yyyy}\r\n", fis);
         Assert.Equal(1, Siparis("S-ahmet", sira).YazdirmaSayisi);
 
         await app.Do("back");
