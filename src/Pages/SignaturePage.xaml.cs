@@ -225,26 +225,33 @@ namespace MideTra.Pages
 
         private async Task SendSignatureToApi(ImzaModel imzaModel)
         {
-            var httpClientHandler = new HttpClientHandler();
-
-            using (var httpClient = new HttpClient(httpClientHandler))
+            try
             {
-                var content = new StringContent(JsonSerializer.Serialize(imzaModel), Encoding.UTF8, "application/json");
-                // User, licence and company go in the query string. The document, salesperson,
-                // customer and image go in the JSON body.
-                HttpResponseMessage response = await httpClient.PostAsync($"{APIURL}/api/Imza/AddImza?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
+                var httpClientHandler = new HttpClientHandler();
 
-                if (response.IsSuccessStatusCode)
+                using (var httpClient = new HttpClient(httpClientHandler))
                 {
-                    await DisplayAlert("Başarılı", "İmza başarıyla gönderildi.", "Tamam");
-                    // The page closes only after the server accepts the signature. On failure the
-                    // drawing stays so the user can send again.
-                    await Navigation.PopAsync();
+                    var content = new StringContent(JsonSerializer.Serialize(imzaModel), Encoding.UTF8, "application/json");
+                    // User, licence and company go in the query string. The document, salesperson,
+                    // customer and image go in the JSON body.
+                    HttpResponseMessage response = await httpClient.PostAsync($"{APIURL}/api/Imza/AddImza?kullaniciAdi={Uri.EscapeDataString(_kullaniciAdi ?? string.Empty)}&lisansNumarasi={Uri.EscapeDataString(_lisansNumarasi ?? string.Empty)}&sirketAdi={Uri.EscapeDataString(_sirketAdi ?? string.Empty)}", content);
+
+                    if (response.IsSuccessStatusCode)
+                    {
+                        await DisplayAlert("Başarılı", "İmza başarıyla gönderildi.", "Tamam");
+                        // The page closes only after the server accepts the signature. On failure the
+                        // drawing stays so the user can send again.
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert("Hata", "İmza gönderilirken bir hata oluştu.", "Tamam");
+                    }
                 }
-                else
-                {
-                    await DisplayAlert("Hata", "İmza gönderilirken bir hata oluştu.", "Tamam");
-                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Hata", "İmza gönderilemedi: " + ex.Message, "Tamam");
             }
         }
 

@@ -139,6 +139,11 @@ public class PaymentTests(AppFixture app)
         var (seri, sira, _) = await SaveAndPrint("90");
         Assert.Contains("canvas: SignatureCanvas", await app.Do("show"));
         await app.Do("touch 20,150 80,60 150,240 220,80 280,200");
+        var url = MideTra.Pages.ApiSettingsPage.APIURL;
+        MideTra.Pages.ApiSettingsPage.APIURL = "http://127.0.0.1:1";  // no server there: the request fails
+        Assert.Contains("alert: Hata | İmza gönderilemedi", await app.Do("tap Kaydet ve Gönder"));
+        await app.Do("answer Tamam");
+        MideTra.Pages.ApiSettingsPage.APIURL = url;
         Assert.Contains("İmza başarıyla gönderildi", await app.Do("tap Kaydet ve Gönder"));
         await app.Do("answer Tamam");
         Imza imza;
