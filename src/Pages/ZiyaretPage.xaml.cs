@@ -410,7 +410,7 @@ public partial class Ziyaret : ContentPage
                 KM = float.Parse(AracKMEntry.Text),
                 TamamlandiMi = false,
                 YetkiliIsmi = "-",
-                Aciklama = AciklamaPicker.SelectedItem.ToString(),
+                Aciklama = AciklamaPicker.SelectedItem?.ToString(),
                 Aktarildi = false,
                 EvrakSeri = Preferences.Default.Get<string>("PlasiyerKodu", string.Empty),
                 EvrakSira = "0",

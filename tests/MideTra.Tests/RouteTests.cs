@@ -140,6 +140,16 @@ public class RouteTests(AppFixture app)
         Assert.Contains($"Girdiğiniz KM değeri son kaydedilen KM'den küçük olamaz. Son KM: {km}", await app.Do("tap Kaydet"));
         await app.Do("answer Tamam");
         Assert.Single(Ziyaretler("can", "MUSTERIZIYARET"), x => x.ID >= z.ID);
+
+        // With no special codes the picker has no selection, and the visit is still saved.
+        var kodlar = Oku(v => v.OzelKodlar);
+        lock (app.Store.Lock) Veri.OzelKodlar = kodlar.Where(o => o.MODULKODU != "ZIYARET").ToList();
+        await app.Do("back");
+        await app.Do("tap Ziyaret Kaydı Gir");
+        lock (app.Store.Lock) Veri.OzelKodlar = kodlar;
+        await app.Do($"type AracKMEntry {km + 10}");
+        Assert.Contains("Ziyaret kaydedildi.", await app.Do("tap Kaydet"));
+        Assert.Equal((float?)km + 10, Ziyaretler("can", "MUSTERIZIYARET").Last().KM);
     }
 
     [Fact]
