@@ -156,9 +156,9 @@ namespace MideTra.Pages
         async void OnSaveAndSendClicked(object sender, EventArgs e)
         {
             {
-                // The bitmap size comes from the view's Width and Height, truncated to int. A view
-                // that has not been laid out yet gives a size of 0.
-                using (SKBitmap image = new SKBitmap((int)SignatureCanvas.Width, (int)SignatureCanvas.Height, false))
+                // The bitmap size comes from the canvas size in pixels, the units of the touch
+                // locations, truncated to int. A view that has not been laid out yet gives a size of 0.
+                using (SKBitmap image = new SKBitmap((int)SignatureCanvas.CanvasSize.Width, (int)SignatureCanvas.CanvasSize.Height, false))
                 using (SKCanvas canvas = new SKCanvas(image))
                 {
                     canvas.Clear(SKColors.White);

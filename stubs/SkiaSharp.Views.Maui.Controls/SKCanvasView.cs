@@ -31,6 +31,9 @@ namespace SkiaSharp.Views.Maui.Controls
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
         public event EventHandler<SKTouchEventArgs> Touch;
 
+        // The drawing surface's size in pixels, the units of touch locations; this host's screen has a density of 1.
+        public SKSize CanvasSize => new((float)Width, (float)Height);
+
         // Redraws now: a surface of Width x Height (before layout: WidthRequest x HeightRequest) is handed to PaintSurface.
         public void InvalidateSurface()
         {
