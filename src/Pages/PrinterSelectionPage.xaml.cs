@@ -212,12 +212,6 @@ namespace MideTra.Pages
                 }
             }
         }
-        private string ConvertTurkishCharacters(string input)
-        {
-            return input.Replace("ç", "c").Replace("Ç", "C").Replace("ğ", "g").Replace("Ğ", "G").Replace("ı", "i").Replace("İ", "I")
-                        .Replace("ö", "o").Replace("Ö", "O").Replace("ş", "s").Replace("Ş", "S").Replace("ü", "u").Replace("Ü", "U");
-        }
-
         private async void PrintReceipt(string printerName, string content)
         {
             try
@@ -239,7 +233,7 @@ namespace MideTra.Pages
                 // The text is sent as ASCII bytes, so Turkish letters are folded to Latin ones
                 // first. Any character still outside ASCII, such as a currency sign, reaches the
                 // printer as '?'.
-                byte[] data = Encoding.ASCII.GetBytes(ConvertTurkishCharacters(content));
+                byte[] data = Encoding.ASCII.GetBytes(MideTra.Platforms.Android.BluetoothPrinterHelper.ConvertTurkishCharacters(content));
                 await outputStream.WriteAsync(data, 0, data.Length);
                 outputStream.Close();
 

@@ -38,7 +38,7 @@ namespace MideTra.Platforms.Android
             await _socket.OutputStream.WriteAsync(buffer, 0, buffer.Length);
         }
 
-        private string ConvertTurkishCharacters(string input)
+        internal static string ConvertTurkishCharacters(string input)
         {
             return input.Replace("ç", "c").Replace("Ç", "C").Replace("ğ", "g").Replace("Ğ", "G").Replace("ı", "i").Replace("İ", "I")
                         .Replace("ö", "o").Replace("Ö", "O").Replace("ş", "s").Replace("Ş", "S").Replace("ü", "u").Replace("Ü", "U");
